@@ -1,0 +1,26 @@
+using System;
+
+/// <summary>
+/// Unlocks once a "water" report reaches 1000; later reports are ignored.
+/// </summary>
+public class Achievement_WaterDroplets : Achievement
+{
+	public Achievement_WaterDroplets () : base ("CgkIkIvSpc8DEAIQBg", new string[] { "water" })
+	{
+
+	}
+
+	public override void Report (string key, object args)
+	{
+		if (_completed) {
+			return;
+		}
+		if (key == Keys [0]) {
+			var v = Convert.ToInt32 (args);
+			if (v >= 1000) {
+				_completed = true;
+				UnlockAchievement ();
+			}
+		}
+	}
+}

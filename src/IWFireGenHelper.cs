@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds a starting number.
+/// </summary>
+public class IWFireGenHelper : MonoBehaviour {
+
+    public int StartNumber;
+
+}
