@@ -1,5 +1,5 @@
 using UnityEngine;
-using SSTools;
+using static SSTools;
 using UnityEngine.Purchasing;
 
 /// <summary>

@@ -1,5 +1,5 @@
 using UnityEngine;
-using SSTools;
+using static SSTools;
 
 /// <summary>
 /// Seat overlay. While it is open, camera 0 is used, the main camera script is off and the

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using SSTools;
+using static SSTools;
 
 public class BuyWaterUI : MonoBehaviour {
     public UILabel Liters;

@@ -11,7 +11,8 @@ public enum ENotificationPlacement {
 public enum Quality {
     eAuto,
     eHigh,
-    eLow
+    eLow,
+    eMedium
 };
 
 public enum InputMode {
@@ -82,6 +83,7 @@ public enum CompanyName {
 [System.Serializable]
 [System.FlagsAttribute]
 public enum IWDirection {
+    IWNone = 0,
     IWNorth = 1,
     IWSouth = 2,
     IWWest = 4,

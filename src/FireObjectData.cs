@@ -37,7 +37,7 @@ public class FireObjectData
         // Without a fifth entry AccessFrom stays None and is widened just below.
         if (lst.Count > 4)
             AccessFrom = (IWDirection)Convert.ToInt32(lst[4]);
-        if (AccessFrom == IWDirection.None)
+        if (AccessFrom == IWDirection.IWNone)
             AccessFrom = IWDirection.IWNorth | IWDirection.IWSouth | IWDirection.IWWest | IWDirection.IWEast; //All direction allowed
 
         //Posizione sulla griglia

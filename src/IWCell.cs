@@ -815,7 +815,7 @@ public class IWCell : MonoBehaviour {
 		
 		// Arrows appear only at junctions with three or more open sides, and only when both the
 		// entry and the exit side are known.
-		if(exits <= 2 || cellentry == IWDirection.None || cellexit == IWDirection.None)
+		if(exits <= 2 || cellentry == IWDirection.IWNone || cellexit == IWDirection.IWNone)
 			return;
 		
 		GameObject arrowprefab = null;
@@ -965,7 +965,7 @@ public class IWCellData {
 
 	public BetterList<IWAssetData> assets = new BetterList<IWAssetData>();
 	
-	public IWCellData(int prefid, IWCell c)
+	public IWCellData(int prefid, IWCell c = null)
 	{
 		prefabid = prefid;
 		cell = c;

@@ -105,13 +105,13 @@ public abstract class PlayerInput : MonoBehaviour {
 
 	public void OnDrive(){
 		if (_GearboxAction != null) {
-			_GearboxAction (false, 1);
+			_GearboxAction (new object[]{false, 1});
 		}
 	}
 
 	public void OnReverse(){
 		if (_GearboxAction != null) {
-			_GearboxAction (false, -1);
+			_GearboxAction (new object[]{false, -1});
 		}
 	}
 
@@ -120,9 +120,9 @@ public abstract class PlayerInput : MonoBehaviour {
 		if (tag != null && _GearboxAction != null) {
 			if (tag.IntValue < 0) {
 				// A negative tag means the reverse button.
-				_GearboxAction (true, _drivetrain.firstReverse);
+				_GearboxAction (new object[]{true, _drivetrain.firstReverse});
 			} else {
-				_GearboxAction (true, tag.IntValue + _drivetrain.first);
+				_GearboxAction (new object[]{true, tag.IntValue + _drivetrain.first});
 			}
 		}
 	}

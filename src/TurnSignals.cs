@@ -68,7 +68,7 @@ public class TurnSignals : MonoBehaviour
         DirRightMat.SetFloat("_Intensity", InitialIntensity);
 
         if (_phaseCallback != null)
-            _phaseCallback(_left, _right, false);
+            _phaseCallback(new object[]{_left, _right, false});
     }
 
     void FixedUpdate() 
@@ -97,7 +97,7 @@ public class TurnSignals : MonoBehaviour
                     // The callback gets true at the peak of each blink, and false once when
                     // dimming starts.
                     if (_phaseCallback != null)
-                        _phaseCallback(_left, _right, true);
+                        _phaseCallback(new object[]{_left, _right, true});
 
                     _phaseEventDone = false;
                     NGUITools.PlaySound(BlinkAudio, 0.3f);
@@ -113,7 +113,7 @@ public class TurnSignals : MonoBehaviour
                     _phaseEventDone = true;
 
                     if (_phaseCallback != null)
-                        _phaseCallback(_left, _right, false);
+                        _phaseCallback(new object[]{_left, _right, false});
                 }
 
                 if (intensityValue > startValue)
@@ -152,7 +152,7 @@ public class TurnSignals : MonoBehaviour
                     DirLeftMat.SetFloat("_Intensity", InitialIntensity);
                     DirRightMat.SetFloat("_Intensity", InitialIntensity);
                     if (_phaseCallback != null)
-                        _phaseCallback(_left, _right, false);
+                        _phaseCallback(new object[]{_left, _right, false});
                 }
             }
         }

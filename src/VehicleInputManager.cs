@@ -1165,7 +1165,7 @@ public class VehicleInputManager : CarController
 
             if (enabled)
             {
-                if (ap.Type == AccessoryType.exhaust)
+                if (ap.Type == AccessoryType.eExhaust)
                 {
                     ParticleSystem[] psa = ap.gameObject.GetComponentsInChildren<ParticleSystem>(true);
                     // Choosing an exhaust accessory replaces the Exhausts array with that

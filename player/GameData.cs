@@ -1,0 +1,218 @@
+// The GameData prefab: the `_GameData_` catalogue of vehicles (with paints, wheels, pumps, upgrades and,
+// on their prefabs, accessories) and depot mods, with IDs, prices and unlock values, as the scenes use it.
+using UnityEngine;
+
+namespace Player
+{
+	public static class GameData
+	{
+		static GameObject _prefab;
+
+		// Built once per engine run (EngineHost.Reset destroys it).
+		public static GameObject Prefab
+		{
+			get
+			{
+				if (!_prefab)
+					_prefab = EngineHost.Prefab(Create);
+				return _prefab;
+			}
+		}
+
+		static GameObject Create()
+		{
+			GameObject root = new GameObject("_GameData_");
+			root.AddComponent<GameDataProperties>();
+			Vehicle(root, 0, "Pumper", 0, 80f, 3200f, 1, new Color(0.8f, 0.1f, 0.1f));
+			Vehicle(root, 1, "Tanker", 25000, 120f, 5000f, 2, new Color(0.9f, 0.9f, 0.2f));
+			VehicleProperties rescue = Vehicle(root, 2, "Rescue", 60000, 100f, 2000f, 3, new Color(0.2f, 0.3f, 0.8f));
+			rescue.IAPId = "com.jallerel.fes.rescue";
+			Depot(root, 901, "Extinguisher Rack", 3000, 0, null, 1.1f, 1f);
+			DepotProperties furnace = Depot(root, 902, "Furnace", 8000, 5, null, 1f, 1.25f);
+			Depot(root, 903, "Grapple", 15000, 10, furnace, 1.2f, 1.25f);
+			return root;
+		}
+
+		// Item IDs: 0 is each vehicle's default part, others are unique per vehicle (n is 1, 2, 3).
+		static VehicleProperties Vehicle(GameObject root, int id, string name, int price, float tank, float water, int n, Color color)
+		{
+			GameObject go = Child(root, name);
+			VehicleProperties vp = go.AddComponent<VehicleProperties>();
+			vp.ID = id;
+			vp.Name = name;
+			vp.Price = price;
+			vp.Tank = tank;
+			vp.WaterCapacity = water;
+			vp.LPS = 10f * n;
+			vp.Engine = Engine(60f + 20f * n, new[] { 1000f, 2000f, 3000f, 4000f }, new[] { 500f, 700f, 650f, 500f });
+			vp.Gearbox = Gearbox(new[] { -4f, 0f, 4.5f, 2.6f, 1.6f, 1f }, 4f, 0.5f);
+			vp.Prefab = VehiclePrefab(name, n);
+
+			GameObject paints = Child(go, "Paints");
+			Paint(paints, 0, "Factory", 0, color);
+			Paint(paints, n * 100 + 1, "White", 1500 * n, Color.white);
+			Paint(paints, n * 100 + 2, "Lime", 2500 * n, new Color(0.6f, 0.9f, 0.2f)).IAPId = n == 1 ? "com.jallerel.fes.lime" : null;
+			vp.CustomPaint = Paint(paints, Globals.CustomPaintId, "Custom", 5000, Color.white);
+
+			GameObject wheels = Child(go, "Wheels");
+			Wheel(wheels, 0, "Steel", 0);
+			Wheel(wheels, n * 100 + 11, "Alloy", 2000 * n);
+			Wheel(wheels, n * 100 + 12, "Chrome", 4000 * n);
+
+			GameObject pumps = Child(go, "Pumps");
+			PumpProperties hoses = Pump(pumps, n * 100 + 21, "New Hoses", 1500 * n, 5f, null);
+			PumpProperties turbine = Pump(pumps, n * 100 + 22, "Dual Turbine", 4000 * n, 10f, hoses);
+			Pump(pumps, n * 100 + 23, "High Pressure", 9000 * n, 20f, turbine);
+
+			GameObject upgrades = Child(go, "Upgrades");
+			UpgradeProperties turbo = Upgrade(upgrades, n * 100 + 31, "Turbo", 5000 * n, null, 0f);
+			turbo.Engine = Engine(2f, new[] { 1000f, 2000f, 3000f, 4000f }, new[] { 60f, 90f, 90f, 60f });
+			UpgradeProperties tank2 = Upgrade(upgrades, n * 100 + 32, "Extra Tank", 2500 * n, null, 40f);
+			UpgradeProperties gears = Upgrade(upgrades, n * 100 + 33, "Six Speed", 7000 * n, turbo, 0f);
+			gears.Gearbox = Gearbox(new[] { -4f, 0f, 4.8f, 3f, 2f, 1.4f, 1f, 0.8f }, 3.8f, 0.35f);
+			return vp;
+		}
+
+		static GameObject VehiclePrefab(string name, int n)
+		{
+			GameObject go = new GameObject(name);
+			go.tag = "Player";
+			go.AddComponent<Rigidbody>().mass = 8000f + 2000f * n;
+			go.AddComponent<BoxCollider>().size = new Vector3(2.5f, 3f, 8f);
+			go.AddComponent<FuelTank>();
+			go.AddComponent<Drivetrain>();
+			Axles axles = go.AddComponent<Axles>();
+			axles.frontAxle.wheels = new[] { WheelOf(go, "WheelFL", -1.1f, 2.8f), WheelOf(go, "WheelFR", 1.1f, 2.8f) };
+			axles.rearAxle.wheels = new[] { WheelOf(go, "WheelRL", -1.1f, -2.5f), WheelOf(go, "WheelRR", 1.1f, -2.5f) };
+			GameObject body = Child(go, "Body");
+			body.AddComponent<MeshFilter>();
+			MeshRenderer bodyRenderer = body.AddComponent<MeshRenderer>();
+			bodyRenderer.sharedMaterials = new[] { Mat(null, Color.white) };
+			GameObject accessories = Child(go, "Accessories");
+			Accessory(accessories, n * 100 + 41, AccessoryType.eExhaust, "Stack Exhaust", 1200 * n);
+			Accessory(accessories, n * 100 + 42, AccessoryType.eBullbar, "Bullbar", 1800 * n);
+			Accessory(accessories, n * 100 + 43, AccessoryType.eBeacons, "LED Beacons", 2400 * n);
+			Accessory(accessories, n * 100 + 44, AccessoryType.eSunshade, "Sunshade", 900 * n);
+			VehicleInputManager vim = go.AddComponent<VehicleInputManager>();
+			vim.PaintTargets = new Renderer[] { bodyRenderer };
+			vim.AccessoryRoot = accessories;
+			return go;
+		}
+
+		static global::Wheel WheelOf(GameObject vehicle, string name, float x, float z)
+		{
+			GameObject go = Child(vehicle, name);
+			go.transform.localPosition = new Vector3(x, 0.5f, z);
+			global::Wheel w = go.AddComponent<global::Wheel>();
+			GameObject model = Child(go, "Model");
+			model.AddComponent<MeshFilter>();
+			model.AddComponent<MeshRenderer>().sharedMaterials = new[] { Mat(null, Color.white) };
+			w.model = model.transform;
+			return w;
+		}
+
+		static PaintProperties Paint(GameObject parent, int id, string name, int price, Color color)
+		{
+			PaintProperties p = Child(parent, name).AddComponent<PaintProperties>();
+			p.ID = id;
+			p.Name = name;
+			p.Price = price;
+			p.Mat = Mat(name, color);
+			return p;
+		}
+
+		static void Wheel(GameObject parent, int id, string name, int price)
+		{
+			WheelProperties w = Child(parent, name).AddComponent<WheelProperties>();
+			w.ID = id;
+			w.Name = name;
+			w.Price = price;
+			w.FrontMesh = new Mesh();
+			w.FrontMesh.name = name;
+			w.RearMesh = w.FrontMesh;
+		}
+
+		static PumpProperties Pump(GameObject parent, int id, string name, int price, float lps, PumpProperties dependsOn)
+		{
+			PumpProperties p = Child(parent, name).AddComponent<PumpProperties>();
+			p.ID = id;
+			p.Name = name;
+			p.Price = price;
+			p.LPS = lps;
+			p.DependsOn = dependsOn;
+			p.SpriteName = "pump";
+			return p;
+		}
+
+		static UpgradeProperties Upgrade(GameObject parent, int id, string name, int price, UpgradeProperties dependsOn, float fuelTank)
+		{
+			UpgradeProperties u = Child(parent, name).AddComponent<UpgradeProperties>();
+			u.ID = id;
+			u.Name = name;
+			u.Price = price;
+			u.DependsOn = dependsOn;
+			u.FuelTank = fuelTank;
+			return u;
+		}
+
+		static void Accessory(GameObject parent, int id, AccessoryType type, string name, int price)
+		{
+			GameObject go = Child(parent, name);
+			AccessoryProperties a = go.AddComponent<AccessoryProperties>();
+			a.ID = id;
+			a.Type = type;
+			a.Name = name;
+			a.Price = price;
+			go.SetActive(false);
+		}
+
+		static DepotProperties Depot(GameObject root, int id, string name, int price, int unlock, DepotProperties dependsOn, float burn, float capacity)
+		{
+			DepotProperties d = Child(root, name).AddComponent<DepotProperties>();
+			d.ID = id;
+			d.Name = name;
+			d.Price = price;
+			d.UnlockValue = unlock;
+			d.DependsOn = dependsOn;
+			d.BurnModifier = burn;
+			d.CapacityModifier = capacity;
+			d.ObjectName = new[] { name.Replace(" ", "") };
+			d.SpriteName = "depot";
+			return d;
+		}
+
+		static EngineData Engine(float consumption, float[] rpm, float[] torque)
+		{
+			EngineData e = ScriptableObject.CreateInstance<EngineData>();
+			e.FuelConsumption = consumption;
+			e.TorqueCurve = new TorqueCurveData[rpm.Length];
+			for (int i = 0; i < rpm.Length; i++)
+				e.TorqueCurve[i] = new TorqueCurveData { rpm = rpm[i], torque = torque[i] };
+			return e;
+		}
+
+		static GearboxData Gearbox(float[] gears, float finalDrive, float shiftTime)
+		{
+			GearboxData g = ScriptableObject.CreateInstance<GearboxData>();
+			g.Gears = gears;
+			g.FinalDrive = finalDrive;
+			g.ShiftTime = shiftTime;
+			return g;
+		}
+
+		static Material Mat(string name, Color color)
+		{
+			Material m = new Material((Shader)null);
+			m.name = name;
+			m.color = color;
+			return m;
+		}
+
+		static GameObject Child(GameObject parent, string name)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+	}
+}

@@ -1,0 +1,200 @@
+// Stand-in for the Unity engine: Quaternion, rotations with Unity's conventions (left-handed, Euler order Z, X, Y).
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Quaternion : IEquatable<Quaternion>
+	{
+		public float x;
+		public float y;
+		public float z;
+		public float w;
+
+		public Quaternion(float x, float y, float z, float w)
+		{
+			this.x = x;
+			this.y = y;
+			this.z = z;
+			this.w = w;
+		}
+
+		public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
+
+		public Vector3 eulerAngles
+		{
+			get
+			{
+				// Rows of the rotation matrix R = Ry * Rx * Rz.
+				float m02 = 2f * (x * z + w * y), m12 = 2f * (y * z - w * x), m22 = 1f - 2f * (x * x + y * y);
+				float m10 = 2f * (x * y + w * z), m11 = 1f - 2f * (x * x + z * z);
+				float m00 = 1f - 2f * (y * y + z * z), m20 = 2f * (x * z - w * y);
+				float sx = Mathf.Clamp(-m12, -1f, 1f);
+				float ex = (float)Math.Asin(sx), ey, ez;
+				if (Math.Abs(sx) < 0.9999f)
+				{
+					ey = (float)Math.Atan2(m02, m22);
+					ez = (float)Math.Atan2(m10, m11);
+				}
+				else
+				{
+					ey = (float)Math.Atan2(-m20, m00);
+					ez = 0f;
+				}
+				return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
+			}
+			set => this = Euler(value);
+		}
+
+		private static float Wrap(float angle)
+		{
+			angle = angle % 360f + 0f;
+			return angle < 0f ? angle + 360f : angle;
+		}
+
+		public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
+		public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
+
+		public static Quaternion AngleAxis(float angle, Vector3 axis)
+		{
+			axis = axis.normalized;
+			float half = angle * Mathf.Deg2Rad * 0.5f;
+			float s = (float)Math.Sin(half);
+			return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
+		}
+
+		public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
+
+		public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
+		{
+			Vector3 f = forward.normalized;
+			if (f == Vector3.zero)
+				return identity;
+			Vector3 r = Vector3.Cross(upwards, f);
+			if (r.sqrMagnitude < 1E-10f)
+				return FromToRotation(Vector3.forward, f);
+			r = r.normalized;
+			return FromBasis(r, Vector3.Cross(f, r), f);
+		}
+
+		// The rotation whose matrix has the columns r, u, f.
+		private static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
+		{
+			float trace = r.x + u.y + f.z;
+			Quaternion q;
+			if (trace > 0f)
+			{
+				float s = (float)Math.Sqrt(trace + 1f) * 2f;
+				q = new Quaternion((u.z - f.y) / s, (f.x - r.z) / s, (r.y - u.x) / s, 0.25f * s);
+			}
+			else if (r.x > u.y && r.x > f.z)
+			{
+				float s = (float)Math.Sqrt(1f + r.x - u.y - f.z) * 2f;
+				q = new Quaternion(0.25f * s, (u.x + r.y) / s, (f.x + r.z) / s, (u.z - f.y) / s);
+			}
+			else if (u.y > f.z)
+			{
+				float s = (float)Math.Sqrt(1f + u.y - r.x - f.z) * 2f;
+				q = new Quaternion((u.x + r.y) / s, 0.25f * s, (f.y + u.z) / s, (f.x - r.z) / s);
+			}
+			else
+			{
+				float s = (float)Math.Sqrt(1f + f.z - r.x - u.y) * 2f;
+				q = new Quaternion((f.x + r.z) / s, (f.y + u.z) / s, 0.25f * s, (r.y - u.x) / s);
+			}
+			return Normalize(q);
+		}
+
+		public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
+		{
+			Vector3 from = fromDirection.normalized, to = toDirection.normalized;
+			Vector3 axis = Vector3.Cross(from, to);
+			float angle = Vector3.Angle(from, to);
+			if (axis.sqrMagnitude < 1E-10f)
+			{
+				if (angle < 90f)
+					return identity;
+				// Opposite directions: turn half way round any axis perpendicular to from.
+				axis = Vector3.Cross(from, Vector3.right);
+				if (axis.sqrMagnitude < 1E-10f)
+					axis = Vector3.Cross(from, Vector3.up);
+			}
+			return AngleAxis(angle, axis);
+		}
+
+		public static Quaternion Inverse(Quaternion q)
+		{
+			float n = Dot(q, q);
+			return n > 0f ? new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n) : identity;
+		}
+
+		public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+
+		public static float Angle(Quaternion a, Quaternion b)
+		{
+			float dot = Math.Min(Math.Abs(Dot(Normalize(a), Normalize(b))), 1f);
+			return dot > 0.999999f ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
+		}
+
+		public static Quaternion Normalize(Quaternion q)
+		{
+			float m = (float)Math.Sqrt(Dot(q, q));
+			return m < Mathf.Epsilon ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
+		}
+
+		public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
+		{
+			if (Dot(a, b) < 0f)
+				b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
+			return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
+		}
+
+		public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
+
+		public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
+		{
+			a = Normalize(a);
+			b = Normalize(b);
+			float dot = Dot(a, b);
+			if (dot < 0f)
+			{
+				b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
+				dot = -dot;
+			}
+			if (dot > 0.9995f)
+				return LerpUnclamped(a, b, t);
+			float theta = (float)Math.Acos(dot);
+			float sin = (float)Math.Sin(theta);
+			float wa = (float)Math.Sin((1f - t) * theta) / sin, wb = (float)Math.Sin(t * theta) / sin;
+			return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
+		}
+
+		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
+		{
+			float angle = Angle(from, to);
+			return angle == 0f ? to : SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
+		}
+
+		public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
+			a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
+			a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
+			a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
+			a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
+
+		public static Vector3 operator *(Quaternion q, Vector3 v)
+		{
+			// v' = v + 2w (u x v) + 2 u x (u x v), with u the vector part.
+			Vector3 u = new Vector3(q.x, q.y, q.z);
+			Vector3 t = 2f * Vector3.Cross(u, v);
+			return v + q.w * t + Vector3.Cross(u, t);
+		}
+
+		public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
+		public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
+
+		public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
+		public override bool Equals(object other) => other is Quaternion q && Equals(q);
+		public override int GetHashCode() => HashCode.Combine(x, y, z, w);
+		public override string ToString() => $"({x:F1}, {y:F1}, {z:F1}, {w:F1})";
+	}
+}

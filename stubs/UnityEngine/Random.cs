@@ -1,0 +1,18 @@
+// Stand-in for the Unity engine: Random, the shared pseudo-random source.
+namespace UnityEngine
+{
+	public static class Random
+	{
+		private static System.Random _random = new System.Random();
+
+		public static void InitState(int seed) => _random = new System.Random(seed);
+
+		public static float value => (float)_random.NextDouble();
+
+		// Both ends included.
+		public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)_random.NextDouble() * (maxInclusive - minInclusive);
+
+		// The upper end excluded; an empty range gives min.
+		public static int Range(int minInclusive, int maxExclusive) => maxExclusive > minInclusive ? _random.Next(minInclusive, maxExclusive) : minInclusive;
+	}
+}

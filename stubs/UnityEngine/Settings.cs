@@ -1,0 +1,24 @@
+// Stand-in for the Unity engine: Screen and QualitySettings as plain state.
+namespace UnityEngine
+{
+	public static class Screen
+	{
+		public static int width { get; private set; } = 1280;
+		public static int height { get; private set; } = 720;
+
+		public static void SetResolution(int width, int height, bool fullscreen)
+		{
+			Screen.width = width;
+			Screen.height = height;
+		}
+	}
+
+	public static class QualitySettings
+	{
+		private static int _level;
+
+		public static int GetQualityLevel() => _level;
+
+		public static void SetQualityLevel(int index, bool applyExpensiveChanges) => _level = index;
+	}
+}
