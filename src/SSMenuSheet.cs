@@ -10,7 +10,6 @@ public class SSMenuSheet : MenuSheet
 	public GameObject Locked;
 	public GameObject BuyIAP;
 	public float TransitionTime = 2f;
-	public string DefaultIAPItem;
 
 	public override void ActivateSheet()
 	{
@@ -30,11 +29,6 @@ public class SSMenuSheet : MenuSheet
 			UpdateFunds();
 	}
 
-	public void OnBuyActiveIAP()
-	{
-		DoBuyIAP(GetActiveIAPItem());
-	}
-
 	protected void DoBuyIAP(string iapId)
 	{
 		if (string.IsNullOrEmpty(iapId))
@@ -46,6 +40,6 @@ public class SSMenuSheet : MenuSheet
 
 	protected virtual string GetActiveIAPItem()
 	{
-		return DefaultIAPItem;
+		return null;
 	}
 }
