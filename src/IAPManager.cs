@@ -9,6 +9,11 @@ using UnityEngine.Purchasing;
 public class IAPManager : IStoreListener
 {
 	private static readonly string[] Packs = { "com.jallerel.fes.5k", "com.jallerel.fes.12k", "com.jallerel.fes.30k", "com.jallerel.fes.100k" };
+	private static readonly string[] PackTitles = { "5,000 Funds", "12,000 Funds", "30,000 Funds", "100,000 Funds" };
+	private static readonly string[] PackDescriptions = { "Adds $5,000 to your funds", "Adds $12,000 to your funds", "Adds $30,000 to your funds and removes ads", "Adds $100,000 to your funds and removes ads" };
+	private static readonly string[] PackPrices = { "$0.99", "$1.99", "$4.99", "$9.99" };
+	private const string ItemDescription = "Unlocks '{0}' for good";
+	private const string ItemPrice = "$1.99";
 
 	private static IAPManager _instance;
 	private IStoreController _controller;
@@ -16,9 +21,13 @@ public class IAPManager : IStoreListener
 	private IAPManager()
 	{
 		var builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
-		foreach (string id in ProductIds())
+		for (int i = 0; i < Packs.Length; i++)
 		{
-			builder.AddProduct(id, System.Array.IndexOf(Packs, id) >= 0 ? ProductType.Consumable : ProductType.NonConsumable);
+			builder.AddProduct(Packs[i], ProductType.Consumable, PackTitles[i], PackDescriptions[i], PackPrices[i]);
+		}
+		foreach (KeyValuePair<string, string> p in CatalogueProducts())
+		{
+			builder.AddProduct(p.Key, ProductType.NonConsumable, p.Value, string.Format(ItemDescription, p.Value), ItemPrice);
 		}
 		UnityPurchasing.Initialize(this, builder);
 	}
@@ -82,42 +91,25 @@ public class IAPManager : IStoreListener
 		Debug.Log("IAP purchase failed: " + product.definition.id + " " + reason);
 	}
 
-	private static HashSet<string> ProductIds()
+	/// <summary>
+	/// The IAP id of every catalogue vehicle and part sold for real money, with its name.
+	/// </summary>
+	private static Dictionary<string, string> CatalogueProducts()
 	{
-		var ids = new HashSet<string>(Packs);
+		var products = new Dictionary<string, string>();
 		var gdp = Object.FindObjectOfType<GameDataProperties>();
 		if (gdp)
 		{
-			foreach (DepotProperties p in gdp.DepotMods)
-			{
-				ids.Add(p.IAPId);
-			}
 			foreach (VehicleProperties v in gdp.Vehicles)
 			{
-				ids.Add(v.IAPId);
-				foreach (PaintProperties p in v.Paints)
-				{
-					ids.Add(p.IAPId);
-				}
-				foreach (WheelProperties p in v.Wheels)
-				{
-					ids.Add(p.IAPId);
-				}
-				foreach (UpgradeProperties p in v.Upgrades)
-				{
-					ids.Add(p.IAPId);
-				}
-				foreach (PumpProperties p in v.Pumps)
-				{
-					ids.Add(p.IAPId);
-				}
-				foreach (AccessoryProperties p in v.Prefab.GetComponent<VehicleInputManager>().Accessories)
-				{
-					ids.Add(p.IAPId);
-				}
+				products[v.IAPId ?? ""] = v.Name;
 			}
 		}
-		ids.RemoveWhere(string.IsNullOrEmpty);
-		return ids;
+		foreach (var p in APIManager.Parts(gdp))
+		{
+			products[p.IAPId ?? ""] = p.Name;
+		}
+		products.Remove("");
+		return products;
 	}
 }
