@@ -110,7 +110,10 @@ namespace UnityEngine
 			foreach (GameObject go in LiveObjects().Where(g => g._transform._parent == null).ToArray())
 				DestroyGameObject(go);
 			foreach (GameObject go in _objects)
+			{
 				go._destroyed = true;
+				go._components.ForEach(c => c._destroyed = true);
+			}
 			_objects.Clear();
 			_behaviours.Clear();
 			_pending.Clear();
@@ -171,14 +174,15 @@ namespace UnityEngine
 			}
 		}
 
-		private static void Sleep(Component c)
+		// Disabling a behaviour keeps its coroutines; deactivating or destroying its object stops them.
+		private static void Sleep(Component c, bool stopCoroutines = true)
 		{
 			if (c._enabledCalled)
 			{
 				c._enabledCalled = false;
 				CallMessage(c, "OnDisable");
 			}
-			if (c is MonoBehaviour mb)
+			if (stopCoroutines && c is MonoBehaviour mb)
 				Coroutines.Stop(mb, co => true);
 		}
 
@@ -210,7 +214,7 @@ namespace UnityEngine
 			if (b.enabled)
 				Wake(b);
 			else
-				Sleep(b);
+				Sleep(b, false);
 		}
 
 		private static void RunStarts()
