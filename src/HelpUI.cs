@@ -1,72 +1,10 @@
-using UnityEngine;
-
 /// <summary>
-/// Roadside help dialog: pay adValue or watch an ad. Same shape as CarwashUI.
+/// Roadside help dialog: pay adValue or watch an ad; the car wash dialog with its own ad text.
 /// </summary>
-public class HelpUI : MonoBehaviour {
+public class HelpUI : CarwashUI {
 
-	public UILabel PayLbl;
-	public UILabel AdLbl;
-
-	// Blocks further presses after the first choice, until Show resets it.
-	bool _done = false;
-
-	SSTools.Callback _onBuyCallback;
-	SSTools.Callback _onAdsCallback;
-	SSTools.Callback _onCancelCallback;
-
-	public void OnBuyMoney() {
-		if (_done)
-			return;
-
-		if (_onBuyCallback != null)
-			_onBuyCallback();
-		Hide();
-	}
-
-	public void OnBuyAds() {
-		if (_done)
-			return;
-
-		if (_onAdsCallback != null)
-			_onAdsCallback();
-		Hide();
-	}
-
-	public void OnBuyCancel() {
-		if (_done)
-			return;
-
-		Hide();
-		if (_onCancelCallback != null)
-			_onCancelCallback();
-	}
-
-	void Hide() {
-		TweenAlpha a = GetComponent<TweenAlpha>();
-		a.SetOnFinished(() => {
-			gameObject.SetActive(false);
-		});
-		a.PlayReverse();
-		_done = true;
-	}
-
-	public void Show(int adValue, bool ads, SSTools.Callback buyMoneyCallback, SSTools.Callback buyAdsCallback, SSTools.Callback cancelCallback) {
-		_done = false;
-		_onBuyCallback = buyMoneyCallback;
-		_onAdsCallback = buyAdsCallback;
-		_onCancelCallback = cancelCallback;
-
-		gameObject.SetActive(true);
-
+	public new void Show(int adValue, bool ads, SSTools.Callback buyMoneyCallback, SSTools.Callback buyAdsCallback, SSTools.Callback cancelCallback) {
+		base.Show(adValue, ads, buyMoneyCallback, buyAdsCallback, cancelCallback);
 		AdLbl.text = ads ? "View ad to receive free help!" : "Free help not available!";
-		PayLbl.text = LocalizationManager.instance.localizationMap["Pay $"] + adValue;
-		AdLbl.GetComponentInParent<UIButton>().isEnabled = ads;
-
-		TweenAlpha t = GetComponent<TweenAlpha>();
-		// Clears the handler a previous Hide left on the tween.
-		t.onFinished.Clear();
-		t.value = 0f;
-		t.PlayForward();
 	}
 }
