@@ -25,8 +25,9 @@ namespace Player
 			root.AddComponent<GameDataProperties>();
 			Vehicle(root, 0, "Pumper", 0, 80f, 3200f, 1, new Color(0.8f, 0.1f, 0.1f));
 			Vehicle(root, 1, "Tanker", 25000, 120f, 5000f, 2, new Color(0.9f, 0.9f, 0.2f));
-			VehicleProperties rescue = Vehicle(root, 2, "Rescue", 60000, 100f, 2000f, 3, new Color(0.2f, 0.3f, 0.8f));
+			VehicleProperties rescue = Vehicle(root, 2, "Rescue", -1, 100f, 2000f, 3, new Color(0.2f, 0.3f, 0.8f));
 			rescue.IAPId = "com.jallerel.fes.rescue";
+			Vehicle(root, 3, "Pickup", 4000, 60f, 1500f, 4, new Color(0.3f, 0.3f, 0.3f));
 			Depot(root, 901, "Extinguisher Rack", 3000, 0, null, 1.1f, 1f);
 			DepotProperties furnace = Depot(root, 902, "Furnace", 8000, 5, null, 1f, 1.25f);
 			Depot(root, 903, "Grapple", 15000, 10, furnace, 1.2f, 1.25f);
@@ -46,7 +47,7 @@ namespace Player
 			vp.LPS = 10f * n;
 			vp.Engine = Engine(60f + 20f * n, new[] { 1000f, 2000f, 3000f, 4000f }, new[] { 500f, 700f, 650f, 500f });
 			vp.Gearbox = Gearbox(new[] { -4f, 0f, 4.5f, 2.6f, 1.6f, 1f }, 4f, 0.5f);
-			vp.Prefab = VehiclePrefab(name, n);
+			vp.Prefab = EngineHost.Prefab(() => VehiclePrefab(name, n));
 
 			GameObject paints = Child(go, "Paints");
 			Paint(paints, 0, "Factory", 0, color);

@@ -7,6 +7,22 @@ namespace Player
 	{
 		public static void Register()
 		{
+			EngineHost.RegisterScene("menu", MenuScene.Build);
+			EngineHost.RegisterScene("Levelloader", MenuScene.BuildLevelLoader);
+			EngineHost.RegisterScene("IW_World", () =>
+			{
+				Persistent();
+				Debug.Log("Loaded scene IW_World");
+			});
+		}
+
+		// What lives from the first scene on (DontDestroyOnLoad): the text tables and the device SDK.
+		public static void Persistent()
+		{
+			if (!LocalizationManager.instance)
+				new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
+			if (!UnityCallSDK.Instance)
+				new GameObject("UnityCallSDK").AddComponent<UnityCallSDK>();
 		}
 	}
 }

@@ -1,0 +1,145 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The menu scene the player builds, driven with the player's own commands.
+	public class MenuTests
+	{
+		// A program start on the save folder dir (a new one when null), up to the welcome sheet.
+		static void Start(string dir = null)
+		{
+			if (dir == null)
+				Host.Fresh();
+			else
+			{
+				EngineHost.Reset();
+				Player.Scenes.Register();
+			}
+			foreach (Type t in new[] { typeof(LocalPlayer), typeof(APIManager), typeof(AchievementManager), typeof(IAPManager) })
+				t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			WelcomeSheet.gbFirstTime = true;
+			SceneManager.LoadScene("menu");
+			Run("wait 2.5");
+		}
+
+		static void Run(params string[] lines)
+		{
+			foreach (string line in lines)
+			{
+				Player.Program.Run(line);
+				EngineHost.Step(Player.Program.FrameTime);
+			}
+		}
+
+		static string Text(string name)
+		{
+			GameObject go = GameObject.Find(name);
+			Assert.True(go, name + " is not shown");
+			UILabel label = go.GetComponent<UILabel>();
+			return label ? label.text : go.GetComponent<TMPro.TMP_Text>().text;
+		}
+
+		static LocalPlayer Local => LocalPlayer.Instance();
+
+		[Fact]
+		public void StartRegistersIntroducesAndComesBack()
+		{
+			Start();
+			string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+			Assert.True(GameObject.Find("WelcomeSheet/UI"));
+			Assert.True(Local.ActiveProfile.Saved && Local.ActiveProfile.ID >= 0 && Local.Online);
+			Assert.Equal("$5000", Text("Funds"));
+			Assert.Equal("FIRES:0", Text("Fires"));
+			Assert.Equal("PUMPER", Text("Vehicle"));
+			Assert.Equal("100%", Text("FuelLevel"));
+			Assert.Equal("31%", Text("WaterLevel"));
+			Assert.Equal(Globals.VERSION, Text("Version"));
+			Run("click OfferFunds", "wait 0.5", "click OfferOk", "wait 0.5");
+			Assert.Equal("$5250", Text("Funds"));
+			int id = Local.ActiveProfile.ID;
+
+			Start(dir);
+			Assert.Equal(id, Local.ActiveProfile.ID);
+			Assert.Equal("$5250", Text("Funds"));
+		}
+
+		[Fact]
+		public void VehiclesAreBrowsedBoughtAndSold()
+		{
+			Start();
+			string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+			Run("click Garage", "wait 2", "click Vehicles", "wait 2", "click NextVehicle");
+			Assert.Equal("$25000", Text("Price"));
+			Assert.Equal("Needed: $20000", Text("Locked/Reason"));
+			Run("click BuySell");
+			Assert.False(UnityEngine.Object.FindObjectOfType<GameDataProperties>().GetVehicle(1).Owned);
+			Run("click NextVehicle");
+			Assert.Equal("Unlocks 'Rescue' for good", Text("Locked/Reason"));
+			Assert.True(GameObject.Find("BuyIAP"));
+			Run("click NextVehicle", "click BuySell");
+			Assert.Equal("$1000", Text("Funds"));
+			Assert.Equal("Owned", Text("BuySell/Label"));
+
+			Start(dir);
+			Assert.Equal(3, Local.VehicleID);
+			Assert.Equal("PICKUP", Text("Vehicle"));
+			Run("click Garage", "wait 2", "click Vehicles", "wait 2", "send VehiclesSheet OnBuySellButton");
+			Assert.Equal("$3000", Text("Funds"));
+			Assert.Equal(0, Local.VehicleID);
+		}
+
+		[Fact]
+		public void OptionsAreShownAppliedAndSavedOnLeaving()
+		{
+			Start();
+			string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+			Run("click Options", "wait 2", "send MusicVolume Set 0.8", "send EffectsVolume Set 0.2", "click InputTilt");
+			Assert.Equal(0.8f, GameObject.Find("_GameManager_").GetComponent<AudioSource>().volume);
+			Assert.Equal("Steering: tilt", Text("Notification/Text"));
+			Run("click QualityLow", "click GearboxManual", "click NoTraffic");
+			Assert.Equal("Traffic off", Text("Notification/Text"));
+			Run("click Advanced", "wait 2", "send Sensitivity Set 0.75");
+			Assert.Equal("150.00%", Text("SensitivityValue"));
+			Run("click DayNight", "click Rain", "click Shadows", "click Mirrors");
+			Assert.Equal("Mirrors on", Text("Notification/Text"));
+			Run("click Back", "wait 2", "click Back", "wait 2");
+			Assert.Equal(LightShadows.Soft, GameObject.Find("MainLight").GetComponent<Light>().shadows);
+
+			Start(dir);
+			Assert.Equal((0.8f, 0.2f, InputMode.eTilt, Quality.eLow, GearboxType.eManual, false), (Local.MusicVolume, Local.SoundFxVolume, Local.InputMode, Local.GameQuality, Local.Gearbox, Local.Traffic));
+			Assert.Equal((1.5f, 1, 1, 1, 1), (Local.SSensitivity, Local.DayNightType, Local.RainMode, Local.ShadowMode, Local.MirrorMode));
+		}
+
+		[Fact]
+		public void PlayShowsControlsThenLoadsTheWorld()
+		{
+			Start();
+			Run("click Play", "wait 2.5");
+			Assert.Equal("Steering: arrow buttons", Text("ControlsSheet/UI/Steering"));
+			Run("click GearboxManual");
+			Assert.Equal("Gearbox: manual", Text("GearboxType"));
+			Run("click Next", "wait 2.2");
+			Assert.Equal("Levelloader", SceneManager.GetActiveScene().name);
+			Assert.StartsWith("Loading", Text("LevelLoader/Progress"));
+			Run("wait 1");
+			Assert.Equal("IW_World", SceneManager.GetActiveScene().name);
+		}
+
+		[Fact]
+		public void ExitFadesTheMusicAndQuits()
+		{
+			Start();
+			AudioSource music = GameObject.Find("_GameManager_").GetComponent<AudioSource>();
+			Assert.Equal(Local.MusicVolume, music.volume);
+			Run("click Exit", "wait 1.5");
+			Assert.True(music.volume < Local.MusicVolume);
+			Run("wait 1");
+			Assert.True(EngineHost.QuitRequested);
+			Assert.Equal(0f, music.volume);
+		}
+	}
+}
