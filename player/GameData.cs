@@ -23,18 +23,19 @@ namespace Player
 		{
 			GameObject root = new GameObject("_GameData_");
 			root.AddComponent<GameDataProperties>();
-			Vehicle(root, 0, "Pumper", 0, 80f, 3200f, 1, new Color(0.8f, 0.1f, 0.1f));
-			Vehicle(root, 1, "Tanker", 25000, 120f, 5000f, 2, new Color(0.9f, 0.9f, 0.2f));
-			VehicleProperties rescue = Vehicle(root, 2, "Rescue", -1, 100f, 2000f, 3, new Color(0.2f, 0.3f, 0.8f));
+			Vehicle(root, 0, "Pumper", 0, 100f, 3200f, 1, new Color(0.8f, 0.1f, 0.1f));
+			Vehicle(root, 1, "Tanker", 25000, 150f, 5000f, 2, new Color(0.9f, 0.9f, 0.2f));
+			VehicleProperties rescue = Vehicle(root, 2, "Rescue", -1, 120f, 2000f, 3, new Color(0.2f, 0.3f, 0.8f));
 			rescue.IAPId = "com.jallerel.fes.rescue";
-			Vehicle(root, 3, "Pickup", 4000, 60f, 1500f, 4, new Color(0.3f, 0.3f, 0.3f));
+			Vehicle(root, 3, "Pickup", 4000, 100f, 1500f, 4, new Color(0.3f, 0.3f, 0.3f));
 			Depot(root, 901, "Extinguisher Rack", 3000, 0, null, 1.1f, 1f);
 			DepotProperties furnace = Depot(root, 902, "Furnace", 8000, 5, null, 1f, 1.25f);
 			Depot(root, 903, "Grapple", 15000, 10, furnace, 1.2f, 1.25f);
 			return root;
 		}
 
-		// Item IDs: 0 is each vehicle's default part, others are unique per vehicle (n is 1, 2, 3).
+		// Item IDs: 0 is each vehicle's default part, others are unique per vehicle (n is 1 to 4). A new
+		// vehicle holds 100 litres of fuel (VehicleProperties), so no tank is smaller.
 		static VehicleProperties Vehicle(GameObject root, int id, string name, int price, float tank, float water, int n, Color color)
 		{
 			GameObject go = Child(root, name);

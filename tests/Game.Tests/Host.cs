@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using UnityEngine.SceneManagement;
 using UnityEngine;
 using Xunit;
 
@@ -25,6 +27,41 @@ namespace Game.Tests
 			GameObject go = UnityEngine.Object.Instantiate(Player.GameData.Prefab);
 			go.name = "_GameData_";
 			return go.GetComponent<GameDataProperties>();
+		}
+
+		// A program start on the save folder dir (a new one when null), up to the welcome sheet.
+		public static void Start(string dir = null)
+		{
+			if (dir == null)
+				Fresh();
+			else
+			{
+				EngineHost.Reset();
+				Player.Scenes.Register();
+			}
+			foreach (Type t in new[] { typeof(LocalPlayer), typeof(APIManager), typeof(AchievementManager), typeof(IAPManager) })
+				t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			WelcomeSheet.gbFirstTime = true;
+			SceneManager.LoadScene("menu");
+			Run("wait 2.5");
+		}
+
+		// Each line as the player runs a typed command, then a frame.
+		public static void Run(params string[] lines)
+		{
+			foreach (string line in lines)
+			{
+				Player.Program.Run(line);
+				EngineHost.Step(Player.Program.FrameTime);
+			}
+		}
+
+		public static string Text(string name)
+		{
+			GameObject go = GameObject.Find(name);
+			Assert.True(go, name + " is not shown");
+			UILabel label = go.GetComponent<UILabel>();
+			return label ? label.text : go.GetComponent<TMPro.TMP_Text>().text;
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -9,40 +8,9 @@ namespace Game.Tests
 	// The menu scene the player builds, driven with the player's own commands.
 	public class MenuTests
 	{
-		// A program start on the save folder dir (a new one when null), up to the welcome sheet.
-		static void Start(string dir = null)
-		{
-			if (dir == null)
-				Host.Fresh();
-			else
-			{
-				EngineHost.Reset();
-				Player.Scenes.Register();
-			}
-			foreach (Type t in new[] { typeof(LocalPlayer), typeof(APIManager), typeof(AchievementManager), typeof(IAPManager) })
-				t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			WelcomeSheet.gbFirstTime = true;
-			SceneManager.LoadScene("menu");
-			Run("wait 2.5");
-		}
-
-		static void Run(params string[] lines)
-		{
-			foreach (string line in lines)
-			{
-				Player.Program.Run(line);
-				EngineHost.Step(Player.Program.FrameTime);
-			}
-		}
-
-		static string Text(string name)
-		{
-			GameObject go = GameObject.Find(name);
-			Assert.True(go, name + " is not shown");
-			UILabel label = go.GetComponent<UILabel>();
-			return label ? label.text : go.GetComponent<TMPro.TMP_Text>().text;
-		}
-
+		static void Start(string dir = null) => Host.Start(dir);
+		static void Run(params string[] lines) => Host.Run(lines);
+		static string Text(string name) => Host.Text(name);
 		static LocalPlayer Local => LocalPlayer.Instance();
 
 		[Fact]
