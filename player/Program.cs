@@ -28,7 +28,7 @@ namespace Player
 		// Runs one command; false for quit.
 		public static bool Run(string line)
 		{
-			string[] p = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+			string[] p = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			if (p.Length == 0)
 				return true;
 			switch (p[0])
@@ -37,22 +37,16 @@ namespace Player
 					return false;
 				case "send":
 				{
-					GameObject go = Find(p, 3);
-					if (go)
-					{
-						if (p.Length > 2 && p[2].Contains(" "))
-						{
-							string[] ma = p[2].Split(' ', 2);
-							go.SendMessage(ma[0], Argument(ma[1]), SendMessageOptions.RequireReceiver);
-						}
-						else if (p.Length > 2)
-							go.SendMessage(p[2], SendMessageOptions.RequireReceiver);
-					}
+					GameObject go = Find(p);
+					if (go && p.Length > 3)
+						go.SendMessage(p[2], Argument(string.Join(" ", p, 3, p.Length - 3)), SendMessageOptions.RequireReceiver);
+					else if (go && p.Length > 2)
+						go.SendMessage(p[2], SendMessageOptions.RequireReceiver);
 					break;
 				}
 				case "click":
 				{
-					GameObject go = Find(p, 2);
+					GameObject go = Find(p);
 					if (go)
 						go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 					break;
@@ -61,11 +55,8 @@ namespace Player
 					Input.SetKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), p[1], true));
 					break;
 				case "axis":
-				{
-					string[] a = p[1].Split(' ');
-					Input.SetAxis(a[0], a.Length > 1 ? float.Parse(a[1], CultureInfo.InvariantCulture) : float.Parse(p[2], CultureInfo.InvariantCulture));
+					Input.SetAxis(p[1], float.Parse(p[2], CultureInfo.InvariantCulture));
 					break;
-				}
 				case "wait":
 				{
 					int frames = (int)Math.Round(float.Parse(p[1], CultureInfo.InvariantCulture) / FrameTime);
@@ -83,7 +74,7 @@ namespace Player
 			return true;
 		}
 
-		static GameObject Find(string[] p, int count)
+		static GameObject Find(string[] p)
 		{
 			GameObject go = p.Length > 1 ? GameObject.Find(p[1]) : null;
 			if (!go)
