@@ -28,9 +28,9 @@ namespace Player
 			VehicleProperties rescue = Vehicle(root, 2, "Rescue", -1, 120f, 2000f, 3, new Color(0.2f, 0.3f, 0.8f));
 			rescue.IAPId = "com.jallerel.fes.rescue";
 			Vehicle(root, 3, "Pickup", 4000, 100f, 1500f, 4, new Color(0.3f, 0.3f, 0.3f));
-			Depot(root, 901, "Extinguisher Rack", 3000, 0, null, 1.1f, 1f);
-			DepotProperties furnace = Depot(root, 902, "Furnace", 8000, 5, null, 1f, 1.25f);
-			Depot(root, 903, "Grapple", 15000, 10, furnace, 1.2f, 1.25f);
+			Depot(root, 901, "Extinguisher Rack", 3000, 0, null, 0.1f, 1f);
+			DepotProperties furnace = Depot(root, 902, "Furnace", 8000, 5, null, 0.25f, 1.25f);
+			Depot(root, 903, "Grapple", 15000, 10, furnace, 0.5f, 1.25f);
 			return root;
 		}
 
@@ -54,7 +54,7 @@ namespace Player
 			Paint(paints, 0, "Factory", 0, color);
 			Paint(paints, n * 100 + 1, "White", 1500 * n, Color.white);
 			Paint(paints, n * 100 + 2, "Lime", 2500 * n, new Color(0.6f, 0.9f, 0.2f)).IAPId = n == 1 ? "com.jallerel.fes.lime" : null;
-			vp.CustomPaint = Paint(paints, Globals.CustomPaintId, "Custom", 5000, Color.white);
+			vp.CustomPaint = Paint(paints, Globals.CustomPaintId, "Custom", 2500, Color.white);
 
 			GameObject wheels = Child(go, "Wheels");
 			Wheel(wheels, 0, "Steel", 0);
@@ -63,7 +63,7 @@ namespace Player
 
 			GameObject pumps = Child(go, "Pumps");
 			PumpProperties hoses = Pump(pumps, n * 100 + 21, "New Hoses", 1500 * n, 5f, null);
-			PumpProperties turbine = Pump(pumps, n * 100 + 22, "Dual Turbine", 4000 * n, 10f, hoses);
+			PumpProperties turbine = Pump(pumps, n * 100 + 22, "Dual Turbine", 3000 * n, 10f, hoses);
 			Pump(pumps, n * 100 + 23, "High Pressure", 9000 * n, 20f, turbine);
 
 			GameObject upgrades = Child(go, "Upgrades");
@@ -92,6 +92,7 @@ namespace Player
 			bodyRenderer.sharedMaterials = new[] { Mat(null, Color.white) };
 			GameObject accessories = Child(go, "Accessories");
 			Accessory(accessories, n * 100 + 41, AccessoryType.eExhaust, "Stack Exhaust", 1200 * n);
+			Accessory(accessories, n * 100 + 45, AccessoryType.eExhaust, "Twin Exhaust", 1600 * n);
 			Accessory(accessories, n * 100 + 42, AccessoryType.eBullbar, "Bullbar", 1800 * n);
 			Accessory(accessories, n * 100 + 43, AccessoryType.eBeacons, "LED Beacons", 2400 * n);
 			Accessory(accessories, n * 100 + 44, AccessoryType.eSunshade, "Sunshade", 900 * n);

@@ -447,7 +447,7 @@ public class APIManager
 			return "errRated";
 		}
 		_state["rated"] = true;
-		AddFunds(AdValue);
+		AddFunds(AdValue * 5);	// as RateUI offers it
 		Answer(reply, "funds");
 		return null;
 	}

@@ -123,7 +123,7 @@ public class BuyWaterUI : MonoBehaviour {
         _onBuyCallback = buyMoneyCallback;
         _onAdsCallback = buyAdsCallback;
         _onCancelCallback = cancelCallback;
-        _adValuesActive = true;
+        _adValuesActive = false;
         Tank.value = _currentAmount / _tankCapacity;
         Liters.text = "0.00";
         Price.text = "$0.00";

@@ -32,11 +32,11 @@ public class GarageSheet : SSMenuSheet
 	{
 		base.ActivateSheet();
 
-		// Browsing the vehicle list may have left an unowned vehicle on show.
+		// Browsing may have left an unowned vehicle, paint or wheel on show.
 		if (_vehicleId != _local.VehicleID)
 			SpawnVehicle(_local.VehicleID);
 		else
-			UpdateLCDs();
+			ResetProperties();
 	}
 
 	public void SpawnVehicle(int vehicleId)

@@ -147,6 +147,9 @@ public class ShopSheet : SSMenuSheet
 		{
 			BuyIAP.GetComponent<UIButton>().isEnabled = true;
 			WidgetHelper helper = BuyIAP.GetComponent<WidgetHelper>();
+			UnityEngine.Purchasing.Product product = IAPManager.Instance.GetProduct(p);
+			IAPDescription.text = product.metadata.localizedDescription;
+			IAPPrice.text = product.metadata.localizedPriceString;
 		}
 	}
 
