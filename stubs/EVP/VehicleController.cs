@@ -5,7 +5,6 @@ namespace EVP
 {
 	public class VehicleController : MonoBehaviour
 	{
-		public Wheel[] wheels = new Wheel[0];
 		public float maxSteerAngle = 35f;
 		public float maxSpeedForward = 27.8f;
 		public float maxSpeedReverse = 8f;
@@ -19,58 +18,24 @@ namespace EVP
 		public float brakeInput;
 		public float handbrakeInput;
 
-		private Rigidbody _body;
-		private float _wheelbase;
+		private const float Wheelbase = 2.6f;
 
-		// Set up on first use: subclasses declare their own Awake.
-		private void Setup()
-		{
-			_body = GetComponent<Rigidbody>();
-			float front = 0, rear = 0;
-			int nf = 0, nr = 0;
-			foreach (Wheel w in wheels)
-			{
-				if (w.wheelCollider == null)
-					continue;
-				float z = transform.InverseTransformPoint(w.wheelCollider.transform.position).z;
-				if (w.steer)
-				{
-					front += z;
-					nf++;
-				}
-				else
-				{
-					rear += z;
-					nr++;
-				}
-			}
-			_wheelbase = (nf > 0 && nr > 0) ? front / nf - rear / nr : 0;
-			if (_wheelbase < 0.5f)
-				_wheelbase = 2.6f;
-		}
+		private Rigidbody _body;
 
 		protected virtual void FixedUpdate()
 		{
+			// Fetched on first use: subclasses declare their own Awake.
 			if (_body == null)
-				Setup();
+				_body = GetComponent<Rigidbody>();
 			if (_body == null || _body.isKinematic)
 				return;
 
 			float dt = Time.fixedDeltaTime;
-			Transform t = transform;
 			Vector3 v = _body.velocity;
 			Vector3 flat = new Vector3(v.x, 0, v.z);
 
-			float speed = Vector3.Dot(flat, t.forward);
-			float steer = Mathf.Clamp(steerInput, -1f, 1f) * maxSteerAngle * Mathf.Deg2Rad;
-			float maxYawRate = maxLateralAcceleration / Mathf.Max(Mathf.Abs(speed), 1f);
-			float yawRate = Mathf.Clamp(speed * Mathf.Tan(steer) / _wheelbase, -maxYawRate, maxYawRate);
-			t.rotation = Quaternion.AngleAxis(yawRate * Mathf.Rad2Deg * dt, Vector3.up) * t.rotation;
-
-			Vector3 fwd = t.forward;
-			fwd.y = 0;
-			fwd = fwd.normalized;
-			speed = Vector3.Dot(flat, fwd);
+			Vector3 fwd = CarController.Steer(transform, flat, steerInput, maxSteerAngle, Wheelbase, maxLateralAcceleration, dt);
+			float speed = Vector3.Dot(flat, fwd);
 			float throttle = Mathf.Clamp(throttleInput, -1f, 1f);
 			if ((throttle > 0 && speed < maxSpeedForward) || (throttle < 0 && speed > -maxSpeedReverse))
 				speed += throttle * maxAcceleration * dt;

@@ -122,14 +122,6 @@ namespace MiniJSONSS
 			{
 				w.WriteNumberValue(d);
 			}
-			else if (value is decimal m)
-			{
-				w.WriteNumberValue(m);
-			}
-			else if (value is ulong ul)
-			{
-				w.WriteNumberValue(ul);
-			}
 			else if (value is int || value is long || value is uint || value is short || value is ushort || value is byte || value is sbyte)
 			{
 				w.WriteNumberValue(Convert.ToInt64(value));

@@ -9,19 +9,11 @@ public class UIButton : MonoBehaviour
 	/// </summary>
 	public static UIButton current;
 
-	// The object whose widget and sprite show the button's state; this object when empty.
-	public GameObject tweenTarget;
-	public Color disabledColor = Color.grey;
 	public List<EventDelegate> onClick = new List<EventDelegate>();
 
 	[SerializeField] bool _isEnabled = true;
 	Color _defaultColor = Color.white;
 	bool _defaultColorRead;
-
-	UIWidget TargetWidget
-	{
-		get { return (tweenTarget != null ? tweenTarget : gameObject).GetComponent<UIWidget>(); }
-	}
 
 	public bool isEnabled
 	{
@@ -59,7 +51,7 @@ public class UIButton : MonoBehaviour
 	{
 		if (_defaultColorRead)
 			return;
-		UIWidget w = TargetWidget;
+		UIWidget w = GetComponent<UIWidget>();
 		if (w != null)
 		{
 			_defaultColor = w.color;
@@ -73,34 +65,25 @@ public class UIButton : MonoBehaviour
 	{
 		set
 		{
-			UISprite sprite = (tweenTarget != null ? tweenTarget : gameObject).GetComponent<UISprite>();
+			UISprite sprite = GetComponent<UISprite>();
 			if (sprite != null)
 				sprite.spriteName = value;
 		}
 	}
 
-	// Colours change at once: there is nothing drawn to fade.
+	// Colours change at once: there is nothing drawn to fade. A disabled button is grey.
 	public void UpdateColor(bool instant)
 	{
-		UIWidget w = TargetWidget;
+		UIWidget w = GetComponent<UIWidget>();
 		if (w != null)
-			w.color = isEnabled ? defaultColor : disabledColor;
+			w.color = isEnabled ? defaultColor : Color.grey;
 	}
 
 	protected virtual void OnClick()
 	{
 		if (!isEnabled)
 			return;
-		UIButton before = current;
-		current = this;
-		try
-		{
-			EventDelegate.Execute(onClick);
-		}
-		finally
-		{
-			current = before;
-		}
+		EventDelegate.Execute(onClick, ref current, this);
 	}
 }
 
@@ -115,7 +98,6 @@ public class UIToggle : MonoBehaviour
 
 	// Toggles sharing a non-zero group are exclusive.
 	public int group = 0;
-	public bool optionCanBeNone = false;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 
 	[SerializeField] bool _value;
@@ -127,8 +109,8 @@ public class UIToggle : MonoBehaviour
 		{
 			if (value == _value)
 				return;
-			// The last checked toggle of a group stays on unless the group may have none.
-			if (!value && group != 0 && !optionCanBeNone)
+			// The last checked toggle of a group stays on.
+			if (!value && group != 0)
 				return;
 			if (value && group != 0)
 			{
@@ -143,16 +125,7 @@ public class UIToggle : MonoBehaviour
 	void Apply(bool state)
 	{
 		_value = state;
-		UIToggle before = current;
-		current = this;
-		try
-		{
-			EventDelegate.Execute(onChange);
-		}
-		finally
-		{
-			current = before;
-		}
+		EventDelegate.Execute(onChange, ref current, this);
 	}
 
 	protected virtual void OnEnable() { _active.Add(this); }
@@ -186,17 +159,8 @@ public class UIProgressBar : MonoBehaviour
 			if (v == _value)
 				return;
 			_value = v;
-			if (current != null)
-				return;
-			current = this;
-			try
-			{
-				EventDelegate.Execute(onChange);
-			}
-			finally
-			{
-				current = null;
-			}
+			if (current == null)
+				EventDelegate.Execute(onChange, ref current, this);
 		}
 	}
 }
@@ -225,16 +189,7 @@ public class UIPopupList : MonoBehaviour
 			if (value == _selection)
 				return;
 			_selection = value;
-			UIPopupList before = current;
-			current = this;
-			try
-			{
-				EventDelegate.Execute(onChange);
-			}
-			finally
-			{
-				current = before;
-			}
+			EventDelegate.Execute(onChange, ref current, this);
 		}
 	}
 
@@ -247,32 +202,9 @@ public class UIPopupList : MonoBehaviour
 public class UIColorPicker : MonoBehaviour
 {
 	/// <summary>
-	/// The picker whose onChange list is running.
+	/// The picker whose colour is being picked.
 	/// </summary>
 	public static UIColorPicker current;
 
-	public List<EventDelegate> onChange = new List<EventDelegate>();
-
-	[SerializeField] Color _value = Color.white;
-
-	public Color value
-	{
-		get { return _value; }
-		set
-		{
-			if (value == _value)
-				return;
-			_value = value;
-			UIColorPicker before = current;
-			current = this;
-			try
-			{
-				EventDelegate.Execute(onChange);
-			}
-			finally
-			{
-				current = before;
-			}
-		}
-	}
+	public Color value = Color.white;
 }

@@ -48,6 +48,23 @@ public class EventDelegate
 		}
 	}
 
+	/// <summary>
+	/// Runs the list with current set to the sender, then puts the previous current back.
+	/// </summary>
+	public static void Execute<T>(List<EventDelegate> list, ref T current, T sender) where T : class
+	{
+		T before = current;
+		current = sender;
+		try
+		{
+			Execute(list);
+		}
+		finally
+		{
+			current = before;
+		}
+	}
+
 	public static EventDelegate Add(List<EventDelegate> list, Callback callback)
 	{
 		EventDelegate del = new EventDelegate(callback);

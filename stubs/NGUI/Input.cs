@@ -15,13 +15,11 @@ public class UIEventListener : MonoBehaviour
 	public delegate void BoolDelegate(GameObject go, bool state);
 	public delegate void VectorDelegate(GameObject go, Vector2 delta);
 
-	[System.NonSerialized] public VoidDelegate onClick;
 	[System.NonSerialized] public BoolDelegate onPress;
 	[System.NonSerialized] public VectorDelegate onDrag;
 	[System.NonSerialized] public VoidDelegate onDragStart;
 	[System.NonSerialized] public VoidDelegate onDragEnd;
 
-	void OnClick() { if (onClick != null) onClick(gameObject); }
 	void OnPress(bool isPressed) { if (onPress != null) onPress(gameObject, isPressed); }
 	void OnDrag(Vector2 delta) { if (onDrag != null) onDrag(gameObject, delta); }
 	void OnDragStart() { if (onDragStart != null) onDragStart(gameObject); }
@@ -29,50 +27,23 @@ public class UIEventListener : MonoBehaviour
 
 	public static UIEventListener Get(GameObject go)
 	{
-		UIEventListener listener = go.GetComponent<UIEventListener>();
-		if (listener == null)
-			listener = go.AddComponent<UIEventListener>();
-		return listener;
+		return NGUITools.AddMissingComponent<UIEventListener>(go);
 	}
 }
 
 /// <summary>
-/// An object that follows drags and, on release, is handed the object under the last hit.
+/// An object that, when a drag of it ends, is handed the object under the last hit.
 /// </summary>
 public class UIDragDropItem : MonoBehaviour
 {
-	Transform _parent;
-	Vector3 _position;
-	bool _dragging;
-
-	protected virtual void OnDragStart()
+	void OnDragEnd()
 	{
-		_dragging = true;
-		_parent = transform.parent;
-		_position = transform.localPosition;
-	}
-
-	protected virtual void OnDrag(Vector2 delta)
-	{
-		if (_dragging)
-			transform.localPosition += new Vector3(delta.x, delta.y, 0f);
-	}
-
-	protected virtual void OnDragEnd()
-	{
-		if (!_dragging)
-			return;
-		_dragging = false;
 		Collider hit = UICamera.lastHit.collider;
 		OnDragDropRelease(hit != null ? hit.gameObject : null);
 	}
 
-	/// <summary>
-	/// Dropped where nothing takes it: the item goes back where the drag started.
-	/// </summary>
+	// Dropped where nothing takes it: the item stays.
 	protected virtual void OnDragDropRelease(GameObject surface)
 	{
-		transform.SetParent(_parent, false);
-		transform.localPosition = _position;
 	}
 }

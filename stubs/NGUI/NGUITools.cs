@@ -53,13 +53,7 @@ public static class NGUITools
 	// Looks at the object and then up its parents, active or not.
 	public static T FindInParents<T>(GameObject go) where T : Component
 	{
-		for (Transform t = go != null ? go.transform : null; t != null; t = t.parent)
-		{
-			T comp = t.GetComponent<T>();
-			if (comp != null)
-				return comp;
-		}
-		return null;
+		return go.GetComponentInParent<T>(true);
 	}
 
 	public static T AddMissingComponent<T>(GameObject go) where T : Component

@@ -4,23 +4,15 @@ using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Style { Once, Loop, PingPong }
-
-	/// <summary>
-	/// The tween whose onFinished list is running.
-	/// </summary>
-	public static UITweener current;
+	public enum Style { Once, PingPong }
 
 	public Style style = Style.Once;
-	public float delay = 0f;
 	public float duration = 1f;
-	public bool ignoreTimeScale = true;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
 	float _factor;
 	bool _forward = true;
 	bool _started;
-	float _wait;
 	List<EventDelegate> _finishing;
 
 	/// <summary>
@@ -34,29 +26,14 @@ public abstract class UITweener : MonoBehaviour
 
 	protected virtual void Update()
 	{
-		float delta = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
 		// The frame that (re)starts the tween only applies the current factor.
-		if (!_started)
-		{
-			_started = true;
-			_wait = delay;
-			delta = 0f;
-		}
-		if (_wait > 0f)
-		{
-			_wait -= delta;
-			if (_wait > 0f)
-				return;
-			delta = -_wait;
-			_wait = 0f;
-		}
+		float delta = _started ? RealTime.deltaTime : 0f;
+		_started = true;
 
 		float step = duration > 0f ? delta / duration : 1f;
 		_factor += _forward ? step : -step;
 
-		if (style == Style.Loop && (_factor > 1f || _factor < 0f))
-			_factor -= Mathf.Floor(_factor);
-		else if (style == Style.PingPong && (_factor > 1f || _factor < 0f))
+		if (style == Style.PingPong && (_factor > 1f || _factor < 0f))
 		{
 			// Bounce off the end that was passed and head the other way.
 			_factor = _factor > 1f ? 2f - _factor : -_factor;
@@ -76,13 +53,11 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Runs onFinished with current set. Entries stay for the next run unless removed meanwhile;
+	/// Runs onFinished. Entries stay for the next run unless removed meanwhile;
 	/// entries set from inside the list are kept as well.
 	/// </summary>
 	void Finish()
 	{
-		UITweener before = current;
-		current = this;
 		_finishing = onFinished;
 		onFinished = new List<EventDelegate>();
 		try
@@ -94,7 +69,6 @@ public abstract class UITweener : MonoBehaviour
 		finally
 		{
 			_finishing = null;
-			current = before;
 		}
 	}
 
@@ -151,43 +125,16 @@ public class TweenAlpha : UITweener
 	public float to = 1f;
 
 	UIRect _rect;
-	Material _material;
 
-	// Fades a widget or panel on this object, else a renderer's material, else a widget below.
-	void FindTarget()
-	{
-		_rect = GetComponent<UIRect>();
-		if (_rect != null)
-			return;
-		Renderer ren = GetComponent<Renderer>();
-		if (ren != null)
-			_material = ren.material;
-		if (_material == null)
-			_rect = GetComponentInChildren<UIRect>();
-	}
-
+	// Fades the first widget or panel on this object or below it.
 	public float value
 	{
-		get
-		{
-			if (_rect == null && _material == null)
-				FindTarget();
-			if (_rect != null)
-				return _rect.alpha;
-			return _material != null ? _material.color.a : 1f;
-		}
 		set
 		{
-			if (_rect == null && _material == null)
-				FindTarget();
+			if (_rect == null)
+				_rect = GetComponentInChildren<UIRect>(true);
 			if (_rect != null)
 				_rect.alpha = value;
-			else if (_material != null)
-			{
-				Color c = _material.color;
-				c.a = value;
-				_material.color = c;
-			}
 		}
 	}
 
@@ -203,38 +150,15 @@ public class TweenColor : UITweener
 	public Color to = Color.white;
 
 	UIWidget _widget;
-	Material _material;
-
-	void FindTarget()
-	{
-		_widget = GetComponent<UIWidget>();
-		if (_widget != null)
-			return;
-		Renderer ren = GetComponent<Renderer>();
-		if (ren != null)
-			_material = ren.material;
-		if (_material == null)
-			_widget = GetComponentInChildren<UIWidget>();
-	}
 
 	public Color value
 	{
-		get
-		{
-			if (_widget == null && _material == null)
-				FindTarget();
-			if (_widget != null)
-				return _widget.color;
-			return _material != null ? _material.color : Color.white;
-		}
 		set
 		{
-			if (_widget == null && _material == null)
-				FindTarget();
+			if (_widget == null)
+				_widget = GetComponentInChildren<UIWidget>(true);
 			if (_widget != null)
 				_widget.color = value;
-			else if (_material != null)
-				_material.color = value;
 		}
 	}
 

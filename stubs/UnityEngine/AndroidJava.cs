@@ -1,9 +1,7 @@
 // Stand-in for the Unity engine: the Java bridge of Android devices; there is no device, so calls do nothing and return defaults.
-using System;
-
 namespace UnityEngine
 {
-	public class AndroidJavaObject : IDisposable
+	public class AndroidJavaObject
 	{
 		public AndroidJavaObject(string className, params object[] args)
 		{
@@ -20,14 +18,6 @@ namespace UnityEngine
 		}
 
 		public T CallStatic<T>(string methodName, params object[] args) => default;
-
-		public T Get<T>(string fieldName) => default;
-
-		public T GetStatic<T>(string fieldName) => default;
-
-		public void Dispose()
-		{
-		}
 	}
 
 	public class AndroidJavaClass : AndroidJavaObject

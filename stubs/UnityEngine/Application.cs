@@ -26,7 +26,6 @@ namespace UnityEngine
 
 		public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
 		public static bool isPlaying => true;
-		public static bool isEditor => false;
 		public static bool runInBackground { get; set; }
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
 

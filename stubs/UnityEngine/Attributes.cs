@@ -20,37 +20,24 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class RangeAttribute : PropertyAttribute
 	{
-		public readonly float min;
-		public readonly float max;
-
 		public RangeAttribute(float min, float max)
 		{
-			this.min = min;
-			this.max = max;
 		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public class SpaceAttribute : PropertyAttribute
 	{
-		public readonly float height;
-
 		public SpaceAttribute(float height)
 		{
-			this.height = height;
 		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public class TextAreaAttribute : PropertyAttribute
 	{
-		public readonly int minLines;
-		public readonly int maxLines;
-
 		public TextAreaAttribute(int minLines, int maxLines)
 		{
-			this.minLines = minLines;
-			this.maxLines = maxLines;
 		}
 	}
 
@@ -59,20 +46,14 @@ namespace UnityEngine
 	{
 		public AddComponentMenu(string menuName)
 		{
-			componentMenu = menuName;
 		}
-
-		public string componentMenu { get; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
-		public Type m_Type0;
-
 		public RequireComponent(Type requiredComponent)
 		{
-			m_Type0 = requiredComponent;
 		}
 	}
 
@@ -84,11 +65,8 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
 	public sealed class ContextMenu : Attribute
 	{
-		public readonly string menuItem;
-
 		public ContextMenu(string itemName)
 		{
-			menuItem = itemName;
 		}
 	}
 

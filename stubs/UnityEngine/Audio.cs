@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: audio sources, clips, the listener and the mixer as plain state; nothing is heard.
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -29,14 +28,7 @@ namespace UnityEngine.Audio
 {
 	public class AudioMixer : Object
 	{
-		private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
-
-		public bool SetFloat(string name, float value)
-		{
-			_floats[name] = value;
-			return true;
-		}
-
-		public bool GetFloat(string name, out float value) => _floats.TryGetValue(name, out value);
+		// Nothing is heard, so the value changes nothing.
+		public bool SetFloat(string name, float value) => true;
 	}
 }

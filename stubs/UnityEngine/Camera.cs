@@ -8,8 +8,6 @@ namespace UnityEngine
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
-		public bool orthographic { get; set; }
-		public float orthographicSize { get; set; } = 5f;
 		public int cullingMask { get; set; } = -1;
 		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public RenderTexture targetTexture { get; set; }
@@ -25,7 +23,7 @@ namespace UnityEngine
 			{
 				foreach (Camera cam in FindObjectsOfType<Camera>())
 				{
-					if (cam.enabled && cam.CompareTag("MainCamera"))
+					if (cam.enabled && cam.tag == "MainCamera")
 						return cam;
 				}
 				return null;
@@ -36,19 +34,19 @@ namespace UnityEngine
 		{
 		}
 
-		// Half the view height at distance 1 (perspective) or in world units (orthographic).
-		private float HalfHeight => orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
+		// Half the view height at distance 1.
+		private float HalfHeight => (float)Math.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
 
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
 			Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-			float scale = orthographic || local.z == 0f ? HalfHeight : HalfHeight * local.z;
+			float scale = local.z == 0f ? HalfHeight : HalfHeight * local.z;
 			return new Vector3(0.5f + local.x / (scale * aspect) * 0.5f, 0.5f + local.y / scale * 0.5f, local.z);
 		}
 
 		public Vector3 ViewportToWorldPoint(Vector3 position)
 		{
-			float scale = orthographic ? HalfHeight : HalfHeight * position.z;
+			float scale = HalfHeight * position.z;
 			Vector3 local = new Vector3((position.x - 0.5f) * 2f * scale * aspect, (position.y - 0.5f) * 2f * scale, position.z);
 			return transform.position + transform.rotation * local;
 		}
@@ -58,7 +56,7 @@ namespace UnityEngine
 		public Ray ScreenPointToRay(Vector3 position)
 		{
 			Vector3 near = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-			Vector3 direction = orthographic ? transform.forward : near - transform.position;
+			Vector3 direction = near - transform.position;
 			return new Ray(near, direction.normalized);
 		}
 	}

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the colour value types Color and Color32.
+// Stand-in for the Unity engine: the colour value type Color.
 using System;
 
 namespace UnityEngine
@@ -38,12 +38,7 @@ namespace UnityEngine
 			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 		}
 
-		public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
 		public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
-		public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
-		public static Color operator *(Color a, float f) => new Color(a.r * f, a.g * f, a.b * f, a.a * f);
-		public static Color operator *(float f, Color a) => a * f;
-		public static Color operator /(Color a, float f) => new Color(a.r / f, a.g / f, a.b / f, a.a / f);
 		public static bool operator ==(Color a, Color b)
 		{
 			Color d = a - b;
@@ -56,32 +51,5 @@ namespace UnityEngine
 		public override bool Equals(object other) => other is Color c && Equals(c);
 		public override int GetHashCode() => HashCode.Combine(r, g, b, a);
 		public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
-	}
-
-	[Serializable]
-	public struct Color32 : IEquatable<Color32>
-	{
-		public byte r;
-		public byte g;
-		public byte b;
-		public byte a;
-
-		public Color32(byte r, byte g, byte b, byte a)
-		{
-			this.r = r;
-			this.g = g;
-			this.b = b;
-			this.a = a;
-		}
-
-		private static byte ToByte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
-
-		public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-		public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-
-		public bool Equals(Color32 other) => r == other.r && g == other.g && b == other.b && a == other.a;
-		public override bool Equals(object other) => other is Color32 c && Equals(c);
-		public override int GetHashCode() => HashCode.Combine(r, g, b, a);
-		public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
 	}
 }

@@ -26,19 +26,12 @@ namespace UnityEngine
 			set => _gameObject.tag = value;
 		}
 
-		public bool CompareTag(string tag) => _gameObject.tag == tag;
-
-		public Component GetComponent(Type type) => _gameObject.GetComponent(type);
 		public T GetComponent<T>() => _gameObject.GetComponent<T>();
-		public Component[] GetComponents(Type type) => _gameObject.GetComponents(type);
 		public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
-		public Component GetComponentInChildren(Type type, bool includeInactive = false) => _gameObject.GetComponentInChildren(type, includeInactive);
 		public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => _gameObject.GetComponentsInChildren(type, includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
-		public Component GetComponentInParent(Type type, bool includeInactive = false) => _gameObject.GetComponentInParent(type, includeInactive);
 		public T GetComponentInParent<T>(bool includeInactive = false) => _gameObject.GetComponentInParent<T>(includeInactive);
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
 
 		public void SendMessage(string methodName) => _gameObject.SendMessage(methodName);
 		public void SendMessage(string methodName, object value) => _gameObject.SendMessage(methodName, value);
@@ -48,10 +41,6 @@ namespace UnityEngine
 		public void BroadcastMessage(string methodName, object parameter) => _gameObject.BroadcastMessage(methodName, parameter);
 		public void BroadcastMessage(string methodName, SendMessageOptions options) => _gameObject.BroadcastMessage(methodName, options);
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => _gameObject.BroadcastMessage(methodName, parameter, options);
-		public void SendMessageUpwards(string methodName) => _gameObject.SendMessageUpwards(methodName);
-		public void SendMessageUpwards(string methodName, object value) => _gameObject.SendMessageUpwards(methodName, value);
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) => _gameObject.SendMessageUpwards(methodName, options);
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) => _gameObject.SendMessageUpwards(methodName, value, options);
 	}
 
 	public class Behaviour : Component
@@ -77,31 +66,7 @@ namespace UnityEngine
 	{
 		internal bool _started;
 
-		public bool useGUILayout { get; set; } = true;
-
-		public static void print(object message) => Debug.Log(message);
-
 		public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
-		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			var m = EngineHost.FindMethod(GetType(), methodName);
-			if (m == null)
-			{
-				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-				return null;
-			}
-			Coroutine co = StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null));
-			if (co != null)
-				co._method = methodName;
-			return co;
-		}
-
-		public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, c => c._root == routine);
-		public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, c => c == routine);
-		public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c._method == methodName);
-		public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
 
 		public void Invoke(string methodName, float time) => Invoker.Add(this, methodName, time, -1f);
 		public void InvokeRepeating(string methodName, float time, float repeatRate) => Invoker.Add(this, methodName, time, repeatRate);

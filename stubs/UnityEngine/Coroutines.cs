@@ -21,10 +21,6 @@ namespace UnityEngine
 	{
 	}
 
-	public sealed class WaitForFixedUpdate : YieldInstruction
-	{
-	}
-
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
 		public abstract bool keepWaiting { get; }
@@ -49,23 +45,18 @@ namespace UnityEngine
 		public bool isDone { get; internal set; }
 		public float progress { get; internal set; }
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
-		public event Action<AsyncOperation> completed;
 
 		internal void Complete()
 		{
 			isDone = true;
 			progress = 1f;
-			completed?.Invoke(this);
 		}
 	}
 
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour _owner;
-		internal readonly IEnumerator _root;
 		internal readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
-		internal string _method;
 		internal bool _done;
 		internal object _wait;
 		internal int _waitFrame;
@@ -74,7 +65,6 @@ namespace UnityEngine
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			_owner = owner;
-			_root = routine;
 			_stack.Push(routine);
 		}
 
@@ -107,7 +97,7 @@ namespace UnityEngine
 					continue;
 				}
 				_wait = top.Current;
-				_waitFrame = Coroutines.FixedSteps(_wait is WaitForFixedUpdate);
+				_waitFrame = Time.frameCount;
 				_waitUntil = _wait is WaitForSeconds w ? Time.time + w._seconds : 0f;
 				return;
 			}
@@ -115,13 +105,8 @@ namespace UnityEngine
 
 		internal bool Ready(Coroutines.Phase phase)
 		{
-			switch (_wait)
-			{
-				case WaitForEndOfFrame _:
-					return phase == Coroutines.Phase.EndOfFrame;
-				case WaitForFixedUpdate _:
-					return phase == Coroutines.Phase.Fixed && Coroutines.FixedSteps(true) > _waitFrame;
-			}
+			if (_wait is WaitForEndOfFrame)
+				return phase == Coroutines.Phase.EndOfFrame;
 			if (phase != Coroutines.Phase.Update || Time.frameCount <= _waitFrame)
 				return false;
 			switch (_wait)
@@ -142,15 +127,11 @@ namespace UnityEngine
 	{
 		internal enum Phase
 		{
-			Fixed,
 			Update,
 			EndOfFrame
 		}
 
 		private static readonly List<Coroutine> _running = new List<Coroutine>();
-		private static int _fixedSteps;
-
-		internal static int FixedSteps(bool fixedStep) => fixedStep ? _fixedSteps : Time.frameCount;
 
 		internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
 		{
@@ -167,17 +148,15 @@ namespace UnityEngine
 			return co;
 		}
 
-		internal static void Stop(MonoBehaviour owner, Func<Coroutine, bool> which)
+		internal static void Stop(MonoBehaviour owner)
 		{
 			foreach (Coroutine co in _running)
-				if (co._owner == (object)owner && which(co))
+				if (co._owner == (object)owner)
 					co._done = true;
 		}
 
 		internal static void Resume(Phase phase)
 		{
-			if (phase == Phase.Fixed)
-				_fixedSteps++;
 			foreach (Coroutine co in _running.ToArray())
 			{
 				if (!co._done && co._owner._destroyed)
@@ -188,11 +167,7 @@ namespace UnityEngine
 			_running.RemoveAll(c => c._done);
 		}
 
-		internal static void Clear()
-		{
-			_running.Clear();
-			_fixedSteps = 0;
-		}
+		internal static void Clear() => _running.Clear();
 	}
 
 	// Invoke and InvokeRepeating timers, on scaled time.

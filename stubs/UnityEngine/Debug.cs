@@ -5,13 +5,8 @@ namespace UnityEngine
 {
 	public static class Debug
 	{
-		private static readonly object _lock = new object();
-
-		private static void Write(string line)
-		{
-			lock (_lock)
-				Console.Out.WriteLine(line);
-		}
+		// Console writes are already synchronized.
+		private static void Write(string line) => Console.WriteLine(line);
 
 		public static void Log(object message) => Write(message?.ToString() ?? "Null");
 		public static void Log(object message, Object context) => Log(message);

@@ -17,7 +17,7 @@ namespace UnityEngine
 		private static readonly List<GameObject> _objects = new List<GameObject>();
 		private static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
 		private static readonly List<Component> _pending = new List<Component>();
-		private static readonly List<(Object obj, float time)> _doomed = new List<(Object, float)>();
+		private static readonly List<Object> _doomed = new List<Object>();
 		private static readonly Dictionary<(Type, string, bool), MethodInfo> _methods = new Dictionary<(Type, string, bool), MethodInfo>();
 		private static int _buildDepth;
 		private static float _fixedAccumulator;
@@ -71,12 +71,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void Run(int frames, float dt)
-		{
-			for (int i = 0; i < frames; i++)
-				Step(dt);
-		}
-
 		/// <summary>One frame of dt seconds (unscaled).</summary>
 		public static void Step(float dt)
 		{
@@ -90,7 +84,6 @@ namespace UnityEngine
 				Time.BeginFixed();
 				ForEach("FixedUpdate");
 				Physics.Simulate(Time.fixedDeltaTime);
-				Coroutines.Resume(Coroutines.Phase.Fixed);
 				Time.EndFixed();
 			}
 			ForEach("Update");
@@ -107,8 +100,7 @@ namespace UnityEngine
 		/// <summary>Destroys everything (DontDestroyOnLoad too) and clears timers, scenes, input, time and caches.</summary>
 		public static void Reset()
 		{
-			foreach (GameObject go in LiveObjects().Where(g => g._transform._parent == null).ToArray())
-				DestroyGameObject(go);
+			DestroyRoots(g => true);
 			foreach (GameObject go in _objects)
 			{
 				go._destroyed = true;
@@ -156,7 +148,7 @@ namespace UnityEngine
 				Wake(c);
 		}
 
-		private static bool Running(GameObject go) => !go._destroyed && !go._asset && go.activeInHierarchy;
+		internal static bool Running(GameObject go) => !go._destroyed && !go._asset && go.activeInHierarchy;
 
 		private static void Wake(Component c)
 		{
@@ -183,7 +175,7 @@ namespace UnityEngine
 				CallMessage(c, "OnDisable");
 			}
 			if (stopCoroutines && c is MonoBehaviour mb)
-				Coroutines.Stop(mb, co => true);
+				Coroutines.Stop(mb);
 		}
 
 		internal static void ActiveChanged(GameObject go, bool nowActive)
@@ -307,21 +299,18 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void ScheduleDestroy(Object obj, float delay)
+		internal static void ScheduleDestroy(Object obj)
 		{
 			if (obj)
-				_doomed.Add((obj, Time.time + delay));
+				_doomed.Add(obj);
 		}
 
 		private static void DestroyDue()
 		{
-			while (true)
+			while (_doomed.Count > 0)
 			{
-				int i = _doomed.FindIndex(d => d.time <= Time.time || !d.obj);
-				if (i < 0)
-					return;
-				Object obj = _doomed[i].obj;
-				_doomed.RemoveAt(i);
+				Object obj = _doomed[0];
+				_doomed.RemoveAt(0);
 				DestroyNow(obj);
 			}
 		}
@@ -373,16 +362,17 @@ namespace UnityEngine
 			}
 		}
 
-		// Used by scene loads: the roots of unloaded scenes go at once.
+		// Used by scene loads (the roots of unloaded scenes go at once) and Reset.
 		internal static void DestroyRoots(Func<GameObject, bool> which)
 		{
 			foreach (GameObject go in LiveObjects().Where(g => g._transform._parent == null && which(g)).ToArray())
 				DestroyGameObject(go);
 		}
 
+		// Prefab objects stay registered, so that Reset destroys them too.
 		private static void Compact()
 		{
-			_objects.RemoveAll(g => g._destroyed || g._asset);
+			_objects.RemoveAll(g => g._destroyed);
 			_behaviours.RemoveAll(b => b._destroyed || b._gameObject._asset);
 			Physics.Colliders.RemoveAll(c => c._destroyed || c._gameObject._asset);
 			Physics.Bodies.RemoveAll(c => c._destroyed || c._gameObject._asset);

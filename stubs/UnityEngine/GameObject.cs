@@ -20,10 +20,6 @@ namespace UnityEngine
 		internal int _scene;
 		internal Transform _transform;
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name, params Type[] components)
 		{
 			this.name = name;
@@ -41,9 +37,6 @@ namespace UnityEngine
 		public int layer { get; set; }
 		public bool activeSelf => _activeSelf;
 		public bool activeInHierarchy => _activeSelf && (_transform._parent == null || _transform._parent._gameObject.activeInHierarchy);
-		public SceneManagement.Scene scene => SceneManagement.SceneManager.SceneOf(_transform.root._gameObject._scene);
-
-		public bool CompareTag(string tag) => this.tag == tag;
 
 		public void SetActive(bool value)
 		{
@@ -65,32 +58,25 @@ namespace UnityEngine
 
 		public Component AddComponent(Type type)
 		{
-			if (typeof(Transform).IsAssignableFrom(type))
-				return type.IsInstanceOfType(_transform) ? _transform : _transform.ReplaceWith((Transform)Activator.CreateInstance(type, true));
 			var c = (Component)Activator.CreateInstance(type, true);
 			Attach(c);
 			EngineHost.ComponentAdded(c);
 			return c;
 		}
 
-		public Component GetComponent(Type type)
+		public T GetComponent<T>()
 		{
 			foreach (Component c in _components)
-				if (!c._destroyed && type.IsInstanceOfType(c))
-					return c;
-			return null;
+				if (!c._destroyed && c is T found)
+					return found;
+			return default;
 		}
 
-		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-		public Component[] GetComponents(Type type) => Find(type, false, 0).ToArray();
 		public T[] GetComponents<T>() => Find(typeof(T), false, 0).Cast<T>().ToArray();
-		public Component GetComponentInChildren(Type type, bool includeInactive = false) => Find(type, includeInactive, 1).FirstOrDefault();
-		public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
+		public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)Find(typeof(T), includeInactive, 1).FirstOrDefault();
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Find(type, includeInactive, 1).ToArray();
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Find(typeof(T), includeInactive, 1).Cast<T>().ToArray();
-		public Component GetComponentInParent(Type type, bool includeInactive = false) => Find(type, includeInactive, -1).FirstOrDefault();
-		public T GetComponentInParent<T>(bool includeInactive = false) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) => Find(typeof(T), includeInactive, -1).Cast<T>().ToArray();
+		public T GetComponentInParent<T>(bool includeInactive = false) => (T)(object)Find(typeof(T), includeInactive, -1).FirstOrDefault();
 
 		// direction 0: this object only; 1: this and its children depth first; -1: this and its parents.
 		private IEnumerable<Component> Find(Type type, bool includeInactive, int direction)
@@ -127,11 +113,6 @@ namespace UnityEngine
 		{
 			Send(_transform.SelfAndDescendants().Select(t => t._gameObject).Where(g => g.activeInHierarchy).ToArray(), methodName, parameter, options);
 		}
-
-		public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-		public void SendMessageUpwards(string methodName, object value) => SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) => Send(Ancestors().ToArray(), methodName, value, options);
 
 		private static void Send(GameObject[] targets, string methodName, object value, SendMessageOptions options)
 		{

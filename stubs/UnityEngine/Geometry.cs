@@ -26,9 +26,6 @@ namespace UnityEngine
 
 		public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
 
-		public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-		public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
-
 		public bool Equals(Rect other) => x.Equals(other.x) && y.Equals(other.y) && width.Equals(other.width) && height.Equals(other.height);
 		public override bool Equals(object other) => other is Rect r && Equals(r);
 		public override int GetHashCode() => HashCode.Combine(x, y, width, height);
@@ -45,12 +42,6 @@ namespace UnityEngine
 		{
 			_center = center;
 			_extents = size * 0.5f;
-		}
-
-		public Vector3 center
-		{
-			get => _center;
-			set => _center = value;
 		}
 
 		public Vector3 size
@@ -91,22 +82,11 @@ namespace UnityEngine
 			Encapsulate(bounds.max);
 		}
 
-		public bool Contains(Vector3 point)
-		{
-			Vector3 lo = min, hi = max;
-			return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-		}
-
 		public bool Intersects(Bounds other)
 		{
 			Vector3 lo = min, hi = max, olo = other.min, ohi = other.max;
 			return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
 		}
-
-		public Vector3 ClosestPoint(Vector3 point) => Vector3.Min(Vector3.Max(point, min), max);
-
-		public static bool operator ==(Bounds a, Bounds b) => a._center == b._center && a._extents == b._extents;
-		public static bool operator !=(Bounds a, Bounds b) => !(a == b);
 
 		public bool Equals(Bounds other) => _center.Equals(other._center) && _extents.Equals(other._extents);
 		public override bool Equals(object other) => other is Bounds b && Equals(b);
@@ -126,6 +106,5 @@ namespace UnityEngine
 		}
 
 		public static implicit operator int(LayerMask mask) => mask._mask;
-		public static implicit operator LayerMask(int intVal) => new LayerMask { _mask = intVal };
 	}
 }

@@ -19,13 +19,12 @@ namespace UnityEngine
 		private static readonly Assembly _engine = typeof(Object).Assembly;
 		private static readonly Dictionary<Type, FieldInfo[]> _fields = new Dictionary<Type, FieldInfo[]>();
 
-		internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool worldSpace)
+		// original is a GameObject or a Component.
+		internal static Object Clone(Object original, Vector3? position, Quaternion? rotation)
 		{
 			if (original == null)
 				throw new ArgumentException("The Object you want to instantiate is null.");
-			GameObject source = original as GameObject ?? (original as Component)?._gameObject;
-			if (source == null)
-				return original.CloneAsset();
+			GameObject source = original as GameObject ?? ((Component)original)._gameObject;
 			var map = new Dictionary<Object, Object>();
 			EngineHost.BeginBuild();
 			try
@@ -36,18 +35,8 @@ namespace UnityEngine
 						CopyFields(c, pair.Value, c.GetType(), map, 0);
 				root.name = source.name + "(Clone)";
 				Transform t = root._transform, st = source._transform;
-				if (parent != null)
-					t.SetParent(parent, false);
-				if (position.HasValue)
-				{
-					t.position = position.Value;
-					t.rotation = rotation.Value;
-				}
-				else if (parent == null || worldSpace)
-				{
-					t.position = st.position;
-					t.rotation = st.rotation;
-				}
+				t.position = position ?? st.position;
+				t.rotation = rotation ?? st.rotation;
 				return map[original];
 			}
 			finally
@@ -61,8 +50,6 @@ namespace UnityEngine
 			var go = new GameObject(source.name) { tag = source.tag, layer = source.layer, hideFlags = source.hideFlags };
 			go._activeSelf = source._activeSelf;
 			Transform st = source._transform;
-			if (st.GetType() != typeof(Transform))
-				go.AddComponent(st.GetType());
 			Transform t = go._transform;
 			t.localPosition = st.localPosition;
 			t.localRotation = st.localRotation;

@@ -20,21 +20,6 @@ namespace UnityEngine
 		Collide = 2
 	}
 
-	[Flags]
-	public enum RigidbodyConstraints
-	{
-		None = 0,
-		FreezePositionX = 2,
-		FreezePositionY = 4,
-		FreezePositionZ = 8,
-		FreezeRotationX = 16,
-		FreezeRotationY = 32,
-		FreezeRotationZ = 64,
-		FreezePosition = 14,
-		FreezeRotation = 112,
-		FreezeAll = 126
-	}
-
 	public struct Ray
 	{
 		private Vector3 _direction;
@@ -52,9 +37,6 @@ namespace UnityEngine
 			get => _direction;
 			set => _direction = value.normalized;
 		}
-
-		public Vector3 GetPoint(float distance) => origin + _direction * distance;
-		public override string ToString() => "Origin: " + origin + ", Dir: " + _direction;
 	}
 
 	public struct RaycastHit
@@ -64,7 +46,6 @@ namespace UnityEngine
 		public float distance { get; set; }
 		public Collider collider { get; internal set; }
 		public Transform transform => collider != null ? collider.transform : null;
-		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
 	}
 
 	public class Collider : Component
@@ -73,23 +54,7 @@ namespace UnityEngine
 		public bool isTrigger { get; set; }
 
 		// The Rigidbody on this object or the nearest parent.
-		public Rigidbody attachedRigidbody
-		{
-			get
-			{
-				for (Transform t = transform; t != null; t = t._parent)
-				{
-					Rigidbody rb = t._gameObject.GetComponent<Rigidbody>();
-					if (rb != null)
-						return rb;
-				}
-				return null;
-			}
-		}
-
-		public Bounds bounds => WorldBounds();
-
-		public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
+		public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>(true);
 
 		// World axis-aligned bounds; a collider kind without its own shape is a point at its position.
 		internal virtual Bounds WorldBounds() => new Bounds(transform.position, Vector3.zero);
@@ -143,8 +108,6 @@ namespace UnityEngine
 
 	public class MeshCollider : Collider
 	{
-		public bool convex { get; set; }
-
 		// The renderer's bounds when it has some, else a unit box.
 		internal override Bounds WorldBounds()
 		{
@@ -155,35 +118,15 @@ namespace UnityEngine
 
 	public class Rigidbody : Component
 	{
-		private Vector3 _force, _torque;
+		private Vector3 _force;
 
 		public float mass { get; set; } = 1f;
-		public float drag { get; set; }
-		public float angularDrag { get; set; } = 0.05f;
 		public Vector3 velocity { get; set; }
 		public Vector3 angularVelocity { get; set; }
 		public bool isKinematic { get; set; }
-		public bool useGravity { get; set; } = true;
-		public Vector3 centerOfMass { get; set; }
-		public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
-		public RigidbodyConstraints constraints { get; set; }
-		public bool sleeping { get; private set; }
-
-		public Vector3 position
-		{
-			get => transform.position;
-			set => transform.position = value;
-		}
-
-		public Quaternion rotation
-		{
-			get => transform.rotation;
-			set => transform.rotation = value;
-		}
 
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
 		{
-			sleeping = false;
 			switch (mode)
 			{
 				case ForceMode.Force:
@@ -201,72 +144,38 @@ namespace UnityEngine
 			}
 		}
 
-		public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
 		public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
-		public void AddRelativeForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddRelativeForce(new Vector3(x, y, z), mode);
-
-		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-		{
-			sleeping = false;
-			if (mode == ForceMode.Force || mode == ForceMode.Acceleration)
-				_torque += mode == ForceMode.Force ? torque / mass : torque;
-			else
-				angularVelocity += mode == ForceMode.Impulse ? torque / mass : torque;
-		}
-
-		public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
-		{
-			AddForce(force, mode);
-			AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
-		}
-
-		public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
-
-		public void MovePosition(Vector3 position) => transform.position = position;
-		public void MoveRotation(Quaternion rot) => transform.rotation = rot;
-		public void Sleep() => sleeping = true;
-		public void WakeUp() => sleeping = false;
-		public bool IsSleeping() => sleeping;
 
 		// One physics step: forces become velocity, velocity moves the transform (no gravity: nothing holds bodies up).
 		internal void Step(float dt)
 		{
-			if (isKinematic || sleeping)
+			if (isKinematic)
 			{
-				_force = _torque = Vector3.zero;
+				_force = Vector3.zero;
 				return;
 			}
-			velocity = (velocity + _force / mass * dt) * (1f / (1f + drag * dt));
-			angularVelocity = (angularVelocity + _torque * dt) * (1f / (1f + angularDrag * dt));
-			_force = _torque = Vector3.zero;
-			Vector3 v = velocity;
-			if ((constraints & RigidbodyConstraints.FreezePosition) != 0)
-				velocity = v = new Vector3((constraints & RigidbodyConstraints.FreezePositionX) != 0 ? 0f : v.x, (constraints & RigidbodyConstraints.FreezePositionY) != 0 ? 0f : v.y, (constraints & RigidbodyConstraints.FreezePositionZ) != 0 ? 0f : v.z);
+			velocity += _force / mass * dt;
+			_force = Vector3.zero;
 			Transform t = transform;
-			t.position += v * dt;
+			t.position += velocity * dt;
 			Vector3 w = angularVelocity;
-			if ((constraints & RigidbodyConstraints.FreezeRotation) == 0 && w.sqrMagnitude > 0f)
+			if (w.sqrMagnitude > 0f)
 				t.rotation = Quaternion.AngleAxis(w.magnitude * dt * Mathf.Rad2Deg, w.normalized) * t.rotation;
 		}
 	}
 
 	public static class Physics
 	{
-		public const int IgnoreRaycastLayer = 4;
 		public const int DefaultRaycastLayers = -5;
-		public const int AllLayers = -1;
 
 		internal static readonly List<Collider> Colliders = new List<Collider>();
 		internal static readonly List<Rigidbody> Bodies = new List<Rigidbody>();
 		private static Dictionary<(Collider, Collider), bool> _touching = new Dictionary<(Collider, Collider), bool>();
 		private static readonly HashSet<(Collider, Collider)> _ignored = new HashSet<(Collider, Collider)>();
 
-		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-		public static bool queriesHitTriggers { get; set; } = true;
-
 		private static (Collider, Collider) Pair(Collider a, Collider b) => a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
 
-		private static bool Live(Collider c) => !c._destroyed && c.enabled && !c._gameObject._asset && c._gameObject.activeInHierarchy;
+		private static bool Live(Collider c) => !c._destroyed && c.enabled && EngineHost.Running(c._gameObject);
 
 		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
 		{
@@ -281,7 +190,7 @@ namespace UnityEngine
 		internal static void Simulate(float dt)
 		{
 			foreach (Rigidbody rb in Bodies.ToArray())
-				if (!rb._destroyed && !rb._gameObject._asset && rb._gameObject.activeInHierarchy)
+				if (!rb._destroyed && EngineHost.Running(rb._gameObject))
 					rb.Step(dt);
 			Collider[] all = Colliders.Where(Live).ToArray();
 			Bounds[] bounds = all.Select(c => c.WorldBounds()).ToArray();
@@ -322,9 +231,7 @@ namespace UnityEngine
 				return;
 			Rigidbody rb = self.attachedRigidbody;
 			foreach (GameObject go in rb != null && rb._gameObject != self._gameObject ? new[] { self._gameObject, rb._gameObject } : new[] { self._gameObject })
-				foreach (Component c in go._components.ToArray())
-					if (c is MonoBehaviour mb && !mb._destroyed)
-						EngineHost.CallMessage(mb, message, other);
+				go.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
 		}
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -332,9 +239,6 @@ namespace UnityEngine
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 			=> Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-
-		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-			=> Cast(ray, 0f, maxDistance, layerMask, queryTriggerInteraction).Any();
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
@@ -344,9 +248,6 @@ namespace UnityEngine
 
 		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 			=> Cast(ray, 0f, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-			=> RaycastAll(new Ray(origin, direction), maxDistance, layerMask, queryTriggerInteraction);
 
 		// A sphere cast is a ray cast against bounds grown by the radius.
 		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -361,7 +262,7 @@ namespace UnityEngine
 			Vector3 o = ray.origin, d = ray.direction;
 			if (d == Vector3.zero)
 				yield break;
-			bool triggers = q == QueryTriggerInteraction.Collide || q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers;
+			bool triggers = q != QueryTriggerInteraction.Ignore;
 			foreach (Collider c in Colliders.ToArray())
 			{
 				if (!Live(c) || (layerMask & (1 << c._gameObject.layer)) == 0 || c.isTrigger && !triggers)
@@ -404,8 +305,6 @@ namespace UnityEngine
 			Bodies.Clear();
 			_touching.Clear();
 			_ignored.Clear();
-			gravity = new Vector3(0f, -9.81f, 0f);
-			queriesHitTriggers = true;
 		}
 	}
 }

@@ -7,8 +7,7 @@ namespace UnityEngine.Purchasing
 	public enum ProductType
 	{
 		Consumable,
-		NonConsumable,
-		Subscription
+		NonConsumable
 	}
 
 	public enum PurchaseProcessingResult
@@ -38,32 +37,26 @@ namespace UnityEngine.Purchasing
 
 	public class ProductDefinition
 	{
-		public ProductDefinition(string id, ProductType type)
+		public ProductDefinition(string id)
 		{
 			this.id = id;
-			this.type = type;
 		}
 
 		public string id { get; }
-		public ProductType type { get; }
 	}
 
 	public class ProductMetadata
 	{
-		public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
+		public ProductMetadata(string priceString, string title, string description)
 		{
 			localizedPriceString = priceString;
 			localizedTitle = title;
 			localizedDescription = description;
-			isoCurrencyCode = currencyCode;
-			this.localizedPrice = localizedPrice;
 		}
 
 		public string localizedPriceString { get; }
 		public string localizedTitle { get; }
 		public string localizedDescription { get; }
-		public string isoCurrencyCode { get; }
-		public decimal localizedPrice { get; }
 	}
 
 	public class Product
@@ -119,13 +112,9 @@ namespace UnityEngine.Purchasing
 		void InitiatePurchase(string productId);
 	}
 
-	public interface IStoreExtension
-	{
-	}
-
+	// The store's platform extensions; the stand-in has none.
 	public interface IExtensionProvider
 	{
-		T GetExtension<T>() where T : IStoreExtension;
 	}
 
 	public interface IPurchasingModule
@@ -168,7 +157,7 @@ namespace UnityEngine.Purchasing
 		public ConfigurationBuilder AddProduct(string id, ProductType type, string title, string description, string priceString)
 		{
 			_products.RemoveAll(p => p.definition.id == id);
-			_products.Add(new Product(new ProductDefinition(id, type), new ProductMetadata(priceString, title, description, "USD", 0m)));
+			_products.Add(new Product(new ProductDefinition(id), new ProductMetadata(priceString, title, description)));
 			return this;
 		}
 	}
@@ -210,9 +199,6 @@ namespace UnityEngine.Purchasing
 				product.receipt = product.definition.id;
 				_listener.ProcessPurchase(new PurchaseEventArgs(product));
 			}
-
-			// The stand-in store has no platform extensions.
-			public T GetExtension<T>() where T : IStoreExtension => default;
 		}
 	}
 }

@@ -3,11 +3,7 @@ namespace UnityEngine
 {
 	public static class Random
 	{
-		private static System.Random _random = new System.Random();
-
-		public static void InitState(int seed) => _random = new System.Random(seed);
-
-		public static float value => (float)_random.NextDouble();
+		private static readonly System.Random _random = new System.Random();
 
 		// Both ends included.
 		public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)_random.NextDouble() * (maxInclusive - minInclusive);

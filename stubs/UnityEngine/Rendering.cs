@@ -17,6 +17,8 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		private Material[] _materials = new Material[0];
+		// Not copied by Instantiate: a copy makes its own instances when it reads material(s).
+		[System.NonSerialized]
 		private bool _instanced;
 		private Bounds? _bounds;
 
@@ -80,7 +82,6 @@ namespace UnityEngine
 		{
 			if (_instanced)
 				return;
-			// A new array, since a copy made by Instantiate may share the old one.
 			var own = new Material[_materials.Length];
 			for (int i = 0; i < own.Length; i++)
 				own[i] = _materials[i] == null ? null : new Material(_materials[i]) { name = _materials[i].name + " (Instance)" };

@@ -11,19 +11,12 @@ namespace UnityEngine
 	{
 		private readonly byte[] _bytes;
 
-		public TextAsset() : this("")
-		{
-		}
-
-		public TextAsset(string text) => _bytes = Encoding.UTF8.GetBytes(text);
-
 		internal TextAsset(string name, byte[] bytes)
 		{
 			this.name = name;
 			_bytes = bytes;
 		}
 
-		public byte[] bytes => _bytes;
 		public string text => new StreamReader(new MemoryStream(_bytes), Encoding.UTF8, true).ReadToEnd();
 		public override string ToString() => text;
 	}

@@ -14,27 +14,11 @@ namespace UnityEngine.SceneManagement
 	{
 		internal int _handle;
 
-		public int handle => _handle;
-		public string name => SceneManager.Info(_handle).Name;
-		public int buildIndex => SceneManager.Info(_handle).BuildIndex;
-		public bool isLoaded => SceneManager.Info(_handle).Loaded;
-		public bool IsValid() => SceneManager.Info(_handle).Name != null;
-
-		public static bool operator ==(Scene a, Scene b) => a._handle == b._handle;
-		public static bool operator !=(Scene a, Scene b) => a._handle != b._handle;
-		public override bool Equals(object other) => other is Scene s && s._handle == _handle;
-		public override int GetHashCode() => _handle;
+		public string name => SceneManager.NameOf(_handle);
 	}
 
 	public static class SceneManager
 	{
-		internal sealed class SceneInfo
-		{
-			public string Name;
-			public int BuildIndex = -1;
-			public bool Loaded;
-		}
-
 		private sealed class Load
 		{
 			public int BuildIndex;
@@ -45,7 +29,7 @@ namespace UnityEngine.SceneManagement
 
 		internal const int DontDestroyHandle = -1;
 		private static readonly List<(string name, Action builder)> _registered = new List<(string, Action)>();
-		private static readonly Dictionary<int, SceneInfo> _scenes = new Dictionary<int, SceneInfo>();
+		private static readonly Dictionary<int, string> _names = new Dictionary<int, string>();
 		private static readonly List<Load> _loads = new List<Load>();
 		private static int _active, _loading = -2, _nextHandle;
 
@@ -56,21 +40,15 @@ namespace UnityEngine.SceneManagement
 
 		internal static void Register(string name, Action builder) => _registered.Add((name, builder));
 
-		internal static SceneInfo Info(int handle)
-		{
-			if (handle == DontDestroyHandle)
-				return new SceneInfo { Name = "DontDestroyOnLoad", Loaded = true };
-			return _scenes.TryGetValue(handle, out SceneInfo info) ? info : new SceneInfo { Loaded = handle == 0, Name = handle == 0 ? "" : null };
-		}
+		// Handle 0 is the empty scene before the first load.
+		internal static string NameOf(int handle) => _names.TryGetValue(handle, out string name) ? name : "";
 
 		internal static Scene SceneOf(int handle) => new Scene { _handle = handle };
 
 		public static Scene GetActiveScene() => SceneOf(_active);
 
 		public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Queue(IndexOf(sceneName), mode, null);
-		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Queue(sceneBuildIndex, mode, null);
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Queue(IndexOf(sceneName), mode, new AsyncOperation());
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Queue(sceneBuildIndex, mode, new AsyncOperation());
 
 		// Scene names match regardless of case.
 		private static int IndexOf(string name) => _registered.FindIndex(r => string.Equals(r.name, name, StringComparison.OrdinalIgnoreCase));
@@ -108,13 +86,10 @@ namespace UnityEngine.SceneManagement
 		private static void Perform(int buildIndex, LoadSceneMode mode)
 		{
 			int handle = ++_nextHandle;
-			_scenes[handle] = new SceneInfo { Name = _registered[buildIndex].name, BuildIndex = buildIndex, Loaded = true };
+			_names[handle] = _registered[buildIndex].name;
 			if (mode == LoadSceneMode.Single)
 			{
 				EngineHost.DestroyRoots(go => go._scene != DontDestroyHandle);
-				foreach (SceneInfo info in _scenes.Values)
-					info.Loaded = false;
-				_scenes[handle].Loaded = true;
 				_active = handle;
 				Time.LevelLoaded();
 			}
@@ -134,7 +109,7 @@ namespace UnityEngine.SceneManagement
 		internal static void Clear()
 		{
 			_registered.Clear();
-			_scenes.Clear();
+			_names.Clear();
 			_loads.Clear();
 			_active = 0;
 			_loading = -2;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Screen and QualitySettings as plain state.
+// Stand-in for the Unity engine: Screen as plain state, and QualitySettings.
 namespace UnityEngine
 {
 	public static class Screen
@@ -15,10 +15,9 @@ namespace UnityEngine
 
 	public static class QualitySettings
 	{
-		private static int _level;
-
-		public static int GetQualityLevel() => _level;
-
-		public static void SetQualityLevel(int index, bool applyExpensiveChanges) => _level = index;
+		// Nothing is drawn, so the level changes nothing.
+		public static void SetQualityLevel(int index, bool applyExpensiveChanges)
+		{
+		}
 	}
 }

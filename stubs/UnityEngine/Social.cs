@@ -23,11 +23,5 @@ namespace UnityEngine
 	public static class Social
 	{
 		public static ILocalUser localUser { get; } = new LocalUser();
-
-		public static void ReportProgress(string achievementID, double progress, Action<bool> callback) => callback?.Invoke(false);
-
-		public static void ShowAchievementsUI()
-		{
-		}
 	}
 }

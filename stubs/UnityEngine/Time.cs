@@ -11,7 +11,6 @@ namespace UnityEngine
 		public static float deltaTime => _inFixed ? fixedDeltaTime : _deltaTime;
 		public static float unscaledTime => _unscaledTime;
 		public static float unscaledDeltaTime => _unscaledDeltaTime;
-		public static float fixedTime => _fixedTime;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float maximumDeltaTime { get; set; } = 1f / 3f;
 		public static float realtimeSinceStartup => _realtime;

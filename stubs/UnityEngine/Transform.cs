@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: Transform (hierarchy, local and world placement) and RectTransform.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,7 +9,7 @@ namespace UnityEngine
 		Self = 1
 	}
 
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform _parent;
 		internal readonly List<Transform> _children = new List<Transform>();
@@ -72,12 +71,6 @@ namespace UnityEngine
 			set => rotation = Quaternion.LookRotation(value);
 		}
 
-		public Vector3 right
-		{
-			get => rotation * Vector3.right;
-			set => rotation = Quaternion.FromToRotation(Vector3.right, value);
-		}
-
 		public Vector3 up
 		{
 			get => rotation * Vector3.up;
@@ -94,7 +87,6 @@ namespace UnityEngine
 		public int childCount => _children.Count;
 
 		public Transform GetChild(int index) => _children[index];
-		public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
 
 		// A path of child names separated by '/'.
 		public Transform Find(string name)
@@ -116,8 +108,6 @@ namespace UnityEngine
 					return true;
 			return false;
 		}
-
-		public void SetParent(Transform parent) => SetParent(parent, true);
 
 		public void SetParent(Transform parent, bool worldPositionStays)
 		{
@@ -142,32 +132,11 @@ namespace UnityEngine
 
 		private static float Div(float a, float b) => b == 0f ? a : a / b;
 
-		public int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
-
-		public void SetSiblingIndex(int index)
-		{
-			if (_parent == null)
-				return;
-			_parent._children.Remove(this);
-			_parent._children.Insert(Mathf.Clamp(index, 0, _parent._children.Count), this);
-		}
-
-		public void SetAsFirstSibling() => SetSiblingIndex(0);
-		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-		public void DetachChildren()
-		{
-			foreach (Transform c in _children.ToArray())
-				c.SetParent(null, true);
-		}
-
 		public Vector3 TransformPoint(Vector3 p)
 		{
 			Vector3 local = _localPosition + _localRotation * Vector3.Scale(_localScale, p);
 			return _parent == null ? local : _parent.TransformPoint(local);
 		}
-
-		public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
@@ -177,11 +146,7 @@ namespace UnityEngine
 		}
 
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 TransformDirection(float x, float y, float z) => rotation * new Vector3(x, y, z);
-		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
-		public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-		public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
 		public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
 
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
@@ -191,7 +156,6 @@ namespace UnityEngine
 				rotation = Quaternion.LookRotation(d, worldUp);
 		}
 
-		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) => Rotate(Quaternion.Euler(eulers), relativeTo);
 		public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self) => Rotate(Quaternion.Euler(xAngle, yAngle, zAngle), relativeTo);
 		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) => Rotate(Quaternion.AngleAxis(angle, axis), relativeTo);
 
@@ -203,16 +167,7 @@ namespace UnityEngine
 				rotation = q * rotation;
 		}
 
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
-		}
-
 		public void Translate(Vector3 translation, Space relativeTo = Space.Self) => position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
-		public void Translate(Vector3 translation, Transform relativeTo) => position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
 
 		internal IEnumerable<Transform> SelfAndDescendants()
 		{
@@ -221,31 +176,9 @@ namespace UnityEngine
 				foreach (Transform d in c.SelfAndDescendants())
 					yield return d;
 		}
-
-		// AddComponent<RectTransform> swaps the object's Transform for it, as Unity does.
-		internal Transform ReplaceWith(Transform t)
-		{
-			t._localPosition = _localPosition;
-			t._localRotation = _localRotation;
-			t._localScale = _localScale;
-			t._parent = _parent;
-			if (_parent != null)
-				_parent._children[_parent._children.IndexOf(this)] = t;
-			foreach (Transform c in _children)
-			{
-				c._parent = t;
-				t._children.Add(c);
-			}
-			_children.Clear();
-			GameObject go = _gameObject;
-			go._components[0] = t;
-			t._gameObject = go;
-			go._transform = t;
-			_destroyed = true;
-			return t;
-		}
 	}
 
+	// Named by the game; nothing adds one.
 	public sealed class RectTransform : Transform
 	{
 		public Vector2 anchoredPosition { get; set; }

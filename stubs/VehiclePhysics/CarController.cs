@@ -70,19 +70,9 @@ public abstract class CarController : MonoBehaviour
 			grip = 1f - Mathf.Clamp01(loss / wheels.Length);
 		}
 
-		// Bicycle model: the yaw rate follows the forward speed and the front wheels' angle, up to what the grip holds.
-		float speed = Vector3.Dot(flat, _carTransf.forward);
-		float steerAngle = Mathf.Clamp(steerInput, -1f, 1f) * maxSteerAngle * Mathf.Deg2Rad;
-		float yawRate = speed * Mathf.Tan(steerAngle) / _wheelbase;
-		float maxYawRate = maxLateralAcceleration * grip / Mathf.Max(Mathf.Abs(speed), 1f);
-		yawRate = Mathf.Clamp(yawRate, -maxYawRate, maxYawRate);
-		_carTransf.rotation = Quaternion.AngleAxis(yawRate * Mathf.Rad2Deg * dt, Vector3.up) * _carTransf.rotation;
-
-		Vector3 fwd = _carTransf.forward;
-		fwd.y = 0;
-		fwd = fwd.normalized;
+		Vector3 fwd = Steer(_carTransf, flat, steerInput, maxSteerAngle, _wheelbase, maxLateralAcceleration * grip, dt);
 		Vector3 right = new Vector3(fwd.z, 0, -fwd.x);
-		speed = Vector3.Dot(flat, fwd);
+		float speed = Vector3.Dot(flat, fwd);
 		float lateral = Vector3.Dot(flat, right);
 
 		// With auto-reverse the pedals swap in reverse, and holding the brake at a standstill changes direction.
@@ -110,6 +100,24 @@ public abstract class CarController : MonoBehaviour
 		lateral *= 1f - grip;
 
 		_body.velocity = fwd * speed + right * lateral + Vector3.up * v.y;
+	}
+
+	/// <summary>
+	/// Bicycle model: turns t by the yaw rate that the forward speed and the front wheels' angle give, up to what
+	/// maxLateralAcceleration holds; returns the new forward direction flattened.
+	/// </summary>
+	internal static Vector3 Steer(Transform t, Vector3 flat, float steerInput, float maxSteerAngle, float wheelbase,
+		float maxLateralAcceleration, float dt)
+	{
+		float speed = Vector3.Dot(flat, t.forward);
+		float steerAngle = Mathf.Clamp(steerInput, -1f, 1f) * maxSteerAngle * Mathf.Deg2Rad;
+		float maxYawRate = maxLateralAcceleration / Mathf.Max(Mathf.Abs(speed), 1f);
+		float yawRate = Mathf.Clamp(speed * Mathf.Tan(steerAngle) / wheelbase, -maxYawRate, maxYawRate);
+		t.rotation = Quaternion.AngleAxis(yawRate * Mathf.Rad2Deg * dt, Vector3.up) * t.rotation;
+
+		Vector3 fwd = t.forward;
+		fwd.y = 0;
+		return fwd.normalized;
 	}
 
 	protected abstract void GetInput(out float throttleInput, out float brakeInput, out float steerInput, out float handbrakeInput,

@@ -66,17 +66,11 @@ public class Drivetrain : MonoBehaviour
 			return;
 
 		maxRPM = torqueCurve[torqueCurve.Length - 1].rpm;
-		_maxTorque = 0;
-		float maxPower = 0;
-		foreach (TorqueCurveData p in torqueCurve)
-		{
-			_maxTorque = Mathf.Max(_maxTorque, p.torque);
-			if (setMaxPower && p.torque * p.rpm > maxPower)
-			{
-				maxPower = p.torque * p.rpm;
-				shiftUpRPM = Mathf.Min(p.rpm, maxRPM * 0.95f);
-			}
-		}
+		int torque, power, atRpm;
+		EngineData.GetMaxTorque(torqueCurve, out torque, out atRpm);
+		_maxTorque = torque;
+		EngineData.GetMaxPower(torqueCurve, out power, out atRpm);
+		shiftUpRPM = Mathf.Min(atRpm, maxRPM * 0.95f);
 		shiftDownRPM = Mathf.Max(minRPM * 1.1f, shiftUpRPM * 0.45f);
 	}
 
