@@ -26,7 +26,7 @@ namespace Player
 			Vehicle(root, 0, "Pumper", 0, 100f, 3200f, 1, new Color(0.8f, 0.1f, 0.1f));
 			Vehicle(root, 1, "Tanker", 25000, 150f, 5000f, 2, new Color(0.9f, 0.9f, 0.2f));
 			VehicleProperties rescue = Vehicle(root, 2, "Rescue", -1, 120f, 2000f, 3, new Color(0.2f, 0.3f, 0.8f));
-			rescue.IAPId = "com.jallerel.fes.rescue";
+			rescue.IAPId = "rescue";
 			Vehicle(root, 3, "Pickup", 4000, 100f, 1500f, 4, new Color(0.3f, 0.3f, 0.3f));
 			Depot(root, 901, "Extinguisher Rack", 3000, 0, null, 0.1f, 1f);
 			DepotProperties furnace = Depot(root, 902, "Furnace", 8000, 5, null, 0.25f, 1.25f);
@@ -38,7 +38,7 @@ namespace Player
 		// vehicle holds 100 litres of fuel (VehicleProperties), so no tank is smaller.
 		static VehicleProperties Vehicle(GameObject root, int id, string name, int price, float tank, float water, int n, Color color)
 		{
-			GameObject go = Child(root, name);
+			GameObject go = MenuScene.Obj(name, root);
 			VehicleProperties vp = go.AddComponent<VehicleProperties>();
 			vp.ID = id;
 			vp.Name = name;
@@ -50,23 +50,23 @@ namespace Player
 			vp.Gearbox = Gearbox(new[] { -4f, 0f, 4.5f, 2.6f, 1.6f, 1f }, 4f, 0.5f);
 			vp.Prefab = EngineHost.Prefab(() => VehiclePrefab(name, n));
 
-			GameObject paints = Child(go, "Paints");
+			GameObject paints = MenuScene.Obj("Paints", go);
 			Paint(paints, 0, "Factory", 0, color);
 			Paint(paints, n * 100 + 1, "White", 1500 * n, Color.white);
-			Paint(paints, n * 100 + 2, "Lime", 2500 * n, new Color(0.6f, 0.9f, 0.2f)).IAPId = n == 1 ? "com.jallerel.fes.lime" : null;
+			Paint(paints, n * 100 + 2, "Lime", 2500 * n, new Color(0.6f, 0.9f, 0.2f)).IAPId = n == 1 ? "lime" : null;
 			vp.CustomPaint = Paint(paints, Globals.CustomPaintId, "Custom", 2500, Color.white);
 
-			GameObject wheels = Child(go, "Wheels");
+			GameObject wheels = MenuScene.Obj("Wheels", go);
 			Wheel(wheels, 0, "Steel", 0);
 			Wheel(wheels, n * 100 + 11, "Alloy", 2000 * n);
 			Wheel(wheels, n * 100 + 12, "Chrome", 4000 * n);
 
-			GameObject pumps = Child(go, "Pumps");
+			GameObject pumps = MenuScene.Obj("Pumps", go);
 			PumpProperties hoses = Pump(pumps, n * 100 + 21, "New Hoses", 1500 * n, 5f, null);
 			PumpProperties turbine = Pump(pumps, n * 100 + 22, "Dual Turbine", 3000 * n, 10f, hoses);
 			Pump(pumps, n * 100 + 23, "High Pressure", 9000 * n, 20f, turbine);
 
-			GameObject upgrades = Child(go, "Upgrades");
+			GameObject upgrades = MenuScene.Obj("Upgrades", go);
 			UpgradeProperties turbo = Upgrade(upgrades, n * 100 + 31, "Turbo", 5000 * n, null, 0f);
 			turbo.Engine = Engine(2f, new[] { 1000f, 2000f, 3000f, 4000f }, new[] { 60f, 90f, 90f, 60f });
 			UpgradeProperties tank2 = Upgrade(upgrades, n * 100 + 32, "Extra Tank", 2500 * n, null, 40f);
@@ -86,11 +86,11 @@ namespace Player
 			Axles axles = go.AddComponent<Axles>();
 			axles.frontAxle.wheels = new[] { WheelOf(go, "WheelFL", -1.1f, 2.8f), WheelOf(go, "WheelFR", 1.1f, 2.8f) };
 			axles.rearAxle.wheels = new[] { WheelOf(go, "WheelRL", -1.1f, -2.5f), WheelOf(go, "WheelRR", 1.1f, -2.5f) };
-			GameObject body = Child(go, "Body");
+			GameObject body = MenuScene.Obj("Body", go);
 			body.AddComponent<MeshFilter>();
 			MeshRenderer bodyRenderer = body.AddComponent<MeshRenderer>();
 			bodyRenderer.sharedMaterials = new[] { Mat(null, Color.white) };
-			GameObject accessories = Child(go, "Accessories");
+			GameObject accessories = MenuScene.Obj("Accessories", go);
 			Accessory(accessories, n * 100 + 41, AccessoryType.eExhaust, "Stack Exhaust", 1200 * n);
 			Accessory(accessories, n * 100 + 45, AccessoryType.eExhaust, "Twin Exhaust", 1600 * n);
 			Accessory(accessories, n * 100 + 42, AccessoryType.eBullbar, "Bullbar", 1800 * n);
@@ -104,10 +104,10 @@ namespace Player
 
 		static global::Wheel WheelOf(GameObject vehicle, string name, float x, float z)
 		{
-			GameObject go = Child(vehicle, name);
+			GameObject go = MenuScene.Obj(name, vehicle);
 			go.transform.localPosition = new Vector3(x, 0.5f, z);
 			global::Wheel w = go.AddComponent<global::Wheel>();
-			GameObject model = Child(go, "Model");
+			GameObject model = MenuScene.Obj("Model", go);
 			model.AddComponent<MeshFilter>();
 			model.AddComponent<MeshRenderer>().sharedMaterials = new[] { Mat(null, Color.white) };
 			w.model = model.transform;
@@ -116,7 +116,7 @@ namespace Player
 
 		static PaintProperties Paint(GameObject parent, int id, string name, int price, Color color)
 		{
-			PaintProperties p = Child(parent, name).AddComponent<PaintProperties>();
+			PaintProperties p = MenuScene.Obj(name, parent).AddComponent<PaintProperties>();
 			p.ID = id;
 			p.Name = name;
 			p.Price = price;
@@ -126,7 +126,7 @@ namespace Player
 
 		static void Wheel(GameObject parent, int id, string name, int price)
 		{
-			WheelProperties w = Child(parent, name).AddComponent<WheelProperties>();
+			WheelProperties w = MenuScene.Obj(name, parent).AddComponent<WheelProperties>();
 			w.ID = id;
 			w.Name = name;
 			w.Price = price;
@@ -137,7 +137,7 @@ namespace Player
 
 		static PumpProperties Pump(GameObject parent, int id, string name, int price, float lps, PumpProperties dependsOn)
 		{
-			PumpProperties p = Child(parent, name).AddComponent<PumpProperties>();
+			PumpProperties p = MenuScene.Obj(name, parent).AddComponent<PumpProperties>();
 			p.ID = id;
 			p.Name = name;
 			p.Price = price;
@@ -149,7 +149,7 @@ namespace Player
 
 		static UpgradeProperties Upgrade(GameObject parent, int id, string name, int price, UpgradeProperties dependsOn, float fuelTank)
 		{
-			UpgradeProperties u = Child(parent, name).AddComponent<UpgradeProperties>();
+			UpgradeProperties u = MenuScene.Obj(name, parent).AddComponent<UpgradeProperties>();
 			u.ID = id;
 			u.Name = name;
 			u.Price = price;
@@ -160,7 +160,7 @@ namespace Player
 
 		static void Accessory(GameObject parent, int id, AccessoryType type, string name, int price)
 		{
-			GameObject go = Child(parent, name);
+			GameObject go = MenuScene.Obj(name, parent);
 			AccessoryProperties a = go.AddComponent<AccessoryProperties>();
 			a.ID = id;
 			a.Type = type;
@@ -171,7 +171,7 @@ namespace Player
 
 		static DepotProperties Depot(GameObject root, int id, string name, int price, int unlock, DepotProperties dependsOn, float burn, float capacity)
 		{
-			DepotProperties d = Child(root, name).AddComponent<DepotProperties>();
+			DepotProperties d = MenuScene.Obj(name, root).AddComponent<DepotProperties>();
 			d.ID = id;
 			d.Name = name;
 			d.Price = price;
@@ -209,13 +209,6 @@ namespace Player
 			m.name = name;
 			m.color = color;
 			return m;
-		}
-
-		static GameObject Child(GameObject parent, string name)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent.transform, false);
-			return go;
 		}
 	}
 }

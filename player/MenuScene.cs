@@ -353,7 +353,7 @@ namespace Player
 			loader.LoadingLight = Obj("LoadingLight", go).AddComponent<Light>();
 		}
 
-		static GameObject Obj(string name, GameObject parent)
+		internal static GameObject Obj(string name, GameObject parent)
 		{
 			GameObject go = new GameObject(name);
 			if (parent)

@@ -39,7 +39,7 @@ namespace Player
 				{
 					GameObject go = Find(p);
 					if (go && p.Length > 3)
-						go.SendMessage(p[2], Argument(string.Join(" ", p, 3, p.Length - 3)), SendMessageOptions.RequireReceiver);
+						go.SendMessage(p[2], string.Join(" ", p, 3, p.Length - 3), SendMessageOptions.RequireReceiver);
 					else if (go && p.Length > 2)
 						go.SendMessage(p[2], SendMessageOptions.RequireReceiver);
 					break;
@@ -52,8 +52,14 @@ namespace Player
 					break;
 				}
 				case "key":
-					Input.SetKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), p[1], true));
+				{
+					KeyCode key;
+					if (p.Length > 1 && Enum.TryParse(p[1], true, out key))
+						Input.SetKeyDown(key);
+					else
+						Console.WriteLine("Unknown key: " + (p.Length > 1 ? p[1] : ""));
 					break;
+				}
 				case "axis":
 					Input.SetAxis(p[1], float.Parse(p[2], CultureInfo.InvariantCulture));
 					break;
@@ -80,17 +86,6 @@ namespace Player
 			if (!go)
 				Console.WriteLine("No active object: " + (p.Length > 1 ? p[1] : ""));
 			return go;
-		}
-
-		static object Argument(string s)
-		{
-			int i;
-			if (int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out i))
-				return i;
-			float f;
-			if (float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f))
-				return f;
-			return s;
 		}
 
 		static void PrintLabels()

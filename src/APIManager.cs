@@ -269,7 +269,7 @@ public class APIManager
 	string BuyVehicle(Dictionary<string, object> data, Dictionary<string, object> reply)
 	{
 		string error = Check(data);
-		VehicleProperties v = Vehicle(SSTools.GetDictInt("itemid", data));
+		VehicleProperties v = Catalogue().GetVehicle(SSTools.GetDictInt("itemid", data));
 		if (error != null || v == null)
 		{
 			return error ?? "errNoItem";
@@ -297,7 +297,7 @@ public class APIManager
 	string SellVehicle(Dictionary<string, object> data, Dictionary<string, object> reply)
 	{
 		string error = Check(data);
-		VehicleProperties v = Vehicle(SSTools.GetDictInt("itemid", data));
+		VehicleProperties v = Catalogue().GetVehicle(SSTools.GetDictInt("itemid", data));
 		IList row = v ? Row(v.ID) : null;
 		if (error != null || row == null)
 		{
@@ -712,22 +712,6 @@ public class APIManager
 	static List<object> NewRow(int vehicleId)
 	{
 		return new List<object> { (long)vehicleId, 0L, 0L };
-	}
-
-	static VehicleProperties Vehicle(int id)
-	{
-		GameDataProperties gdp = Catalogue();
-		if (gdp)
-		{
-			foreach (VehicleProperties v in gdp.Vehicles)
-			{
-				if (v.ID == id)
-				{
-					return v;
-				}
-			}
-		}
-		return null;
 	}
 
 	static GameDataProperties Catalogue()

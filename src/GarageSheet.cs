@@ -33,10 +33,7 @@ public class GarageSheet : SSMenuSheet
 		base.ActivateSheet();
 
 		// Browsing may have left an unowned vehicle, paint or wheel on show.
-		if (_vehicleId != _local.VehicleID)
-			SpawnVehicle(_local.VehicleID);
-		else
-			ResetProperties();
+		SpawnVehicle(_local.VehicleID);
 	}
 
 	public void SpawnVehicle(int vehicleId)
@@ -105,7 +102,7 @@ public class GarageSheet : SSMenuSheet
 
 	void Open(MenuSheet sheet, CameraPathAnimator anim)
 	{
-		if (_manager.ActivateSheet(sheet, false, anim != null ? anim.animationDuration : 0f) && anim != null)
+		if (_manager.ActivateSheet(sheet, false, anim.animationDuration))
 			anim.PlayForward();
 	}
 

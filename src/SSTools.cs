@@ -173,19 +173,7 @@ public static class SSTools
 
 	public static Transform FindChildTransform(string name, Transform root, bool recursive)
 	{
-		if (recursive)
-		{
-			return GameManager.FindChildTransform(name, root);
-		}
-		for (int i = 0; i < root.childCount; i++)
-		{
-			Transform ch = root.GetChild(i);
-			if (ch.name == name)
-			{
-				return ch;
-			}
-		}
-		return null;
+		return GameManager.FindChildTransform(name, root);
 	}
 
 	public static bool IsParentTransform(Transform child, Transform parent)

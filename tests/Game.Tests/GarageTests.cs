@@ -1,19 +1,13 @@
-using System;
-using System.Collections;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
 	// The garage's customising sheets, driven with the player's own commands.
 	public class GarageTests
 	{
-		static void Start(string dir = null) => Host.Start(dir);
-		static void Run(params string[] lines) => Host.Run(lines);
-		static string Text(string name) => Host.Text(name);
-		static LocalPlayer Local => LocalPlayer.Instance();
-		static VehicleProperties Pumper => UnityEngine.Object.FindObjectOfType<GameDataProperties>().GetVehicle(0);
 		static VehicleInputManager Shown => MenuGameManager.Instance.GarageSheet.VIM;
 		static Material Body => Shown.PaintTargets[0].sharedMaterials[0];
 		static string WheelMesh => Shown.GetComponent<Axles>().frontAxle.wheels[0].model.GetComponentInChildren<MeshFilter>().mesh.name;
@@ -22,8 +16,7 @@ namespace Game.Tests
 		[Fact]
 		public void PaintsArePreviewedBoughtAndMixed()
 		{
-			Start();
-			string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+			string dir = Start();
 			Run("click Garage", "wait 2", "click Paints", "wait 2.5");
 			Assert.Equal("Factory", Body.name);
 			Run("click NextPaint");
@@ -47,8 +40,7 @@ namespace Game.Tests
 		[Fact]
 		public void WheelsArePreviewedAndBought()
 		{
-			Start();
-			string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+			string dir = Start();
 			Run("click Garage", "wait 2", "click Wheels", "wait 2.5", "click NextWheel");
 			Assert.Equal(("Alloy", "$2000"), (WheelMesh, Text("Price")));
 			Run("click Back", "wait 2");
@@ -63,8 +55,7 @@ namespace Game.Tests
 		[Fact]
 		public void AccessoriesArePreviewedAndOnlyTheFittedOneStays()
 		{
-			Start();
-			string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+			string dir = Start();
 			Run("click Garage", "wait 2", "click Accessories", "wait 2", "click Exhaust", "wait 2", "click NextAccessory");
 			Assert.Equal((true, false, "$1200"), (Fitted("Stack Exhaust"), Fitted("Twin Exhaust"), Text("Price")));
 			Run("click NextAccessory");
@@ -81,28 +72,23 @@ namespace Game.Tests
 		[Fact]
 		public void PumpsUnlockInTurnAndReportTheirAchievements()
 		{
-			Start();
-			string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+			string dir = Start();
 			Run("click Garage", "wait 2", "click Pump", "wait 2.5");
 			Assert.Equal(("Padlock", "Padlock"), (Sprite("PumpMod2"), Sprite("PumpMod3")));
 			Run("click PumpMod2", "click BuySell");
 			Assert.Equal(("$5000", "Requires 'New Hoses'"), (Text("PumpSheet/UI/Funds"), Text("PumpLCD/Requires")));
 			Run("click PumpMod1", "click BuySell", "click PumpMod2", "click BuySell");
 			Assert.Equal(("$500", "pump", "pump"), (Text("PumpSheet/UI/Funds"), Sprite("PumpMod2"), Sprite("PumpMod3")));
-			Assert.Equal(new[] { "CgkIkIvSpc8DEAIQDQ", "ACHIEVEMENT_ID_DUAL_TURBINE" }, Unlocked());
+			Assert.Equal(new[] { "CgkIkIvSpc8DEAIQDQ", "ACHIEVEMENT_ID_DUAL_TURBINE" }, PumpUnlocked);
 			Run("click PumpMod3");
 			Assert.Equal("Needed: $8500", Text("Locked/Reason"));
 
 			Start(dir);
-			Assert.Equal(new[] { "CgkIkIvSpc8DEAIQDQ", "ACHIEVEMENT_ID_DUAL_TURBINE" }, Unlocked());
+			Assert.Equal(new[] { "CgkIkIvSpc8DEAIQDQ", "ACHIEVEMENT_ID_DUAL_TURBINE" }, PumpUnlocked);
 		}
 
 		static string Sprite(string name) => GameObject.Find(name).GetComponent<UISprite>().spriteName;
 
-		static string[] Unlocked()
-		{
-			IList list = AchievementManager.Instance.Serialize()["unlocked"] as IList;
-			return list.Cast<string>().Where(id => id == "CgkIkIvSpc8DEAIQDQ" || id == "ACHIEVEMENT_ID_DUAL_TURBINE" || id == "CgkIkIvSpc8DEAIQDw").ToArray();
-		}
+		static string[] PumpUnlocked => Unlocked.Where(id => id == "CgkIkIvSpc8DEAIQDQ" || id == "ACHIEVEMENT_ID_DUAL_TURBINE" || id == "CgkIkIvSpc8DEAIQDw").ToArray();
 	}
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine.SceneManagement;
 using UnityEngine;
@@ -29,11 +31,11 @@ namespace Game.Tests
 			return go.GetComponent<GameDataProperties>();
 		}
 
-		// A program start on the save folder dir (a new one when null), up to the welcome sheet.
-		public static void Start(string dir = null)
+		// A program start on the save folder dir (a new one when null), up to the welcome sheet; gives the folder.
+		public static string Start(string dir = null)
 		{
 			if (dir == null)
-				Fresh();
+				dir = Fresh();
 			else
 			{
 				EngineHost.Reset();
@@ -44,6 +46,7 @@ namespace Game.Tests
 			WelcomeSheet.gbFirstTime = true;
 			SceneManager.LoadScene("menu");
 			Run("wait 2.5");
+			return dir;
 		}
 
 		// Each line as the player runs a typed command, then a frame.
@@ -63,5 +66,11 @@ namespace Game.Tests
 			UILabel label = go.GetComponent<UILabel>();
 			return label ? label.text : go.GetComponent<TMPro.TMP_Text>().text;
 		}
+
+		public static LocalPlayer Local => LocalPlayer.Instance();
+		public static VehicleProperties Pumper => UnityEngine.Object.FindObjectOfType<GameDataProperties>().GetVehicle(0);
+
+		// The unlocked achievement ids, in the order they were unlocked.
+		public static string[] Unlocked => (AchievementManager.Instance.Serialize()["unlocked"] as IList ?? new string[0]).Cast<string>().ToArray();
 	}
 }

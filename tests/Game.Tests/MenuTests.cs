@@ -1,23 +1,17 @@
-using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
 	// The menu scene the player builds, driven with the player's own commands.
 	public class MenuTests
 	{
-		static void Start(string dir = null) => Host.Start(dir);
-		static void Run(params string[] lines) => Host.Run(lines);
-		static string Text(string name) => Host.Text(name);
-		static LocalPlayer Local => LocalPlayer.Instance();
-
 		[Fact]
 		public void StartRegistersIntroducesAndComesBack()
 		{
-			Start();
-			string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+			string dir = Start();
 			Assert.True(GameObject.Find("WelcomeSheet/UI"));
 			Assert.True(Local.ActiveProfile.Saved && Local.ActiveProfile.ID >= 0 && Local.Online);
 			Assert.Equal("$5000", Text("Funds"));
@@ -38,8 +32,7 @@ namespace Game.Tests
 		[Fact]
 		public void VehiclesAreBrowsedBoughtAndSold()
 		{
-			Start();
-			string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+			string dir = Start();
 			Run("click Garage", "wait 2", "click Vehicles", "wait 2", "click NextVehicle");
 			Assert.Equal("$25000", Text("Price"));
 			Assert.Equal("Needed: $20000", Text("Locked/Reason"));
@@ -63,8 +56,7 @@ namespace Game.Tests
 		[Fact]
 		public void OptionsAreShownAppliedAndSavedOnLeaving()
 		{
-			Start();
-			string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+			string dir = Start();
 			Run("click Options", "wait 2", "send MusicVolume Set 0.8", "send EffectsVolume Set 0.2", "click InputTilt");
 			Assert.Equal(0.8f, GameObject.Find("_GameManager_").GetComponent<AudioSource>().volume);
 			Assert.Equal("Steering: tilt", Text("Notification/Text"));

@@ -1,9 +1,9 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Host;
 
 namespace Game.Tests
 {
@@ -13,20 +13,13 @@ namespace Game.Tests
 		const string FirstFire = "ACHIEVEMENT_ID_FIRST_FIRE", FiveFires = "ACHIEVEMENT_ID_5_FIRES", TwoVehicles = "ACHIEVEMENT_ID_DOUBLE_FORCE";
 		const string MyColor = "CgkIkIvSpc8DEAIQCw", Suppressant = "CgkIkIvSpc8DEAIQDA", AllSuppressant = "CgkIkIvSpc8DEAIQGA", Polished = "CgkIkIvSpc8DEAIQCg";
 
-		static void Start(string dir = null) => Host.Start(dir);
-		static void Run(params string[] lines) => Host.Run(lines);
-		static string Text(string name) => Host.Text(name);
-		static LocalPlayer Local => LocalPlayer.Instance();
 		static GameDataProperties Data => UnityEngine.Object.FindObjectOfType<GameDataProperties>();
-		static VehicleProperties Pumper => Data.GetVehicle(0);
-		static string[] Unlocked => (AchievementManager.Instance.Serialize()["unlocked"] as IList ?? new string[0]).Cast<string>().OrderBy(s => s, StringComparer.Ordinal).ToArray();
 		static string[] Sorted(params string[] ids) => ids.OrderBy(s => s, StringComparer.Ordinal).ToArray();
 
 		// A new profile back from a drive (the world's own /fire/ requests, then the vehicle as left), started again.
 		static string AfterADrive(int fires, float fuel, float dirt)
 		{
-			Start();
-			string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+			string dir = Start();
 			for (int i = 0; i < fires; i++)
 				APIManager.Instance.SendRequest("/fire/", new Dictionary<string, object> { { "id", Local.ActiveProfile.ID }, { "vid", 0 }, { "time", 0 }, { "nr", 356 } }, null);
 			Pumper.Fuel = fuel;
@@ -39,8 +32,7 @@ namespace Game.Tests
 		[Fact]
 		public void ADepotUpgradeIsBoughtAndShownInTheDepot()
 		{
-			Start();
-			string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+			string dir = Start();
 			Run("click Depot", "wait 2");
 			Assert.Equal(("Extinguisher Rack", "+10% burn speed", "$3000"), (Text("FurnaceLCD/Name"), Text("FurnaceLCD/Effect"), Text("DepotSheet/UI/Price")));
 			Assert.False(GameObject.Find("Depot3D/ExtinguisherRack"));
@@ -59,8 +51,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheShopShowsStorePricesAndAnUnpaidPurchaseGrantsNothing()
 		{
-			Start();
-			string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+			string dir = Start();
 			Run("click Shop", "wait 2");
 			Assert.Equal(("Adds $5,000 to your funds", "$0.99"), (Text("ShopSheet/UI/Description"), Text("ShopSheet/UI/Price")));
 			Assert.True(GameObject.Find("Products/com.jallerel.fes.5k"));
@@ -91,7 +82,7 @@ namespace Game.Tests
 			Run("click FuelAds", "send UnityCallSDK SDKCallU3D 51", "wait 0.5");
 			Assert.Equal(("100%", "$4960"), (Text("FuelLevel"), Text("Funds")));
 
-			Run("click BuyWater", "wait 0.5", "click WaterAds");
+			Run("click BuyWater", "wait 0.5", "click WaterCancel", "wait 0.5", "click BuyWater", "wait 0.5", "click WaterAds");
 			Assert.Equal(("160.26", "$250"), (Text("BuyWaterUI/Liters"), Text("BuyWaterUI/Price")));
 			Run("click WaterAds", "send UnityCallSDK SDKCallU3D 50", "wait 0.5");
 			Assert.Equal(("100%", "$4960"), (Text("WaterLevel"), Text("Funds")));
@@ -129,16 +120,16 @@ namespace Game.Tests
 		public void MenuAchievementsUnlockByTheirRulesAndKeep()
 		{
 			string dir = AfterADrive(10, 100f, 1f);
-			Assert.Equal(Sorted(FiveFires, FirstFire), Unlocked);
+			Assert.Equal(Sorted(FiveFires, FirstFire), Sorted(Unlocked));
 			Run("click RateCancel", "click Garage", "wait 2", "click Paints", "wait 2.5", "click PrevPaint", "click BuySell", "click Back", "wait 2");
 			Run("click Vehicles", "wait 2", "click NextVehicle", "click NextVehicle", "click NextVehicle", "click BuySell", "click Back", "wait 2", "click Back", "wait 2");
-			Assert.Equal(Sorted(FiveFires, FirstFire), Unlocked);
+			Assert.Equal(Sorted(FiveFires, FirstFire), Sorted(Unlocked));
 			Run("click BuyWater", "wait 0.5", "send WaterAmount Set 1", "click WaterBuy", "wait 0.5");
-			Assert.Equal(Sorted(FiveFires, FirstFire, AllSuppressant, Suppressant), Unlocked);
+			Assert.Equal(Sorted(FiveFires, FirstFire, AllSuppressant, Suppressant), Sorted(Unlocked));
 
 			// Vehicles and colour are counted when the game introduces itself.
 			Start(dir);
-			Assert.Equal(Sorted(TwoVehicles, FiveFires, FirstFire, AllSuppressant, MyColor, Suppressant), Unlocked);
+			Assert.Equal(Sorted(TwoVehicles, FiveFires, FirstFire, AllSuppressant, MyColor, Suppressant), Sorted(Unlocked));
 			Assert.Equal(10, AchievementManager.Instance.GetIntProgress("fires"));
 		}
 	}
