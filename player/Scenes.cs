@@ -7,6 +7,7 @@ namespace Player
 	{
 		public static void Register()
 		{
+			Store.List();
 			EngineHost.RegisterScene("menu", MenuScene.Build);
 			EngineHost.RegisterScene("Levelloader", MenuScene.BuildLevelLoader);
 			EngineHost.RegisterScene("IW_World", () =>

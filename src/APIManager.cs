@@ -144,8 +144,9 @@ public class APIManager
 	/// <summary>
 	/// Every part the catalogue sells besides the vehicles, in GameDataProperties.GetItem's order:
 	/// depot mods (no Owner), then each vehicle's paints, wheels, upgrades, pumps and accessories.
+	/// Requires is the id of the upgrade or pump it depends on, or -1.
 	/// </summary>
-	internal static IEnumerable<(VehicleProperties Owner, int ID, string IAPId, string Name, int Price, int Unlock)> Parts(GameDataProperties gdp)
+	internal static IEnumerable<(VehicleProperties Owner, int ID, string IAPId, string Name, int Price, int Unlock, int Requires)> Parts(GameDataProperties gdp)
 	{
 		if (!gdp)
 		{
@@ -153,29 +154,29 @@ public class APIManager
 		}
 		foreach (DepotProperties p in gdp.DepotMods)
 		{
-			yield return (null, p.ID, p.IAPId, p.Name, p.Price, p.UnlockValue);
+			yield return (null, p.ID, p.IAPId, p.Name, p.Price, p.UnlockValue, -1);
 		}
 		foreach (VehicleProperties v in gdp.Vehicles)
 		{
 			foreach (PaintProperties p in v.Paints)
 			{
-				yield return (v, p.ID, p.IAPId, p.Name, p.Price, p.UnlockValue);
+				yield return (v, p.ID, p.IAPId, p.Name, p.Price, p.UnlockValue, -1);
 			}
 			foreach (WheelProperties p in v.Wheels)
 			{
-				yield return (v, p.ID, p.IAPId, p.Name, p.Price, p.UnlockValue);
+				yield return (v, p.ID, p.IAPId, p.Name, p.Price, p.UnlockValue, -1);
 			}
 			foreach (UpgradeProperties p in v.Upgrades)
 			{
-				yield return (v, p.ID, p.IAPId, p.Name, p.Price, p.UnlockValue);
+				yield return (v, p.ID, p.IAPId, p.Name, p.Price, p.UnlockValue, p.DependsOn ? p.DependsOn.ID : -1);
 			}
 			foreach (PumpProperties p in v.Pumps)
 			{
-				yield return (v, p.ID, p.IAPId, p.Name, p.Price, p.UnlockValue);
+				yield return (v, p.ID, p.IAPId, p.Name, p.Price, p.UnlockValue, p.DependsOn ? p.DependsOn.ID : -1);
 			}
 			foreach (AccessoryProperties p in v.Prefab.GetComponent<VehicleInputManager>().Accessories)
 			{
-				yield return (v, p.ID, p.IAPId, p.Name, p.Price, p.UnlockValue);
+				yield return (v, p.ID, p.IAPId, p.Name, p.Price, p.UnlockValue, -1);
 			}
 		}
 	}
@@ -316,8 +317,9 @@ public class APIManager
 	}
 
 	/// <summary>
-	/// A vehicle's part unlocks by that vehicle's fires, a depot mod by all fires. An owned item may
-	/// be bought again (the custom paint, for a new colour).
+	/// A vehicle's part unlocks by that vehicle's fires, a depot mod by all fires; a pump or an
+	/// upgrade also needs the one it depends on. An owned item may be bought again (the custom
+	/// paint, for a new colour).
 	/// </summary>
 	string BuyItem(Dictionary<string, object> data, Dictionary<string, object> reply)
 	{
@@ -333,7 +335,7 @@ public class APIManager
 			{
 				continue;
 			}
-			if (p.Price < 0 || p.Unlock > (p.Owner ? Fires(p.Owner.ID) : Int("jobs")))
+			if (p.Price < 0 || p.Unlock > (p.Owner ? Fires(p.Owner.ID) : Int("jobs")) || (p.Requires >= 0 && !ListOf("items").Contains((long)p.Requires)))
 			{
 				return "errLocked";
 			}
@@ -490,7 +492,8 @@ public class APIManager
 			return error;
 		}
 		string iapid = SSTools.GetDictString("iapid", data);
-		if (!StandardPurchasingModule.ConfirmReceipt(SSTools.GetDictString("receipt", data)))
+		Product product = IAPManager.Instance.GetProduct(iapid);
+		if (product == null || !product.hasReceipt)
 		{
 			return "errIAPReceipt";
 		}

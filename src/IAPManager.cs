@@ -9,25 +9,19 @@ using UnityEngine.Purchasing;
 public class IAPManager : IStoreListener
 {
 	private static readonly string[] Packs = { "com.jallerel.fes.5k", "com.jallerel.fes.12k", "com.jallerel.fes.30k", "com.jallerel.fes.100k" };
-	private static readonly string[] PackTitles = { "5,000 Funds", "12,000 Funds", "30,000 Funds", "100,000 Funds" };
-	private static readonly string[] PackDescriptions = { "Adds $5,000 to your funds", "Adds $12,000 to your funds", "Adds $30,000 to your funds and removes ads", "Adds $100,000 to your funds and removes ads" };
-	private static readonly string[] PackPrices = { "$0.99", "$1.99", "$4.99", "$9.99" };
-	private const string ItemDescription = "Unlocks '{0}' for good";
-	private const string ItemPrice = "$1.99";
-
 	private static IAPManager _instance;
 	private IStoreController _controller;
 
 	private IAPManager()
 	{
 		var builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
-		for (int i = 0; i < Packs.Length; i++)
+		foreach (string id in Packs)
 		{
-			builder.AddProduct(Packs[i], ProductType.Consumable, PackTitles[i], PackDescriptions[i], PackPrices[i]);
+			builder.AddProduct(id, ProductType.Consumable);
 		}
-		foreach (KeyValuePair<string, string> p in CatalogueProducts())
+		foreach (string id in CatalogueProducts())
 		{
-			builder.AddProduct(p.Key, ProductType.NonConsumable, p.Value, string.Format(ItemDescription, p.Value), ItemPrice);
+			builder.AddProduct(id, ProductType.NonConsumable);
 		}
 		UnityPurchasing.Initialize(this, builder);
 	}
@@ -92,22 +86,22 @@ public class IAPManager : IStoreListener
 	}
 
 	/// <summary>
-	/// The IAP id of every catalogue vehicle and part sold for real money, with its name.
+	/// The IAP id of every catalogue vehicle and part sold for real money.
 	/// </summary>
-	private static Dictionary<string, string> CatalogueProducts()
+	private static HashSet<string> CatalogueProducts()
 	{
-		var products = new Dictionary<string, string>();
+		var products = new HashSet<string>();
 		var gdp = Object.FindObjectOfType<GameDataProperties>();
 		if (gdp)
 		{
 			foreach (VehicleProperties v in gdp.Vehicles)
 			{
-				products[v.IAPId ?? ""] = v.Name;
+				products.Add(v.IAPId ?? "");
 			}
 		}
 		foreach (var p in APIManager.Parts(gdp))
 		{
-			products[p.IAPId ?? ""] = p.Name;
+			products.Add(p.IAPId ?? "");
 		}
 		products.Remove("");
 		return products;

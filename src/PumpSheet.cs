@@ -88,9 +88,9 @@ public class PumpSheet : SSMenuSheet
 	}
 	
 	private void UpdateBuySellInfo (PumpProperties p) {
-		// True when the pump can't be bought with funds now: too few fires, too little money, a
-		// negative price, which shows the IAP product text, or a pump it depends on not owned.
-		var owned = p.UnlockValue > _vehicle.Fires || p.Price > _local.Funds || p.Price < 0 || (p.DependsOn != null && !p.DependsOn.Owned);
+		// True when the pump can't be bought with funds now: too few fires, too little money, or a
+		// negative price, which shows the IAP product text.
+		var owned = p.UnlockValue > _vehicle.Fires || p.Price > _local.Funds || p.Price < 0;
 		var lbl = BuySellBtn.GetComponentInChildren<UILabel>();
 		if (p.Owned) {
 			// Viewing an owned pump also makes it the vehicle's active pump.

@@ -121,6 +121,7 @@ namespace UnityEngine
 			Time.Clear();
 			Resources.Clear();
 			PlayerPrefs.Forget();
+			UnityEngine.Purchasing.StandardPurchasingModule.Clear();
 		}
 
 		internal static IEnumerable<GameObject> LiveObjects()

@@ -1,4 +1,5 @@
 // Stand-in for Unity IAP (the billing service): every product is unpaid and has no receipt; only a test can mark one paid.
+// The host lists each product's title, description and price, as a store's console holds them.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -47,7 +48,7 @@ namespace UnityEngine.Purchasing
 
 	public class ProductMetadata
 	{
-		public ProductMetadata(string priceString, string title, string description)
+		internal ProductMetadata(string priceString, string title, string description)
 		{
 			localizedPriceString = priceString;
 			localizedTitle = title;
@@ -70,7 +71,8 @@ namespace UnityEngine.Purchasing
 		public ProductDefinition definition { get; }
 		public ProductMetadata metadata { get; }
 		public bool hasReceipt => receipt != null;
-		public string receipt { get; internal set; }
+		// The stand-in's receipt is the product id, once the product is paid.
+		public string receipt => StandardPurchasingModule.IsPaid(definition.id) ? definition.id : null;
 	}
 
 	public class ProductCollection
@@ -108,8 +110,6 @@ namespace UnityEngine.Purchasing
 	public interface IStoreController
 	{
 		ProductCollection products { get; }
-		void InitiatePurchase(Product product);
-		void InitiatePurchase(string productId);
 	}
 
 	// The store's platform extensions; the stand-in has none.
@@ -124,25 +124,24 @@ namespace UnityEngine.Purchasing
 	public class StandardPurchasingModule : IPurchasingModule
 	{
 		private static readonly StandardPurchasingModule _instance = new StandardPurchasingModule();
-		// Payments made and not yet confirmed, by product id.
-		private static readonly Dictionary<string, int> _payments = new Dictionary<string, int>();
+		private static readonly HashSet<string> _paid = new HashSet<string>();
+		private static readonly Dictionary<string, ProductMetadata> _listing = new Dictionary<string, ProductMetadata>();
 
 		public static StandardPurchasingModule Instance() => _instance;
 
-		// TEST ONLY: records one payment for the product, so its next purchase succeeds and one receipt confirms.
-		public static void MarkPaid(string productId) => _payments[productId] = PaymentsFor(productId) + 1;
+		// TEST ONLY: the product is paid, so it holds its receipt.
+		public static void MarkPaid(string productId) => _paid.Add(productId);
 
-		// For the game's own server: true once for each payment of the product the receipt names (the
-		// stand-in's receipts are product ids); the payment is then used up.
-		public static bool ConfirmReceipt(string receipt)
-		{
-			if (receipt == null || PaymentsFor(receipt) == 0)
-				return false;
-			_payments[receipt]--;
-			return true;
-		}
+		// HOST ONLY: the store's listing of a product (its title, description and price), as the store's console holds it.
+		public static void List(string productId, string title, string description, string priceString) =>
+			_listing[productId] = new ProductMetadata(priceString, title, description);
 
-		internal static int PaymentsFor(string productId) => _payments.TryGetValue(productId, out int n) ? n : 0;
+		internal static bool IsPaid(string productId) => _paid.Contains(productId);
+
+		internal static void Clear() => _paid.Clear();
+
+		internal static ProductMetadata ListingOf(string productId) =>
+			_listing.TryGetValue(productId, out ProductMetadata m) ? m : new ProductMetadata("", "", "");
 	}
 
 	public class ConfigurationBuilder
@@ -151,13 +150,10 @@ namespace UnityEngine.Purchasing
 
 		public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest) => new ConfigurationBuilder();
 
-		public ConfigurationBuilder AddProduct(string id, ProductType type) => AddProduct(id, type, id, "", "");
-
-		// Stand-in: the store's listing of the product (title, description, price) given with it.
-		public ConfigurationBuilder AddProduct(string id, ProductType type, string title, string description, string priceString)
+		public ConfigurationBuilder AddProduct(string id, ProductType type)
 		{
 			_products.RemoveAll(p => p.definition.id == id);
-			_products.Add(new Product(new ProductDefinition(id), new ProductMetadata(priceString, title, description)));
+			_products.Add(new Product(new ProductDefinition(id), StandardPurchasingModule.ListingOf(id)));
 			return this;
 		}
 	}
@@ -166,39 +162,18 @@ namespace UnityEngine.Purchasing
 	{
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
-			var store = new Store(listener, builder._products.ToArray());
+			var store = new Store(builder._products.ToArray());
 			listener.OnInitialized(store, store);
 		}
 
 		private class Store : IStoreController, IExtensionProvider
 		{
-			private readonly IStoreListener _listener;
-
-			public Store(IStoreListener listener, Product[] products)
+			public Store(Product[] products)
 			{
-				_listener = listener;
 				this.products = new ProductCollection(products);
 			}
 
 			public ProductCollection products { get; }
-
-			public void InitiatePurchase(string productId) => InitiatePurchase(products.WithID(productId));
-
-			public void InitiatePurchase(Product product)
-			{
-				if (product == null)
-				{
-					_listener.OnPurchaseFailed(null, PurchaseFailureReason.ProductUnavailable);
-					return;
-				}
-				if (StandardPurchasingModule.PaymentsFor(product.definition.id) == 0)
-				{
-					_listener.OnPurchaseFailed(product, PurchaseFailureReason.UserCancelled);
-					return;
-				}
-				product.receipt = product.definition.id;
-				_listener.ProcessPurchase(new PurchaseEventArgs(product));
-			}
 		}
 	}
 }

@@ -76,7 +76,7 @@ namespace Game.Tests
 			Run("click Garage", "wait 2", "click Pump", "wait 2.5");
 			Assert.Equal(("Padlock", "Padlock"), (Sprite("PumpMod2"), Sprite("PumpMod3")));
 			Run("click PumpMod2", "click BuySell");
-			Assert.Equal(("$5000", "Requires 'New Hoses'"), (Text("PumpSheet/UI/Funds"), Text("PumpLCD/Requires")));
+			Assert.Equal(("$5000", "Requires 'New Hoses'", "Transaction failed, please try again later!"), (Text("PumpSheet/UI/Funds"), Text("PumpLCD/Requires"), Text("Notification/Text")));
 			Run("click PumpMod1", "click BuySell", "click PumpMod2", "click BuySell");
 			Assert.Equal(("$500", "pump", "pump"), (Text("PumpSheet/UI/Funds"), Sprite("PumpMod2"), Sprite("PumpMod3")));
 			Assert.Equal(new[] { "CgkIkIvSpc8DEAIQDQ", "ACHIEVEMENT_ID_DUAL_TURBINE" }, PumpUnlocked);

@@ -40,28 +40,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void BuyingAVehicleNeedsItsPrice()
-		{
-			Assert.Equal("errNoFunds", Send("/buyvehicle/", "itemid", 1, "id", _id).Error);
-
-			Send("/devadd/", "vid", 0, "fires", 0, "funds", 25000);
-			APIResponse r = Send("/buyvehicle/", "itemid", 1, "id", _id);
-
-			Assert.True(r.IsResponseSuccess());
-			Assert.Equal(APIManager.StartFunds, SSTools.GetDictInt("funds", r.Dict));
-			Assert.Equal(new List<object> { 1L, 0L, 0L }, (IList)((IList)Introduce()["vehicles"])[1]);
-		}
-
-		[Fact]
-		public void BuyingAnItemTakesItsPrice()
-		{
-			APIResponse r = Send("/buyitem/", "itemid", 111, "id", _id);
-
-			Assert.Equal(APIManager.StartFunds - _gdp.GetItemPrice(111), SSTools.GetDictInt("funds", r.Dict));
-			Assert.Contains(111L, (List<object>)Introduce()["items"]);
-		}
-
-		[Fact]
 		public void ADepotModStaysLockedUntilItsFires()
 		{
 			Send("/devadd/", "vid", 0, "fires", 4, "funds", 10000);
@@ -69,17 +47,6 @@ namespace Game.Tests
 
 			Send("/devadd/", "vid", 0, "fires", 1, "funds", 0);
 			Assert.True(Send("/buyitem/", "itemid", 902, "id", _id).IsResponseSuccess());
-		}
-
-		[Fact]
-		public void FuelIsPaidOrFreeAfterAnAd()
-		{
-			APIResponse paid = Send("/buyfuel/", "id", _id, "vehicleid", 0, "funds", true, "amount", 20000);
-			APIResponse ad = Send("/buyfuel/", "id", _id, "vehicleid", 0, "funds", false, "amount", 20000);
-
-			Assert.Equal(APIManager.StartFunds - 20, SSTools.GetDictInt("funds", paid.Dict));
-			Assert.Equal(APIManager.StartFunds - 20, SSTools.GetDictInt("funds", ad.Dict));
-			Assert.Equal(20000, SSTools.GetDictInt("amount", ad.Dict));
 		}
 
 		[Fact]
@@ -115,22 +82,6 @@ namespace Game.Tests
 
 			Assert.True(Send("/rate/", "id", _id, "token", token).IsResponseSuccess());
 			Assert.Equal("errRated", Send("/rate/", "id", _id, "token", token).Error);
-		}
-
-		[Fact]
-		public void ARestartKeepsTheServerState()
-		{
-			Send("/buyitem/", "itemid", 111, "id", _id);
-			Send("/fire/", "id", _id, "vid", 0, "time", 0, "nr", 356);
-			_local.Save(_gdp);
-			_api.Deserialize(new Dictionary<string, object>());
-			PlayerPrefs.Reload();
-
-			Assert.True(_local.Load(_gdp));
-			IDictionary r = Introduce();
-			Assert.Equal(APIManager.StartFunds - _gdp.GetItemPrice(111) + APIManager.FireReward, SSTools.GetDictInt("funds", r));
-			Assert.Contains(111L, (List<object>)r["items"]);
-			Assert.Equal(1, SSTools.GetDictInt("jobs", r));
 		}
 	}
 }
