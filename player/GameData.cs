@@ -91,14 +91,62 @@ namespace Player
 			MeshRenderer bodyRenderer = body.AddComponent<MeshRenderer>();
 			bodyRenderer.sharedMaterials = new[] { Mat(null, Color.white) };
 			GameObject accessories = MenuScene.Obj("Accessories", go);
+			// Each vehicle comes with its beacons (accessory 0 of their kind), which the world's traffic and
+			// beacons button read.
+			Accessory(accessories, 0, AccessoryType.eBeacons, "Beacons", 0);
 			Accessory(accessories, n * 100 + 41, AccessoryType.eExhaust, "Stack Exhaust", 1200 * n);
 			Accessory(accessories, n * 100 + 45, AccessoryType.eExhaust, "Twin Exhaust", 1600 * n);
 			Accessory(accessories, n * 100 + 42, AccessoryType.eBullbar, "Bullbar", 1800 * n);
 			Accessory(accessories, n * 100 + 43, AccessoryType.eBeacons, "LED Beacons", 2400 * n);
 			Accessory(accessories, n * 100 + 44, AccessoryType.eSunshade, "Sunshade", 900 * n);
+			// What the world reads: the trigger the depot and fires react to, the driving cameras (seat, top,
+			// chase), headlamps (low and high beam), horn, signals, reverse lights and the windscreen's rain.
+			GameObject trigger = MenuScene.Obj("Trigger", go);
+			trigger.tag = "IWTrigger";
+			BoxCollider triggerBox = trigger.AddComponent<BoxCollider>();
+			triggerBox.isTrigger = true;
+			triggerBox.size = new Vector3(2.5f, 3f, 8f);
+			TurnSignals signals = go.AddComponent<TurnSignals>();
+			signals.DirLeftMat = Mat("DirLeft", Color.yellow);
+			signals.DirRightMat = Mat("DirRight", Color.yellow);
+			go.AddComponent<ReverseLights>().ReverseMat = Mat("Reverse", Color.white);
+			Rain rain = MenuScene.Obj("Rain", go).AddComponent<Rain>();
+			rain.Windscreen = MenuScene.Obj("Windscreen", rain.gameObject);
+			rain.Mat = Mat("Windscreen", Color.white);
+			rain.WipersAnim = MenuScene.Obj("Wipers", rain.gameObject).AddComponent<Animator>();
+			rain.RainInCar = rain.gameObject.AddComponent<AudioSource>();
+			rain.RainOutside = MenuScene.Obj("Outside", rain.gameObject).AddComponent<AudioSource>();
 			VehicleInputManager vim = go.AddComponent<VehicleInputManager>();
 			vim.PaintTargets = new Renderer[] { bodyRenderer };
 			vim.AccessoryRoot = accessories;
+			vim.DrivingCameras = new[]
+			{
+				Mount(go, "Seat", "FirstPersonCamera", new Vector3(-0.6f, 2.2f, 2.5f), 0f),
+				Mount(go, "Top", "TopCamera", new Vector3(0f, 30f, 0f), 90f),
+				Mount(go, "Chase", "FollowCamera", new Vector3(0f, 4f, -12f), 10f)
+			};
+			vim.Headlamps = new[] { Lamp(go, "LowBeam"), Lamp(go, "HighBeam") };
+			vim.ShadowCasters = new Renderer[0];
+			vim.InteriorObjects = new[] { MenuScene.Obj("Interior", go) };
+			vim.ExteriorObjects = new[] { MenuScene.Obj("Exterior", go) };
+			vim.HornAudio = MenuScene.Obj("Horn", go).AddComponent<AudioSource>();
+			return go;
+		}
+
+		static Transform Mount(GameObject vehicle, string name, string tag, Vector3 position, float pitch)
+		{
+			GameObject go = MenuScene.Obj(name, vehicle);
+			go.tag = tag;
+			go.transform.localPosition = position;
+			go.transform.localEulerAngles = new Vector3(pitch, 0f, 0f);
+			return go.transform;
+		}
+
+		static GameObject Lamp(GameObject vehicle, string name)
+		{
+			GameObject go = MenuScene.Obj(name, vehicle);
+			go.AddComponent<Light>();
+			go.SetActive(false);
 			return go;
 		}
 
@@ -166,6 +214,14 @@ namespace Player
 			a.Type = type;
 			a.Name = name;
 			a.Price = price;
+			if (type == AccessoryType.eBeacons)
+			{
+				AlarmBeacons beacons = go.AddComponent<AlarmBeacons>();
+				beacons.BlueBeacon = Mat("BlueBeacon", Color.blue);
+				beacons.RedBeacon = Mat("RedBeacon", Color.red);
+				beacons.BlueLight = MenuScene.Obj("BlueLight", go).AddComponent<Light>();
+				beacons.RedLight = MenuScene.Obj("RedLight", go).AddComponent<Light>();
+			}
 			go.SetActive(false);
 		}
 
@@ -203,7 +259,7 @@ namespace Player
 			return g;
 		}
 
-		static Material Mat(string name, Color color)
+		internal static Material Mat(string name, Color color)
 		{
 			Material m = new Material((Shader)null);
 			m.name = name;

@@ -403,19 +403,19 @@ namespace Player
 			return anim;
 		}
 
-		static UILabel Label(GameObject parent, string name, string text = "")
+		internal static UILabel Label(GameObject parent, string name, string text = "")
 		{
 			UILabel label = Obj(name, parent).AddComponent<UILabel>();
 			label.text = text;
 			return label;
 		}
 
-		static UILabel[] Labels(GameObject parent, params string[] names)
+		internal static UILabel[] Labels(GameObject parent, params string[] names)
 		{
 			return System.Array.ConvertAll(names, n => Label(parent, n));
 		}
 
-		static UISprite Sprite(GameObject parent, string name)
+		internal static UISprite Sprite(GameObject parent, string name)
 		{
 			return Obj(name, parent).AddComponent<UISprite>();
 		}
@@ -425,7 +425,7 @@ namespace Player
 			return Obj(name, parent).AddComponent<TMPro.TMP_Text>();
 		}
 
-		static UIButton Button(GameObject parent, string name, EventDelegate.Callback onClick, string text = null)
+		internal static UIButton Button(GameObject parent, string name, EventDelegate.Callback onClick, string text = null)
 		{
 			GameObject go = Obj(name, parent);
 			go.AddComponent<UISprite>();
@@ -438,7 +438,7 @@ namespace Player
 		}
 
 		// A button whose Tag carries a number for the handler.
-		static UIButton TagButton(GameObject parent, string name, int value, EventDelegate.Callback onClick)
+		internal static UIButton TagButton(GameObject parent, string name, int value, EventDelegate.Callback onClick)
 		{
 			UIButton button = Button(parent, name, onClick);
 			button.gameObject.AddComponent<Tag>().IntValue = value;
@@ -482,7 +482,7 @@ namespace Player
 		}
 
 		// A slider with a glowing thumb; `send <name> Set <value>` drags it.
-		static UISlider Slider(GameObject parent, string name, EventDelegate.Callback onChange)
+		internal static UISlider Slider(GameObject parent, string name, EventDelegate.Callback onChange)
 		{
 			GameObject go = Obj(name, parent);
 			UISlider slider = go.AddComponent<UISlider>();
@@ -532,7 +532,7 @@ namespace Player
 		}
 
 		// Dialogs and overlays fade with a TweenAlpha that waits for Play.
-		static TweenAlpha Fader(GameObject go, float from, float to)
+		internal static TweenAlpha Fader(GameObject go, float from, float to)
 		{
 			go.AddComponent<UISprite>();
 			TweenAlpha fade = go.AddComponent<TweenAlpha>();
@@ -543,7 +543,7 @@ namespace Player
 			return fade;
 		}
 
-		static T Dialog<T>(GameObject parent, string name) where T : MonoBehaviour
+		internal static T Dialog<T>(GameObject parent, string name) where T : MonoBehaviour
 		{
 			GameObject go = Obj(name, parent);
 			Fader(go, 0f, 1f);
@@ -551,7 +551,7 @@ namespace Player
 			return go.AddComponent<T>();
 		}
 
-		static MessageUI Message(GameObject parent)
+		internal static MessageUI Message(GameObject parent)
 		{
 			MessageUI ui = Dialog<MessageUI>(parent, "MessageUI");
 			ui.Title = Label(ui.gameObject, "Title");
@@ -578,7 +578,7 @@ namespace Player
 			return ui;
 		}
 
-		static BuyFuelUI BuyFuel(GameObject parent)
+		internal static BuyFuelUI BuyFuel(GameObject parent)
 		{
 			BuyFuelUI ui = Dialog<BuyFuelUI>(parent, "BuyFuelUI");
 			ui.Liters = Label(ui.gameObject, "Liters");

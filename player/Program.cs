@@ -8,7 +8,8 @@ namespace Player
 {
 	public static class Program
 	{
-		public const float FrameTime = 1f / 30f;
+		// A test may set it: the frame rate the game measures follows it.
+		public static float FrameTime = 1f / 30f;
 
 		public static int Main(string[] args)
 		{
@@ -51,6 +52,45 @@ namespace Player
 						go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 					break;
 				}
+				case "press":
+				{
+					// A touch held on the object (NGUI's OnPress), at an offset from its centre when given.
+					GameObject go = Find(p);
+					if (go)
+					{
+						UICamera.lastHit = new RaycastHit { point = go.transform.position + Offset(p) };
+						go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+					}
+					break;
+				}
+				case "drag":
+				{
+					// The held touch moves to the offset from the object's centre (NGUI's OnDragStart, then OnDrag).
+					GameObject go = Find(p);
+					if (go)
+					{
+						Vector3 from = UICamera.lastHit.point;
+						UICamera.lastHit = new RaycastHit { point = go.transform.position + Offset(p) };
+						if (_dragged != go)
+							go.SendMessage("OnDragStart", SendMessageOptions.DontRequireReceiver);
+						_dragged = go;
+						Vector3 delta = UICamera.lastHit.point - from;
+						go.SendMessage("OnDrag", new Vector2(delta.x, delta.y), SendMessageOptions.DontRequireReceiver);
+					}
+					break;
+				}
+				case "release":
+				{
+					GameObject go = Find(p);
+					if (go)
+					{
+						if (_dragged == go)
+							go.SendMessage("OnDragEnd", SendMessageOptions.DontRequireReceiver);
+						_dragged = null;
+						go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+					}
+					break;
+				}
 				case "key":
 				{
 					KeyCode key;
@@ -78,6 +118,13 @@ namespace Player
 					break;
 			}
 			return true;
+		}
+
+		static GameObject _dragged;
+
+		static Vector3 Offset(string[] p)
+		{
+			return p.Length > 3 ? new Vector3(float.Parse(p[2], CultureInfo.InvariantCulture), float.Parse(p[3], CultureInfo.InvariantCulture), 0f) : Vector3.zero;
 		}
 
 		static GameObject Find(string[] p)

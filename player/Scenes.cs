@@ -10,11 +10,8 @@ namespace Player
 			Store.List();
 			EngineHost.RegisterScene("menu", MenuScene.Build);
 			EngineHost.RegisterScene("Levelloader", MenuScene.BuildLevelLoader);
-			EngineHost.RegisterScene("IW_World", () =>
-			{
-				Persistent();
-				Debug.Log("Loaded scene IW_World");
-			});
+			EngineHost.RegisterScene("IW_World", WorldScene.Build);
+			EngineHost.RegisterScene(WorldScene.TrafficLevel, () => Debug.Log("Loaded scene " + WorldScene.TrafficLevel));
 		}
 
 		// What lives from the first scene on (DontDestroyOnLoad): the text tables and the device SDK.

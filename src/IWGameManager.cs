@@ -569,7 +569,7 @@ public class IWGameManager : CarGameManager
         _spawnPoint = GetSpawnPoint(LocalTestVehicle);
     }
 
-    protected virtual float GetLowQualityCameraFarClip()
+    protected override float GetLowQualityCameraFarClip()
     {
         return 125.0f;
     }

@@ -49,6 +49,20 @@ namespace Game.Tests
 			return dir;
 		}
 
+		// From the menu into the world: Play (and Next on the controls sheet shown before the first fire), then
+		// the loading and the world's own load, until the truck stands there.
+		public static void Play()
+		{
+			Run("click Play", "wait 2.5");
+			if (GameObject.Find("ControlsSheet/UI"))
+				Run("click Next");
+			Run("wait 4");
+			Assert.True(IWPlayer.Instance, "no truck in the world");
+		}
+
+		public static IWGameManager World => (IWGameManager)GameManager.Instance();
+		public static Vector3 Truck => IWPlayer.Instance.Transf.position;
+
 		// Each line as the player runs a typed command, then a frame.
 		public static void Run(params string[] lines)
 		{

@@ -1,0 +1,100 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using static Game.Tests.Host;
+
+namespace Game.Tests
+{
+	// The world scene, reached from the menu and driven with the player's own commands.
+	public class WorldTests
+	{
+		static string[] Loaded => Object.FindObjectsOfType<IWCell>().Select(c => c.GetKey()).OrderBy(k => k).ToArray();
+
+		[Fact]
+		public void ANewGameStartsInTheDepotAndStreamsTheCellsAround()
+		{
+			Start();
+			Run("click Play", "wait 2.5", "click Next", "wait 2.6");
+			Assert.StartsWith("Loading the world ", Text("Overlay/Text"));
+			Run("wait 1.5");
+			Assert.Equal("", Text("Overlay/Text"));
+			AtTheDepot();
+			Assert.True(GameObject.Find("DepotBtn"));
+			Assert.Equal(("5000", "1000"), (Text("Funds"), GameMenuHelper.Instance.WaterAmount.text));
+			Assert.InRange(GameMenuHelper.Instance.Fuel.fillAmount, 0.99f, 1f);
+			Assert.Contains("-172_-137", Loaded);
+
+			Run("press Accelerator", "wait 11", "release Accelerator");
+			Assert.True(int.Parse(Text("Speed")) > 30);
+			Assert.Equal("-172_-139", GameMenuHelper.Instance.Debug.text);
+			Assert.False(GameObject.Find("DepotBtn"));
+			Run("wait 8");
+			Assert.Contains("-172_-141", Loaded);
+			Assert.DoesNotContain("-172_-137", Loaded);
+		}
+
+		[Fact]
+		public void QuittingSavesWhereTheTruckStandsAndTheNextGameStartsThere()
+		{
+			string dir = Start();
+			Play();
+			Run("press Accelerator", "wait 12", "release Accelerator", "press Brake", "wait 6");
+			Vector3 left = Truck - new Vector3(-108f, 0f, 0f);
+			Run("click ExitButton");
+			Assert.Equal(0f, Time.timeScale);
+			Run("click QuitYes", "wait 8");
+			Assert.Equal("menu", SceneManager.GetActiveScene().name);
+			Assert.Equal((false, "-172_-139 IWNorth"), (Pumper.InDepot, Pumper.SpawnCell));
+			Assert.True(Pumper.Mileage > 0 && Pumper.Fuel < 100f);
+
+			Start(dir);
+			Play();
+			Assert.InRange(Vector3.Distance(left, Truck), 0f, 2f);
+		}
+
+		[Fact]
+		public void TheDepotButtonParksTheTruckInTheDepot()
+		{
+			string dir = Start();
+			Play();
+			Run("click ExitButton", "click QuitYes", "wait 8");
+			Assert.False(Pumper.InDepot);
+
+			Start(dir);
+			Play();
+			Run("click DepotBtn", "wait 8");
+			Assert.Equal(("menu", true, 0), (SceneManager.GetActiveScene().name, Pumper.InDepot, Pumper.State.Count));
+
+			Start(dir);
+			Play();
+			AtTheDepot();
+		}
+
+		// On the southbound lane by the depot, where its Spawn stands.
+		static void AtTheDepot()
+		{
+			Assert.InRange(Truck.x, 30f, 35f);
+			Assert.Equal(3f, Truck.z, 2);
+		}
+
+		[Fact]
+		public void ALowFrameRateDropsTheFarClipAtLowQuality()
+		{
+			Start();
+			Run("click Options", "wait 2", "click QualityLow", "click Back", "wait 2");
+			Play();
+			Assert.Equal(1000f, World.MainCamera.farClipPlane);
+			Player.Program.FrameTime = 0.1f;
+			try
+			{
+				Run("wait 8");
+			}
+			finally
+			{
+				Player.Program.FrameTime = 1f / 30f;
+			}
+			Assert.Equal((125f, LightShadows.None), (World.MainCamera.farClipPlane, World.DirectionalLight.shadows));
+		}
+	}
+}
