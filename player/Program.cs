@@ -100,6 +100,9 @@ namespace Player
 						Console.WriteLine("Unknown key: " + (p.Length > 1 ? p[1] : ""));
 					break;
 				}
+				case "gamepad":
+					Input.ConnectJoystick("Gamepad");
+					break;
 				case "axis":
 					Input.SetAxis(p[1], float.Parse(p[2], CultureInfo.InvariantCulture));
 					break;

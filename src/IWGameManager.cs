@@ -833,7 +833,7 @@ public class IWGameManager : CarGameManager
 		GameMenuHelper gmh = GameMenuHelper.Instance;
 		gmh.CameraName.text = string.Format ("{0}", _local.DriveCam + 1);
 
-		PlayerInput pi = PlayerInput[(int)_local.InputMode];
+		PlayerInput pi = IsGamepad() ? _gamepadInput : PlayerInput[(int)_local.InputMode];
 		GearboxType gt = _local.Gearbox;
         if(!_local.RealGameplay){
             gt = TestGearbox;

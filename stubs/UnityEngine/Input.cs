@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input, fed by the host (keys for one frame, axes until changed); no touches.
+// Stand-in for the Unity engine: Input, fed by the host (keys for one frame, axes until changed, the joysticks it connects); no touches.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -47,9 +47,13 @@ namespace UnityEngine
 		private static HashSet<KeyCode> _down = new HashSet<KeyCode>();
 		private static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
 		private static readonly Touch[] _touches = new Touch[0];
+		private static readonly List<string> _joysticks = new List<string>();
 
 		/// <summary>The key is down during the next frame (GetKeyDown and GetKey).</summary>
 		public static void SetKeyDown(KeyCode key) => _queued.Add(key);
+
+		/// <summary>HOST ONLY: a joystick is connected under that name.</summary>
+		public static void ConnectJoystick(string name) => _joysticks.Add(name);
 
 		/// <summary>GetAxis returns value until changed.</summary>
 		public static void SetAxis(string axisName, float value) => _axes[axisName] = value;
@@ -57,7 +61,7 @@ namespace UnityEngine
 		public static bool GetKeyDown(KeyCode key) => _down.Contains(key);
 		public static bool GetKey(KeyCode key) => _down.Contains(key);
 		public static float GetAxis(string axisName) => _axes.TryGetValue(axisName, out float v) ? v : 0f;
-		public static string[] GetJoystickNames() => new string[0];
+		public static string[] GetJoystickNames() => _joysticks.ToArray();
 		public static int touchCount => _touches.Length;
 		public static Touch[] touches => (Touch[])_touches.Clone();
 
@@ -72,6 +76,7 @@ namespace UnityEngine
 			_queued.Clear();
 			_down.Clear();
 			_axes.Clear();
+			_joysticks.Clear();
 		}
 	}
 }
