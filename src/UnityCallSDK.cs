@@ -292,7 +292,6 @@ public class UnityCallSDK : MonoBehaviour
         while (true) {
             Thread.Sleep (1000);
             if (num == 0) {
-                Thread.CurrentThread.Abort ();
                 break;
             }else
             {
@@ -313,7 +312,6 @@ public class UnityCallSDK : MonoBehaviour
         while (true) {
             Thread.Sleep (1000);
             if (eightNumber == 0) {
-                Thread.CurrentThread.Abort ();
                 break;
             }
             else 
