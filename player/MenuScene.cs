@@ -17,6 +17,7 @@ namespace Player
 		public static void Build()
 		{
 			Scenes.Persistent();
+			Publisher.Build();
 			GameObject item = EngineHost.Prefab(() =>
 			{
 				GameObject go = new GameObject("Item");
@@ -70,7 +71,7 @@ namespace Player
 			RateUI rate = Rate(dialogs);
 			BuyFuelUI fuelUI = BuyFuel(dialogs);
 			BuyWaterUI waterUI = BuyWater(dialogs);
-			AddFunds(dialogs);
+			mgm.AddFunds = AddFunds(dialogs);
 
 			GameObject sheets = Obj("Sheets", root);
 			mgm.Sheets = sheets;
@@ -142,6 +143,7 @@ namespace Player
 			Button(ui, "Bonus", welcome.OnBonus);
 			Button(ui, "Play", welcome.OnStartGame);
 			Button(ui, "Exit", welcome.OnExitGame);
+			Button(ui, "AddFunds", mgm.OnAddFundsBtn);
 			mgm.OfferBtns = new[] { TagButton(ui, "OfferFunds", 1, mgm.OnOfferBtn), TagButton(ui, "OfferWash", 3, mgm.OnOfferBtn) };
 			Back(profile, welcome, welcome.ProfileAnim, "Profile");
 			Back(challenge, welcome, welcome.ChallengeAnim, "Challenge");

@@ -49,6 +49,9 @@ namespace Player
 					GameObject go = Find(p);
 					if (go)
 						go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+					UnityEngine.UI.Button button = go ? go.GetComponent<UnityEngine.UI.Button>() : null;
+					if (button)
+						button.onClick.Invoke();
 					break;
 				}
 				case "key":
@@ -93,6 +96,8 @@ namespace Player
 			foreach (UILabel l in UnityEngine.Object.FindObjectsOfType<UILabel>())
 				Console.WriteLine(Path(l.transform) + ": " + l.text);
 			foreach (TMPro.TMP_Text t in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>())
+				Console.WriteLine(Path(t.transform) + ": " + t.text);
+			foreach (UnityEngine.UI.Text t in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>())
 				Console.WriteLine(Path(t.transform) + ": " + t.text);
 		}
 

@@ -15,6 +15,7 @@ public class MenuGameManager : MonoBehaviour {
    public NumberDisplay AmountDisplay;
    public NumberDisplay FundsDisplay;
    public OfferUI Offer;
+   public AddFundsUI AddFunds;
    public UIButton[] OfferBtns;
    public AudioSource MenuAudio;
    public AudioSource RadioChatter;
@@ -418,6 +419,13 @@ public class MenuGameManager : MonoBehaviour {
    {
       Tag tag = UIButton.current.GetComponent<Tag>();
       Offer.Show(tag.IntValue, Mathf.RoundToInt(_local.AdValue * (1.0f + _local.Bonus)), new SSTools.CallbackArg(OnOfferOk), OnOfferCancel);
+   }
+
+   // The add-funds dialog asks the SDK for its coin packs and its ad, and only once a buy callback is given:
+   // the SDK's answer queues the pack (UnityCallSDK.SDKCallU3D), or ends the ad with the funds offer.
+   public void OnAddFundsBtn()
+   {
+      AddFunds.Show(Mathf.RoundToInt(_local.AdValue * (1.0f + _local.Bonus)), _local.Ads.IsRewardedVideoReady(), delegate { }, delegate { OnOfferAdCompleted(1); }, OnOfferCancel);
    }
 
    void OnOfferOk(object args)

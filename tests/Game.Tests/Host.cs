@@ -64,7 +64,10 @@ namespace Game.Tests
 			GameObject go = GameObject.Find(name);
 			Assert.True(go, name + " is not shown");
 			UILabel label = go.GetComponent<UILabel>();
-			return label ? label.text : go.GetComponent<TMPro.TMP_Text>().text;
+			if (label)
+				return label.text;
+			TMPro.TMP_Text tmp = go.GetComponent<TMPro.TMP_Text>();
+			return tmp ? tmp.text : go.GetComponent<UnityEngine.UI.Text>().text;
 		}
 
 		public static LocalPlayer Local => LocalPlayer.Instance();

@@ -1,0 +1,38 @@
+using UnityEngine;
+using Xunit;
+using static Game.Tests.Host;
+
+namespace Game.Tests
+{
+	// The publisher's SDK bridge and its overlays, driven with the player's own commands.
+	public class PublisherTests
+	{
+		[Fact]
+		public void TheSdkIsAskedAndOnlyItsAnswersTakeEffect()
+		{
+			Start();
+			Run("send UnityCallSDK StartTime", "click AddFunds", "wait 0.5", "click FundsAds");
+			Assert.Equal(("暂无广告", "$5000"), (Text("DialogMgr/Dialog/Info"), Text("Funds")));
+			Run("send UnityCallSDK SDKCallU3D 52", "wait 0.5");
+			Assert.Equal("$5250", Text("Funds"));
+			Assert.False(GameObject.Find("AddFundsUI"));
+			Run("wait 3");
+			Assert.False(GameObject.Find("DialogMgr/Dialog"));
+			Run("click AddFunds", "wait 0.5", "click com.jallerel.fes.30k", "wait 1");
+			Assert.Equal(("$5250", null), (Text("Funds"), Local.GetPurchase()));
+			// The SDK's answer queues the pack; the billing stand-in has no receipt for it, so the server grants nothing.
+			Run("send UnityCallSDK SDKCallU3D 2", "wait 1");
+			Assert.Equal(("购买成功！", "$5250", false), (Text("DialogMgr/Dialog/Info"), Text("Funds"), Local.IsIap("com.jallerel.fes.30k")));
+			Run("send MaskMgr Show");
+			Assert.True(GameObject.Find("MaskMgr/Mask"));
+			Run("send UnityCallSDK SDKCallU3D 105");
+			Assert.False(GameObject.Find("MaskMgr/Mask"));
+
+			// The timer thread has ended by now; the bridge and its overlays are kept when the loading scene comes.
+			System.Threading.Thread.Sleep(1100);
+			Run("click Play", "wait 2.5", "click Next", "wait 2.2");
+			Assert.True(GameObject.Find("LevelLoader") && GameObject.Find("UnityCallSDK") && GameObject.Find("MaskMgr") && GameObject.Find("DialogMgr") && GameObject.Find("UtilityBlock"));
+		}
+
+	}
+}
