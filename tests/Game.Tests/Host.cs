@@ -31,8 +31,8 @@ namespace Game.Tests
 			return go.GetComponent<GameDataProperties>();
 		}
 
-		// A program start on the save folder dir (a new one when null), up to the welcome sheet; gives the folder.
-		public static string Start(string dir = null)
+		// A program start on the save folder dir (a new one when null), run for seconds (up to the welcome sheet); gives the folder.
+		public static string Start(string dir = null, float seconds = 2.5f)
 		{
 			if (dir == null)
 				dir = Fresh();
@@ -45,7 +45,7 @@ namespace Game.Tests
 				t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			WelcomeSheet.gbFirstTime = true;
 			SceneManager.LoadScene("menu");
-			Run("wait 2.5");
+			Run(FormattableString.Invariant($"wait {seconds}"));
 			return dir;
 		}
 

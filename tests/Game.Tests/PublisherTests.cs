@@ -4,7 +4,7 @@ using static Game.Tests.Host;
 
 namespace Game.Tests
 {
-	// The publisher's SDK bridge and its overlays, driven with the player's own commands.
+	// The publisher's SDK bridge and screens, driven with the player's own commands.
 	public class PublisherTests
 	{
 		[Fact]
@@ -32,6 +32,25 @@ namespace Game.Tests
 			System.Threading.Thread.Sleep(1100);
 			Run("click Play", "wait 2.5", "click Next", "wait 2.2");
 			Assert.True(GameObject.Find("LevelLoader") && GameObject.Find("UnityCallSDK") && GameObject.Find("MaskMgr") && GameObject.Find("DialogMgr") && GameObject.Find("UtilityBlock"));
+		}
+
+		[Fact]
+		public void TheNoticeHidesAndTheAboutPanelsOpenAndClose()
+		{
+			Start(null, 1.9f);
+			Assert.True(GameObject.Find("DisplayWelcom/HealthNotice"));
+			Run("wait 0.2");
+			Assert.False(GameObject.Find("DisplayWelcom/HealthNotice"));
+			Assert.False(GameObject.Find("MoreBrilliant"));
+			Run("click AboutButton", "wait 0.5");
+			Assert.Equal(("公司名称:Publisher", "游戏名称:Fire engine game", " "), (Text("About/Company"), Text("About/Game"), Text("About/kefu")));
+			Assert.Equal((0f, true), (Time.timeScale, (bool)GameObject.Find("UtilityBlock/Block")));
+			Run("click PrivacyButton");
+			Assert.Equal((false, true), ((bool)GameObject.Find("AboutPanel/About"), (bool)GameObject.Find("AboutPanel/Privacy")));
+			Run("click PrivacyBack", "click UserAgreementButton");
+			Assert.Equal((false, true), ((bool)GameObject.Find("AboutPanel/About"), (bool)GameObject.Find("AboutPanel/UserAgreement")));
+			Run("click UserAgreementBack", "click CloseButton");
+			Assert.Equal((1f, false, false), (Time.timeScale, (bool)GameObject.Find("UtilityBlock/Block"), (bool)GameObject.Find("AboutPanel/About")));
 		}
 
 	}
