@@ -309,6 +309,10 @@ namespace Player
 			options.SelectedColor = Highlight;
 			options.DeSelectedColor = Color.white;
 			options.DepConf = depConf;
+			GameObject language = Obj("LanguageSelection", ui);
+			language.AddComponent<UIPopupList>();
+			language.AddComponent<PopupInput>();
+			language.AddComponent<LanguageSelection>();
 
 			ui = UI(adv);
 			Back(adv, options, null, "Advanced options");
@@ -622,6 +626,24 @@ namespace Player
 		public void Set(float value)
 		{
 			GetComponent<UIProgressBar>().value = value;
+		}
+	}
+
+	// Stands in for the drop-down of an NGUI popup list: `click <popup>` prints its entries and the chosen one,
+	// `send <popup> Set <entry>` chooses an entry.
+	public class PopupInput : MonoBehaviour
+	{
+		void OnClick()
+		{
+			UIPopupList list = GetComponent<UIPopupList>();
+			Debug.Log(name + ": " + string.Join(", ", list.items) + " (chosen: " + list.value + ")");
+		}
+
+		public void Set(string value)
+		{
+			UIPopupList list = GetComponent<UIPopupList>();
+			if (list.items.Contains(value))
+				list.value = value;
 		}
 	}
 }

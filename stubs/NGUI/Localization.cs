@@ -1,14 +1,19 @@
 // Stand-in for the NGUI toolkit: its static localization (the chosen language and the languages known).
+using System.Linq;
 using UnityEngine;
 
 public static class Localization
 {
 	/// <summary>
-	/// The game ships no language table, so no languages are known.
+	/// The languages of the table Resources/Localization, whose first line is "KEY" and then one column a language.
 	/// </summary>
 	public static string[] knownLanguages
 	{
-		get { return null; }
+		get
+		{
+			TextAsset table = Resources.Load<TextAsset>("Localization");
+			return table == null ? null : table.text.Split('\n')[0].Trim().Split(',').Skip(1).ToArray();
+		}
 	}
 
 	/// <summary>

@@ -4,7 +4,7 @@ using static Game.Tests.Host;
 
 namespace Game.Tests
 {
-	// The publisher's SDK bridge and screens, driven with the player's own commands.
+	// The publisher's SDK bridge and screens, and the language popup, driven with the player's own commands.
 	public class PublisherTests
 	{
 		[Fact]
@@ -53,5 +53,16 @@ namespace Game.Tests
 			Assert.Equal((1f, false, false), (Time.timeScale, (bool)GameObject.Find("UtilityBlock/Block"), (bool)GameObject.Find("AboutPanel/About")));
 		}
 
+		[Fact]
+		public void TheLanguagePopupListsTheLanguagesAndSetsTheChosenOne()
+		{
+			Start();
+			Run("click Options", "wait 2");
+			UIPopupList popup = GameObject.Find("LanguageSelection").GetComponent<UIPopupList>();
+			Assert.Equal(new[] { "English", "Chinese" }, popup.items);
+			Assert.Equal("English", popup.value);
+			Run("send LanguageSelection Set Chinese");
+			Assert.Equal("Chinese", Localization.language);
+		}
 	}
 }
