@@ -17,6 +17,7 @@ namespace Player
 		public static void Build()
 		{
 			Scenes.Persistent();
+			Publisher.Build();
 			GameObject item = EngineHost.Prefab(() =>
 			{
 				GameObject go = new GameObject("Item");
@@ -70,7 +71,7 @@ namespace Player
 			RateUI rate = Rate(dialogs);
 			BuyFuelUI fuelUI = BuyFuel(dialogs);
 			BuyWaterUI waterUI = BuyWater(dialogs);
-			AddFunds(dialogs);
+			mgm.AddFunds = AddFunds(dialogs);
 
 			GameObject sheets = Obj("Sheets", root);
 			mgm.Sheets = sheets;
@@ -142,6 +143,7 @@ namespace Player
 			Button(ui, "Bonus", welcome.OnBonus);
 			Button(ui, "Play", welcome.OnStartGame);
 			Button(ui, "Exit", welcome.OnExitGame);
+			Button(ui, "AddFunds", mgm.OnAddFundsBtn);
 			mgm.OfferBtns = new[] { TagButton(ui, "OfferFunds", 1, mgm.OnOfferBtn), TagButton(ui, "OfferWash", 3, mgm.OnOfferBtn) };
 			Back(profile, welcome, welcome.ProfileAnim, "Profile");
 			Back(challenge, welcome, welcome.ChallengeAnim, "Challenge");
@@ -307,6 +309,10 @@ namespace Player
 			options.SelectedColor = Highlight;
 			options.DeSelectedColor = Color.white;
 			options.DepConf = depConf;
+			GameObject language = Obj("LanguageSelection", ui);
+			language.AddComponent<UIPopupList>();
+			language.AddComponent<PopupInput>();
+			language.AddComponent<LanguageSelection>();
 
 			ui = UI(adv);
 			Back(adv, options, null, "Advanced options");
@@ -620,6 +626,24 @@ namespace Player
 		public void Set(float value)
 		{
 			GetComponent<UIProgressBar>().value = value;
+		}
+	}
+
+	// Stands in for the drop-down of an NGUI popup list: `click <popup>` prints its entries and the chosen one,
+	// `send <popup> Set <entry>` chooses an entry.
+	public class PopupInput : MonoBehaviour
+	{
+		void OnClick()
+		{
+			UIPopupList list = GetComponent<UIPopupList>();
+			Debug.Log(name + ": " + string.Join(", ", list.items) + " (chosen: " + list.value + ")");
+		}
+
+		public void Set(string value)
+		{
+			UIPopupList list = GetComponent<UIPopupList>();
+			if (list.items.Contains(value))
+				list.value = value;
 		}
 	}
 }

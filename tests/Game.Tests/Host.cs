@@ -31,8 +31,8 @@ namespace Game.Tests
 			return go.GetComponent<GameDataProperties>();
 		}
 
-		// A program start on the save folder dir (a new one when null), up to the welcome sheet; gives the folder.
-		public static string Start(string dir = null)
+		// A program start on the save folder dir (a new one when null), run for seconds (up to the welcome sheet); gives the folder.
+		public static string Start(string dir = null, float seconds = 2.5f)
 		{
 			if (dir == null)
 				dir = Fresh();
@@ -45,7 +45,7 @@ namespace Game.Tests
 				t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			WelcomeSheet.gbFirstTime = true;
 			SceneManager.LoadScene("menu");
-			Run("wait 2.5");
+			Run(FormattableString.Invariant($"wait {seconds}"));
 			return dir;
 		}
 
@@ -78,7 +78,10 @@ namespace Game.Tests
 			GameObject go = GameObject.Find(name);
 			Assert.True(go, name + " is not shown");
 			UILabel label = go.GetComponent<UILabel>();
-			return label ? label.text : go.GetComponent<TMPro.TMP_Text>().text;
+			if (label)
+				return label.text;
+			TMPro.TMP_Text tmp = go.GetComponent<TMPro.TMP_Text>();
+			return tmp ? tmp.text : go.GetComponent<UnityEngine.UI.Text>().text;
 		}
 
 		public static LocalPlayer Local => LocalPlayer.Instance();

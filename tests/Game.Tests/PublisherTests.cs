@@ -1,0 +1,68 @@
+using UnityEngine;
+using Xunit;
+using static Game.Tests.Host;
+
+namespace Game.Tests
+{
+	// The publisher's SDK bridge and screens, and the language popup, driven with the player's own commands.
+	public class PublisherTests
+	{
+		[Fact]
+		public void TheSdkIsAskedAndOnlyItsAnswersTakeEffect()
+		{
+			Start();
+			Run("send UnityCallSDK StartTime", "click AddFunds", "wait 0.5", "click FundsAds");
+			Assert.Equal(("暂无广告", "$5000"), (Text("DialogMgr/Dialog/Info"), Text("Funds")));
+			Run("send UnityCallSDK SDKCallU3D 52", "wait 0.5");
+			Assert.Equal("$5250", Text("Funds"));
+			Assert.False(GameObject.Find("AddFundsUI"));
+			Run("wait 3");
+			Assert.False(GameObject.Find("DialogMgr/Dialog"));
+			Run("click AddFunds", "wait 0.5", "click com.jallerel.fes.30k", "wait 1");
+			Assert.Equal(("$5250", null), (Text("Funds"), Local.GetPurchase()));
+			// The SDK's answer queues the pack; the billing stand-in has no receipt for it, so the server grants nothing.
+			Run("send UnityCallSDK SDKCallU3D 2", "wait 1");
+			Assert.Equal(("购买成功！", "$5250", false), (Text("DialogMgr/Dialog/Info"), Text("Funds"), Local.IsIap("com.jallerel.fes.30k")));
+			Run("send MaskMgr Show");
+			Assert.True(GameObject.Find("MaskMgr/Mask"));
+			Run("send UnityCallSDK SDKCallU3D 105");
+			Assert.False(GameObject.Find("MaskMgr/Mask"));
+
+			// The timer thread has ended by now; the bridge and its overlays are kept when the loading scene comes.
+			System.Threading.Thread.Sleep(1100);
+			Run("click Play", "wait 2.5", "click Next", "wait 2.2");
+			Assert.True(GameObject.Find("LevelLoader") && GameObject.Find("UnityCallSDK") && GameObject.Find("MaskMgr") && GameObject.Find("DialogMgr") && GameObject.Find("UtilityBlock"));
+		}
+
+		[Fact]
+		public void TheNoticeHidesAndTheAboutPanelsOpenAndClose()
+		{
+			Start(null, 1.9f);
+			Assert.True(GameObject.Find("DisplayWelcom/HealthNotice"));
+			Run("wait 0.2");
+			Assert.False(GameObject.Find("DisplayWelcom/HealthNotice"));
+			Assert.False(GameObject.Find("MoreBrilliant"));
+			Run("click AboutButton", "wait 0.5");
+			Assert.Equal(("公司名称:Publisher", "游戏名称:Fire engine game", " "), (Text("About/Company"), Text("About/Game"), Text("About/kefu")));
+			Assert.Equal((0f, true), (Time.timeScale, (bool)GameObject.Find("UtilityBlock/Block")));
+			Run("click PrivacyButton");
+			Assert.Equal((false, true), ((bool)GameObject.Find("AboutPanel/About"), (bool)GameObject.Find("AboutPanel/Privacy")));
+			Run("click PrivacyBack", "click UserAgreementButton");
+			Assert.Equal((false, true), ((bool)GameObject.Find("AboutPanel/About"), (bool)GameObject.Find("AboutPanel/UserAgreement")));
+			Run("click UserAgreementBack", "click CloseButton");
+			Assert.Equal((1f, false, false), (Time.timeScale, (bool)GameObject.Find("UtilityBlock/Block"), (bool)GameObject.Find("AboutPanel/About")));
+		}
+
+		[Fact]
+		public void TheLanguagePopupListsTheLanguagesAndSetsTheChosenOne()
+		{
+			Start();
+			Run("click Options", "wait 2");
+			UIPopupList popup = GameObject.Find("LanguageSelection").GetComponent<UIPopupList>();
+			Assert.Equal(new[] { "English", "Chinese" }, popup.items);
+			Assert.Equal("English", popup.value);
+			Run("send LanguageSelection Set Chinese");
+			Assert.Equal("Chinese", Localization.language);
+		}
+	}
+}
