@@ -90,6 +90,7 @@ namespace UnityEngine
 			Invoker.Run();
 			Coroutines.Resume(Coroutines.Phase.Update);
 			ForEach("LateUpdate");
+			ParticleSystem.Simulate(Time.deltaTime);
 			Coroutines.Resume(Coroutines.Phase.EndOfFrame);
 			DestroyDue();
 			SceneManager.ProcessLoads();
@@ -116,6 +117,7 @@ namespace UnityEngine
 			Coroutines.Clear();
 			Invoker.Clear();
 			Physics.Clear();
+			ParticleSystem.Systems.Clear();
 			SceneManager.Clear();
 			Input.Clear();
 			Time.Clear();
@@ -143,6 +145,8 @@ namespace UnityEngine
 				Physics.Colliders.Add(col);
 			else if (c is Rigidbody rb)
 				Physics.Bodies.Add(rb);
+			else if (c is ParticleSystem ps)
+				ParticleSystem.Systems.Add(ps);
 			if (_buildDepth > 0)
 				_pending.Add(c);
 			else
@@ -377,6 +381,7 @@ namespace UnityEngine
 			_behaviours.RemoveAll(b => b._destroyed || b._gameObject._asset);
 			Physics.Colliders.RemoveAll(c => c._destroyed || c._gameObject._asset);
 			Physics.Bodies.RemoveAll(c => c._destroyed || c._gameObject._asset);
+			ParticleSystem.Systems.RemoveAll(c => c._destroyed || c._gameObject._asset);
 		}
 	}
 }

@@ -1,4 +1,6 @@
-// Stand-in for the Unity engine: ParticleSystem as plain state (its modules write through to it); no particles move.
+// Stand-in for the Unity engine: ParticleSystem as plain state (its modules write through to it); no particles move,
+// but a playing system with its collision module on sends its emitted particles along its forward axis, as far as
+// they fly in their lifetime, and the collider they reach gets OnParticleCollision with their collision events.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -14,8 +16,21 @@ namespace UnityEngine
 		public Vector3 intersection { get; internal set; }
 	}
 
+	public class ParticleSystemRenderer : Renderer
+	{
+	}
+
 	public class ParticleSystem : Component
 	{
+		internal static readonly List<ParticleSystem> Systems = new List<ParticleSystem>();
+
+		private bool _playing = true;
+		private bool _collides;
+		// The share of a particle emitted but not yet sent, and this frame's collision events by the object hit.
+		[System.NonSerialized]
+		private float _pending;
+		[System.NonSerialized]
+		private readonly Dictionary<GameObject, List<ParticleCollisionEvent>> _events = new Dictionary<GameObject, List<ParticleCollisionEvent>>();
 		private bool _emitting = true;
 		private float _startSpeed = 5f;
 		private float _startSize = 1f;
@@ -26,6 +41,7 @@ namespace UnityEngine
 
 		public MainModule main => new MainModule(this);
 		public EmissionModule emission => new EmissionModule(this);
+		public CollisionModule collision => new CollisionModule(this);
 
 		// The pre-module setters, obsolete in Unity but still called.
 		public float startSpeed { get => _startSpeed; set => _startSpeed = value; }
@@ -34,11 +50,12 @@ namespace UnityEngine
 		public float gravityModifier { get => _gravityModifier; set => _gravityModifier = value; }
 		public float emissionRate { get => _rateOverTime; set => _rateOverTime = value; }
 
-		// No particles exist, so stopping and emitting change nothing and nothing collides.
 		public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
 		{
+			_playing = false;
 		}
 
+		// No particles exist, so emitting a burst changes nothing.
 		public void Emit(int count)
 		{
 		}
@@ -46,7 +63,32 @@ namespace UnityEngine
 		public int GetCollisionEvents(GameObject go, List<ParticleCollisionEvent> collisionEvents)
 		{
 			collisionEvents.Clear();
-			return 0;
+			if (_events.TryGetValue(go, out List<ParticleCollisionEvent> events))
+				collisionEvents.AddRange(events);
+			return collisionEvents.Count;
+		}
+
+		// One frame: the particles emitted in dt fly along the forward axis and hit the first solid collider in reach.
+		internal static void Simulate(float dt)
+		{
+			foreach (ParticleSystem ps in Systems.ToArray())
+			{
+				ps._events.Clear();
+				if (ps._destroyed || !ps._playing || !ps._collides || !ps._emitting || !EngineHost.Running(ps._gameObject))
+					continue;
+				ps._pending += ps._rateOverTime * dt;
+				int count = (int)ps._pending;
+				ps._pending -= count;
+				Transform t = ps.transform;
+				if (count == 0 || !Physics.Raycast(t.position, t.forward, out RaycastHit hit, ps._startSpeed * ps._startLifetime, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore))
+					continue;
+				GameObject target = hit.collider.gameObject;
+				var events = new List<ParticleCollisionEvent>();
+				for (int i = 0; i < count; i++)
+					events.Add(new ParticleCollisionEvent { intersection = hit.point });
+				ps._events[target] = events;
+				target.SendMessage("OnParticleCollision", ps.gameObject, SendMessageOptions.DontRequireReceiver);
+			}
 		}
 
 		public struct MainModule
@@ -75,6 +117,19 @@ namespace UnityEngine
 
 			public bool enabled { get => _ps._emitting; set => _ps._emitting = value; }
 			public float rateOverTimeMultiplier { get => _ps._rateOverTime; set => _ps._rateOverTime = value; }
+		}
+
+		// Off unless the host turns it on, as in Unity.
+		public struct CollisionModule
+		{
+			private readonly ParticleSystem _ps;
+
+			internal CollisionModule(ParticleSystem ps)
+			{
+				_ps = ps;
+			}
+
+			public bool enabled { get => _ps._collides; set => _ps._collides = value; }
 		}
 	}
 }
