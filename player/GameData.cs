@@ -79,6 +79,8 @@ namespace Player
 		{
 			GameObject go = new GameObject(name);
 			go.tag = "Player";
+			// The vehicle's layer: a fire fighter back at the truck looks at layer 11.
+			go.layer = 11;
 			go.AddComponent<Rigidbody>().mass = 8000f + 2000f * n;
 			go.AddComponent<BoxCollider>().size = new Vector3(2.5f, 3f, 8f);
 			go.AddComponent<FuelTank>();

@@ -236,7 +236,7 @@ namespace Player
 		}
 
 		// The asset prefabs the map places, by PrefabId: 1 fire depot, 2 fuel station, 3 hydrant, 4 toll gate,
-		// 6 street light.
+		// 6 street light, 10 to 12 fire sites.
 		static GameObject[] Assets()
 		{
 			return new[]
@@ -255,7 +255,8 @@ namespace Player
 					IWStreetLight light = Asset<IWStreetLight>("StreetLight", 6, IWAssetType.Misc, Vector3.zero);
 					Obj("Lamp", light.gameObject).AddComponent<Light>();
 					return light.gameObject;
-				})
+				}),
+				FireSite.Prefab(10, FireCategory.eSimple), FireSite.Prefab(11, FireCategory.eNormal), FireSite.Prefab(12, FireCategory.eDifficult)
 			};
 		}
 
@@ -474,7 +475,12 @@ namespace Player
 			fps._view.localPosition = new Vector3(0f, 1.7f, 0f);
 			fps._view.gameObject.AddComponent<Camera>();
 			GameObject hose = Obj("Hose", fps._view.gameObject);
-			fps.WaterSystems = new[] { Obj("Water", hose).AddComponent<ParticleSystem>() };
+			// The jet: 150 drops a second, which hit what they reach.
+			ParticleSystem jet = Obj("Water", hose).AddComponent<ParticleSystem>();
+			jet.emissionRate = 150f;
+			ParticleSystem.CollisionModule collision = jet.collision;
+			collision.enabled = true;
+			fps.WaterSystems = new[] { jet };
 			fps.HoseMuzzle = Obj("Muzzle", hose).AddComponent<ParticleSystem>();
 			fps.WaterAudio = go.AddComponent<AudioSource>();
 			go.AddComponent<FireHandsAnimHelper>();

@@ -1,0 +1,149 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.Host;
+
+namespace Game.Tests
+{
+	// The fire job: fires burning on the map, the GPS, the fight on foot and its reward, driven with the player's
+	// own commands.
+	public class FireTests
+	{
+		static FireObjectData Fire(int number) => Object.FindObjectOfType<GameDataProperties>().GetFireObjectDataNum(number);
+		static FireObjectData[] Burning => Enumerable.Range(356, 12).Select(Fire).Where(f => f.FireTime > 0).ToArray();
+		static TweenColor Pulse => GameObject.Find("GPS").GetComponent<TweenColor>();
+		static Color LabelColor(string name) => GameObject.Find(name).GetComponent<UILabel>().color;
+		static bool Shows(string name, string text) => GameObject.Find(name).GetComponentsInChildren<UILabel>().Any(l => l.text == text);
+
+		// From the depot, south to its crossing, right onto the west road and on along it.
+		static void DriveWest()
+		{
+			Run("press Accelerator", "wait 3", "release Accelerator", "wait 1.4");
+			Run("press Wheel 0 1", "drag Wheel 1 0", "drag Wheel 0.1 -1", "drag Wheel -1 0", "drag Wheel -0.1 1", "wait 3", "release Wheel");
+			Run("press Accelerator", "wait 4", "release Accelerator");
+		}
+
+		// Waits, as a player watching the screen, until done (at most the given seconds).
+		static void Until(System.Func<bool> done, float seconds)
+		{
+			for (float t = 0f; t < seconds && !done(); t += 0.1f)
+				Run("wait 0.1");
+			Assert.True(done());
+		}
+
+		// On to the next crossing west, where the fire's trigger shows the fire button.
+		static void ComeToTheFire() => Until(() => GameObject.Find("FireBtn"), 10f);
+
+		[Fact]
+		public void AFirstGameBurnsFourFiresOneOfEachCategoryFirstAndTargetsTheTrashcan()
+		{
+			Start();
+			Play();
+			Assert.Equal(new[] { 1, 2, 2, 4 }, Burning.Select(f => f.Category).OrderBy(c => c));
+			Assert.Equal((true, 1), (Fire(356).FireTime > 0, Fire(356).FireLod));
+			Run("click GPS", "wait 0.5");
+			Assert.Equal("垃圾箱, 1 km", Text("Fire1/Label"));
+			Assert.Equal(new[] { SSTools.darkgreen, SSTools.orange, Color.red, SSTools.orange }, new[] { 1, 2, 3, 4 }.Select(i => LabelColor("Fire" + i + "/Label")));
+			// With a target the GPS button does not pulse.
+			Run("click GPSCancel", "wait 36");
+			Assert.False(Pulse.enabled);
+		}
+
+		[Fact]
+		public void AFireGrowsOnlyOutOfSightBurnsOutAtItsLastLevelAndComesBackAfterItsResetTime()
+		{
+			Start();
+			Play();
+			FireObjectData target = Fire(356);
+			FireObjectData far = Burning.First(f => f.Category == 2 && !IWManager.Instance.IsCellVisible(f.Key));
+			Assert.True(IWManager.Instance.IsCellVisible(target.Key));
+			// Their time to grow has come.
+			int now = SSTools.Seconds();
+			target.FireLod = far.FireLod = 0;
+			target.FireTime = far.FireTime = now - 1;
+			Run("wait 1.1");
+			Assert.Equal((0, 1, true), (target.FireLod, far.FireLod, far.FireTime > now));
+
+			// At the last level the fire burns out and another of its category takes its place; the target burns on.
+			target.FireLod = 1;
+			far.FireTime = now - 1;
+			Run("wait 1.1");
+			Assert.True(far.Burned);
+			Assert.InRange(far.ResetTime - now, 86400, 86402);
+			Assert.Equal(new[] { 1, 2, 2, 4 }, Burning.Select(f => f.Category).OrderBy(c => c));
+			Assert.Contains(target, Burning);
+
+			far.ResetTime = now - 1;
+			Run("wait 1.1");
+			Assert.True(far.IsAvailable());
+		}
+
+		[Fact]
+		public void TheGPSRoutesCellByCellAndPulsesWithoutATarget()
+		{
+			string dir = Start();
+			Play();
+			Run("click DepotBtn", "wait 8");
+			// A game with its fires saved has no target.
+			Start(dir);
+			Play();
+			Run("wait 30");
+			Assert.True(Pulse.enabled);
+			Run("wait 5");
+			Assert.False(Pulse.enabled);
+
+			Run("click GPS", "wait 0.5");
+			Assert.Equal("垃圾箱, 1 km", Text("Fire1/Label"));
+			Run("click NavigateFuel", "wait 1");
+			Assert.Equal("4km", Text("RouteDistance"));
+			Assert.True(GameObject.Find("-172_-138/ArrowStraight(Clone)"));
+			Run("press Accelerator", "wait 11", "release Accelerator");
+			Assert.Equal("3km", Text("RouteDistance"));
+			Assert.True(GameObject.Find("-172_-139/N2S") && GameObject.Find("-172_-140/N2W"));
+			Run("wait 8");
+			Assert.Equal("2km", Text("RouteDistance"));
+			// Back to the depot: round the block from the lane south.
+			Run("click GPS", "wait 0.5", "click NavigateDepot", "wait 1");
+			Assert.Equal("4km", Text("RouteDistance"));
+		}
+
+		[Fact]
+		public void TheHoseFightsTheFireUntilTheTankRunsDryAndAFireLeftBurningCanBeFoughtAgain()
+		{
+			Start();
+			Play();
+			Run("click GPS", "wait 0.5", "click Fire1", "wait 1");
+			Assert.Equal("1km", Text("RouteDistance"));
+			DriveWest();
+			ComeToTheFire();
+			// The target was reached on entering its cell.
+			Assert.False(GameObject.Find("RouteDistance"));
+			Run("click FireBtn");
+			Assert.Equal("You have to stop!", Text("Notification/Text"));
+
+			Run("press Brake", "wait 1.6", "release Brake", "click FireBtn", "wait 3");
+			Assert.True(GameObject.Find("AimKnob") && GameObject.Find("MoveKnob") && GameObject.Find("FireUI/Water"));
+			Assert.Equal("100%", Text("Progress"));
+			Vector3 fire = IWFire.current.Transf.position;
+			float away = Vector3.Distance(World.FPSCharacter.transform.position, fire);
+			Run("press MoveKnob", "drag MoveKnob 0 100", "wait 1", "release MoveKnob", "click Water");
+			Assert.InRange(away - Vector3.Distance(World.FPSCharacter.transform.position, fire), 3f, 5f);
+			Until(() => Shows("Health1", "Extinguished!"), 10f);
+			Assert.InRange(int.Parse(Text("Progress").TrimEnd('%')), 30, 70);
+			Assert.InRange(World.VIM.Water, 900f, 995f);
+
+			// Looking up, the water hits nothing until the tank is empty.
+			Run("press AimKnob", "drag AimKnob 0 100", "wait 0.5", "release AimKnob");
+			Until(() => World.VIM.Water <= 0f, 120f);
+			Assert.Equal("No more water!", Text("Notification/Text"));
+			Assert.Equal(Color.red, GameObject.Find("FireUI/Water").GetComponent<UISprite>().color);
+			Run("wait 1");
+			Assert.Equal(0f, World.FPSCharacter.WaterPower);
+
+			Run("send FireUI OnClose", "wait 1");
+			Assert.False(GameObject.Find("FireUI"));
+			Run("click FireBtn", "wait 3");
+			Assert.True(GameObject.Find("FireUI"));
+		}
+	}
+}
