@@ -107,7 +107,7 @@ public class RewardUI : MonoBehaviour
             var _sprite = _set.Widgets[1] as UISprite;
             _label.text = SimpleGPSUI.GetLocaliziedName(fod.Name) + ", " + fod.LastGPSDistance +
                           LocalizationManager.instance.localizationMap[" km"];
-            // Fire categories 1 to 3 pick the colour and icon. Any other category keeps the
+            // Fire categories 1, 2 and 4 pick the colour and icon. Any other category keeps the
             // previous label colour and sprite.
             if (fod.Category == 1)
             {
@@ -119,7 +119,7 @@ public class RewardUI : MonoBehaviour
                 _label.color = SSTools.orange;
                 _sprite.spriteName = "Fire_2_ico";
             }
-            else if (fod.Category == 3)
+            else if (fod.Category == 4)
             {
                 _label.color = Color.red;
                 _sprite.spriteName = "Fire_3_ico";

@@ -34,6 +34,15 @@ namespace Game.Tests
 		// On to the next crossing west, where the fire's trigger shows the fire button.
 		static void ComeToTheFire() => Until(() => GameObject.Find("FireBtn"), 10f);
 
+		// The first fire of a new game: the truck stands by it with the fight view open.
+		static void FightTheTrashcan()
+		{
+			Run("click GPS", "wait 0.5", "click Fire1", "wait 1");
+			DriveWest();
+			ComeToTheFire();
+			Run("press Brake", "wait 1.6", "release Brake", "click FireBtn", "wait 3", "click Water", "wait 6");
+		}
+
 		[Fact]
 		public void AFirstGameBurnsFourFiresOneOfEachCategoryFirstAndTargetsTheTrashcan()
 		{
@@ -144,6 +153,38 @@ namespace Game.Tests
 			Assert.False(GameObject.Find("FireUI"));
 			Run("click FireBtn", "wait 3");
 			Assert.True(GameObject.Find("FireUI"));
+		}
+
+		[Fact]
+		public void AFireOutIsCreditedCountedUpWithTheAdBonusAndTheNextEmergencyIsRouted()
+		{
+			string dir = Start();
+			Run("click Garage", "wait 2", "click Paints", "wait 2.5", "click NextPaint", "click BuySell", "click Back", "wait 2", "click Back", "wait 2");
+			Play();
+			FightTheTrashcan();
+			// The second fire, right of the first, then back to the truck.
+			Run("press AimKnob", "drag AimKnob 50 0", "wait 1.4", "release AimKnob", "wait 6");
+			Assert.Equal("Extinguished!", Text("Progress"));
+			Assert.False(GameObject.Find("CloseFire"));
+			Run("click Water", "press AimKnob", "drag AimKnob -100 0", "wait 1.6", "release AimKnob", "wait 0.5");
+			Run("press AimKnob", "drag AimKnob 0 -100", "wait 0.3", "release AimKnob", "wait 0.5");
+			int water = Mathf.RoundToInt(Fire(356).WaterUsed);
+			Run("click CloseFire", "wait 8");
+			Assert.Equal(("1000", water.ToString(), "2"), (Text("RewardValue"), Text("WaterValue"), Text("UnlocksValue")));
+
+			Run("click RewardBonus", "wait 6");
+			Assert.Equal("1250", Text("RewardValue"));
+			string next = Text("NextEmergency/Label");
+			FireObjectData suggested = (FireObjectData)GameObject.Find("NextEmergency").GetComponent<Tag>().ObjectValue;
+			Assert.Equal(suggested.Category == 1 ? SSTools.darkgreen : suggested.Category == 2 ? SSTools.orange : Color.red, LabelColor("NextEmergency/Label"));
+			Run("click NextEmergency", "wait 2");
+			Assert.Equal(next.Substring(next.IndexOf(", ") + 2).Replace(" km", "km"), Text("RouteDistance"));
+			Assert.Equal((4750, "4750"), (Local.Funds, Text("Funds")));
+			Assert.Contains("ACHIEVEMENT_ID_FIRST_FIRE", Unlocked);
+			Assert.Equal((1, 1), (AchievementManager.Instance.GetIntProgress("fires"), AchievementManager.Instance.GetIntProgress("cat1")));
+			Assert.Equal(water, AchievementManager.Instance.GetIntProgress("water"));
+			Run("click GPS", "wait 0.5");
+			Assert.StartsWith("[ff0000]2[-]", Text("NewItems"));
 		}
 	}
 }
