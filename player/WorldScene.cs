@@ -250,6 +250,7 @@ namespace Player
 				EngineHost.Prefab(() => Asset<IWFuelStation>("FuelStation", 2, IWAssetType.Building, new Vector3(20f, 4f, 20f)).gameObject),
 				EngineHost.Prefab(() => Asset<IWWaterHydrant>("Hydrant", 3, IWAssetType.Misc, new Vector3(20f, 4f, 20f)).gameObject),
 				EngineHost.Prefab(TollGate),
+				EngineHost.Prefab(() => Asset<IWAsset>("Carwash", 5, IWAssetType.Building, new Vector3(20f, 4f, 20f)).gameObject.AddComponent<CarwashTrigger>().gameObject),
 				EngineHost.Prefab(() =>
 				{
 					IWStreetLight light = Asset<IWStreetLight>("StreetLight", 6, IWAssetType.Misc, Vector3.zero);

@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.Host;
+
+namespace Game.Tests
+{
+	// The services of the world (fuel, water, toll and ferry, car wash, help, weather, the seat), each reached by
+	// driving there from the depot with the player's own commands.
+	public class ServiceTests
+	{
+		const string FillUp = "ACHIEVEMENT_ID_FILL_UP", Hydrant = "CgkIkIvSpc8DEAIQCQ", Polished = "CgkIkIvSpc8DEAIQCg";
+
+		static GameDataProperties Data => Object.FindObjectOfType<GameDataProperties>();
+		static VehicleInputManager Vim => World.VIM;
+		static float FuelGauge => GameMenuHelper.Instance.Fuel.fillAmount;
+		static string Note => Text("Notification/Text");
+		static bool Shown(string name) => GameObject.Find(name);
+
+		// The wheel turned three quarters to the right (or left) and held for that long, then let go.
+		static string[] Turn(bool right, float hold)
+		{
+			string s = right ? "" : "-";
+			return new[] { "press Wheel 0 1", $"drag Wheel {s}1 0", $"drag Wheel {s}0.01 -1", $"drag Wheel {(right ? "-1" : "1")} 0", "wait " + hold, "release Wheel", "wait 1" };
+		}
+
+		[Fact]
+		public void TheCarWashLeavesTheTruckClean()
+		{
+			Start();
+			Play();
+			// East at the depot's crossing, three cells on, then left (north) two cells to the car wash.
+			Run("press Accelerator", "wait 2.5", "release Accelerator", "wait 2.8");
+			Run(Turn(false, 6.95f));
+			Run("press Accelerator", "wait 10", "release Accelerator", "wait 15.4");
+			Run(Turn(false, 1.9f));
+			Run("press Accelerator", "wait 6", "release Accelerator", "wait 7.4", "press Brake", "wait 2", "release Brake", "wait 1");
+			Assert.True(Vim.Dirt < 1f);
+			Run("click CarwashBtn", "wait 1");
+			Assert.Equal("Pay $250", Text("CarwashUI/CarwashPay/Label"));
+			Run("click CarwashPay", "wait 2");
+			Assert.Equal(("Your vehicle is clean!", "4750", 1f, 1f), (Note, Text("Funds"), Vim.Dirt, Pumper.Dirt));
+			Assert.Contains(Polished, Unlocked);
+		}
+	}
+}
