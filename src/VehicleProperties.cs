@@ -403,7 +403,7 @@ public class VehicleProperties : MonoBehaviour
 			// Written only when false, because the default is true.
 			if (!_indepot)
 				dict.Add("InDepot", _indepot);
-			if (_water > 0)
+			if (_water != 1000f)
 				dict.Add("Water", _water);
 			if (_suppressant > 0)
 				dict.Add("Suppressant", _suppressant);

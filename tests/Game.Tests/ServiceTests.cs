@@ -26,6 +26,28 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AtAHydrantTheTankIsFilledKeepingTheSuppressantAndAnEmptyTankLeadsToTheDepot()
+		{
+			string dir = Start();
+			Pumper.Water = 1600f;
+			Pumper.Suppressant = 0.5f;
+			Play();
+			Run("press Accelerator", "wait 8", "release Accelerator", "wait 6", "click HydrantBtn");
+			Assert.Equal(("Slow down!", 1600f), (Note, Vim.Water));
+			Run("press Brake", "wait 1.5", "release Brake", "wait 2", "click HydrantBtn", "wait 2");
+			Assert.Equal(("3200", 0.25f), (GameMenuHelper.Instance.WaterAmount.text, Vim.Suppressant));
+			Assert.Contains(Hydrant, Unlocked);
+
+			// Its water used up at a fire, the truck starts the next game on the way to the depot.
+			Run("click ExitButton", "click QuitYes", "wait 8");
+			Pumper.Water = 0f;
+			Local.Save(Data);
+			Start(dir);
+			Play();
+			Assert.Equal(("3km", IWDestinationType.IWDestination3), (Text("RouteDistance"), IWManager.Instance.RouteTarget.type));
+		}
+
+		[Fact]
 		public void AFreeGateOpensByItselfATollIsPaidAndAFerryGivesTheTicket()
 		{
 			Start();
