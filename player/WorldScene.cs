@@ -254,6 +254,8 @@ namespace Player
 				EngineHost.Prefab(() =>
 				{
 					IWStreetLight light = Asset<IWStreetLight>("StreetLight", 6, IWAssetType.Misc, Vector3.zero);
+					// Drawn by distance: shown as the truck comes near, it lights up by the time of day then.
+					light.DrawDistance = IWDrawDistance.Medium;
 					Obj("Lamp", light.gameObject).AddComponent<Light>();
 					return light.gameObject;
 				})

@@ -75,7 +75,10 @@ public class IWClimate : MonoBehaviour
 	/// </summary>
 	public void SetTime(float dayFraction)
 	{
+		bool night = Night;
 		_time = dayFraction - Mathf.Floor(dayFraction);
+		if (night != Night)
+			Debug.Log(Night ? "Night falls" : "Day breaks");
 		if (Sun)
 		{
 			// The sun rises at 0.25, stands overhead at noon and sets at 0.75.
@@ -114,6 +117,7 @@ public class IWClimate : MonoBehaviour
 	private void SetRain(bool rain)
 	{
 		_raining = rain;
+		Debug.Log(rain ? "Rain starts" : "Rain stops");
 		ApplyMaterials();
 		ReportRain();
 	}

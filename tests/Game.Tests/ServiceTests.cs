@@ -93,5 +93,65 @@ namespace Game.Tests
 			Assert.Equal(("Your vehicle is clean!", "4750", 1f, 1f), (Note, Text("Funds"), Vim.Dirt, Pumper.Dirt));
 			Assert.Contains(Polished, Unlocked);
 		}
+
+		[Fact]
+		public void TheDayRunsOrStaysAsChosenStreetLightsShineAtNightAndRainComesAndGoes()
+		{
+			string dir = Start();
+			Play();
+			IWClimate climate = IWClimate.Instance;
+			Light lamp = Object.FindObjectOfType<IWStreetLight>().GetComponentInChildren<Light>();
+			Assert.True(!climate.Night && climate.Sun.enabled && !lamp.enabled);
+			// A day is 1200 s: a minute turns the sun by 18 degrees.
+			Vector3 sun = climate.Sun.transform.forward;
+			Wait(60);
+			Assert.Equal(18f, Vector3.Angle(sun, climate.Sun.transform.forward), 0);
+
+			Rain rain = Vim.GetComponentInChildren<Rain>();
+			Assert.True(RainUntil(true), "no rain");
+			Assert.True(rain.RainOutside.isPlaying);
+			var colors = new List<Color>();
+			for (int i = 0; i < 3; i++)
+			{
+				Run("click Wipers");
+				colors.Add(GameMenuHelper.Instance.Wipers.defaultColor);
+			}
+			Assert.Equal(new[] { SSTools.darkgreen, Color.blue, Color.white }, colors);
+			Assert.True(RainUntil(false), "the rain never stops");
+
+			// Always night: the sun stays down, the street light and the headlights are on.
+			Run("click ExitButton", "click QuitYes", "wait 8", "click Options", "wait 2", "click Advanced", "wait 2", "click DayNight", "click DayNight", "click Back", "wait 2", "click Back", "wait 2");
+			Start(dir);
+			Play();
+			climate = IWClimate.Instance;
+			sun = climate.Sun.transform.forward;
+			Wait(60);
+			Assert.True(climate.Night && !climate.Sun.enabled && sun == climate.Sun.transform.forward);
+			Assert.True(Object.FindObjectOfType<IWStreetLight>().GetComponentInChildren<Light>().enabled);
+			Assert.Equal(Color.green, GameMenuHelper.Instance.Headlights.defaultColor);
+		}
+
+		// Waits (up to the longest dry or wet spell) until the windscreen shows rain, or no more.
+		static bool RainUntil(bool wet)
+		{
+			GameObject windscreen = Vim.GetComponentInChildren<Rain>().Windscreen;
+			for (int i = 0; i < 62 && windscreen.activeSelf != wet; i++)
+				Wait(10);
+			return windscreen.activeSelf == wet;
+		}
+
+		// A long wait, in half-second frames.
+		static void Wait(float seconds)
+		{
+			Player.Program.FrameTime = 0.5f;
+			try
+			{
+				Run("wait " + seconds);
+			}
+			finally
+			{
+				Player.Program.FrameTime = 1f / 30f;
+			}
+		}
 	}
 }
