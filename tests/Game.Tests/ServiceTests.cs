@@ -25,6 +25,51 @@ namespace Game.Tests
 			return new[] { "press Wheel 0 1", $"drag Wheel {s}1 0", $"drag Wheel {s}0.01 -1", $"drag Wheel {(right ? "-1" : "1")} 0", "wait " + hold, "release Wheel", "wait 1" };
 		}
 
+		// From the depot: south two cells, right (west) at the crossing, two cells on to the fuel station.
+		static void DriveToTheFuelStation()
+		{
+			Run("press Accelerator", "wait 8", "release Accelerator", "wait 16.2");
+			Run(Turn(true, 2.9f));
+			Run("press Accelerator", "wait 8", "release Accelerator", "wait 5.3", "press Brake", "wait 2.2", "release Brake", "wait 1");
+		}
+
+		[Fact]
+		public void AtTheFuelStationFuelIsBoughtWithFundsAndByAdAndAnEmptyTankCallsForHelp()
+		{
+			string dir = Start();
+			Pumper.Fuel = 40f;
+			Play();
+			DriveToTheFuelStation();
+			Assert.True(Shown("FuelBtn"));
+			// The bar set at 80% buys what the tank lacks of that, at a dollar a litre.
+			float liters = 80f - Vim.GetFuelLevel();
+			Run("click FuelBtn", "wait 1", "send FuelAmount Set 0.8");
+			Assert.Equal((liters.ToString("0.00"), "$" + liters.ToString("0.00")), (Text("BuyFuelUI/Liters"), Text("BuyFuelUI/Price")));
+			Run("click FuelBuy", "wait 1");
+			Assert.Equal(("Fuel added!", (5000 - Mathf.RoundToInt(liters)).ToString()), (Note, Text("Funds")));
+			Assert.Equal(0.8f, FuelGauge, 3);
+			Assert.Contains(FillUp, Unlocked);
+			Run("click FuelBtn", "wait 1", "click FuelAds");
+			Assert.Equal("20", Text("BuyFuelUI/Liters"));
+			Run("click FuelAds", "send UnityCallSDK SDKCallU3D 51", "wait 1");
+			Assert.Equal(5000 - Mathf.RoundToInt(liters), Local.Funds);
+			Assert.Equal(1f, FuelGauge, 3);
+
+			// The tank runs dry on the way: once the truck stands, help is offered, and an ad brings 20 litres.
+			Start(dir);
+			Pumper.Fuel = 0.05f;
+			Play();
+			Run("press Accelerator", "wait 8", "release Accelerator", "press Brake", "wait 2.5", "release Brake", "wait 1");
+			Assert.Equal("You have no fuel, call for help!", Text("MessageUI/Message"));
+			Vector3 stood = Truck;
+			Run("click MessageOk", "wait 1");
+			Assert.Equal("Pay $250", Text("HelpUI/HelpPay/Label"));
+			Run("click HelpAd", "wait 2");
+			Assert.Equal(5000, Local.Funds);
+			Assert.Equal(20f, Vim.GetFuelLevel(), 1);
+			Assert.Equal(0f, Vector3.Distance(stood, Truck), 1);
+		}
+
 		[Fact]
 		public void AtAHydrantTheTankIsFilledKeepingTheSuppressantAndAnEmptyTankLeadsToTheDepot()
 		{
@@ -95,6 +140,39 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void HelpPutsTheTruckBackInItsLaneWithTwentyLitres()
+		{
+			Start();
+			Pumper.Fuel = 30f;
+			Play();
+			// Into the next cell south, then off the road to the west.
+			Run("press Accelerator", "wait 9", "release Accelerator", "press Wheel 0 1", "drag Wheel 1 0", "wait 3", "release Wheel");
+			Run("press Brake", "wait 2.5", "release Brake", "click HelpButton", "wait 1");
+			Assert.True(Truck.z > 20f);
+			float fuel = Vim.GetFuelLevel();
+			Run("click HelpPay", "wait 2");
+			// The lane into the cell from the north, at its border, facing south; the origin is now that cell.
+			Assert.Equal(("-172_-139", 50, 3), (IWPlayer.Instance.Cell.GetKey(), Mathf.RoundToInt(Truck.x), Mathf.RoundToInt(Truck.z)));
+			Assert.Equal(0f, Vector3.Distance(Vector3.left, IWPlayer.Instance.Transf.forward), 3);
+			Assert.Equal(4750, Local.Funds);
+			Assert.Equal(fuel + 20f, Vim.GetFuelLevel(), 1);
+		}
+
+		[Fact]
+		public void WithoutTheFundsHelpIsRefused()
+		{
+			string dir = Start();
+			APIManager.Instance.SendRequest("/devadd/", new Dictionary<string, object> { { "vid", 0 }, { "funds", -4900 } }, null);
+			Local.Save(Data);
+			Start(dir);
+			Play();
+			float fuel = Vim.GetFuelLevel();
+			Run("click HelpButton", "wait 1", "click HelpPay", "wait 2");
+			Assert.Equal(("Not enough money!", 100), (Note, Local.Funds));
+			Assert.Equal(fuel, Vim.GetFuelLevel(), 2);
+		}
+
+		[Fact]
 		public void TheDayRunsOrStaysAsChosenStreetLightsShineAtNightAndRainComesAndGoes()
 		{
 			string dir = Start();
@@ -152,6 +230,25 @@ namespace Game.Tests
 			{
 				Player.Program.FrameTime = 1f / 30f;
 			}
+		}
+
+		[Fact]
+		public void TheSeatMovesTheDriversCameraAndIsKeptWithTheVehicle()
+		{
+			string dir = Start();
+			Play();
+			Transform seat = Vim.DrivingCameras[0];
+			Vector3 home = seat.localPosition;
+			Run("click AdjustSeatBtn", "wait 1", "send SeatUpDown Set 1", "send SeatFwdBck Set 0", "send SeatLeftRight Set 0.75");
+			Vector3 moved = home + new Vector3(0.15f, 0.3f, -0.3f);
+			Assert.Equal(0f, Vector3.Distance(moved, seat.localPosition), 3);
+			Assert.Equal(seat.localPosition, Camera.main.transform.localPosition);
+			Run("click SeatContinue", "wait 1", "click ExitButton", "click QuitYes", "wait 8");
+
+			Start(dir);
+			Play();
+			Assert.Equal(new[] { 1f, 0f, 0.75f }, Pumper.SeatPos);
+			Assert.Equal(0f, Vector3.Distance(moved, Vim.DrivingCameras[0].localPosition), 3);
 		}
 	}
 }
