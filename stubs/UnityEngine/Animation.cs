@@ -1,4 +1,7 @@
-// Stand-in for the Unity engine: Animator (the current state held; no state machine runs, so parameters are not kept).
+// Stand-in for the Unity engine: Animator (the current state and the parameters held; no state machine runs). Root
+// motion: the characters' locomotion controller walks the root forward at its "Speed" parameter (units a second);
+// turning is left to the scripts.
+using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
@@ -38,18 +41,21 @@ namespace UnityEngine
 	{
 		private string _state;
 		private float _normalizedTime;
+		// Each copy starts with its own parameters.
+		[System.NonSerialized]
+		private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
+		[System.NonSerialized]
+		private readonly Dictionary<string, bool> _bools = new Dictionary<string, bool>();
 
 		public float speed { get; set; } = 1f;
-		public Vector3 deltaPosition => Vector3.zero;
+		// The root's motion over this frame.
+		public Vector3 deltaPosition => transform.forward * (GetFloat("Speed") * speed * Time.deltaTime);
 		public Quaternion rootRotation => transform.rotation;
 
-		public void SetBool(string name, bool value)
-		{
-		}
-
-		public void SetFloat(string name, float value)
-		{
-		}
+		public void SetBool(string name, bool value) => _bools[name] = value;
+		public bool GetBool(string name) => _bools.TryGetValue(name, out bool value) && value;
+		public void SetFloat(string name, float value) => _floats[name] = value;
+		public float GetFloat(string name) => _floats.TryGetValue(name, out float value) ? value : 0f;
 
 		public void Play(string stateName, int layer, float normalizedTime)
 		{

@@ -89,6 +89,7 @@ namespace UnityEngine
 			ForEach("Update");
 			Invoker.Run();
 			Coroutines.Resume(Coroutines.Phase.Update);
+			Animate();
 			ForEach("LateUpdate");
 			Coroutines.Resume(Coroutines.Phase.EndOfFrame);
 			DestroyDue();
@@ -236,6 +237,22 @@ namespace UnityEngine
 					if (m != null)
 						Call(mb, m, null);
 				}
+			}
+		}
+
+		// The animation pass: a script beside an enabled Animator takes its root motion in OnAnimatorMove.
+		private static void Animate()
+		{
+			int n = _behaviours.Count;
+			for (int i = 0; i < n; i++)
+			{
+				MonoBehaviour mb = _behaviours[i];
+				if (!mb._started || !mb.enabled || mb._destroyed || !Running(mb._gameObject))
+					continue;
+				MethodInfo m = FindMethod(mb.GetType(), "OnAnimatorMove", false);
+				Animator animator = m != null ? mb.GetComponent<Animator>() : null;
+				if (animator != null && animator.enabled)
+					Call(mb, m, null);
 			}
 		}
 

@@ -106,5 +106,6 @@ namespace UnityEngine
 		}
 
 		public static implicit operator int(LayerMask mask) => mask._mask;
+		public static implicit operator LayerMask(int mask) => new LayerMask { _mask = mask };
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: plain physics (collider bounds, triggers, raycasts against bounds, rigidbody motion).
+// Stand-in for the Unity engine: plain physics (collider bounds, triggers, raycasts against bounds or a box collider's own box, rigidbody motion).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -256,7 +256,8 @@ namespace UnityEngine
 			return hitInfo.collider != null;
 		}
 
-		// Slab test of the ray against each live collider's bounds; a ray starting inside a collider does not hit it.
+		// Slab test of the ray against each live collider's bounds (a box collider's own turned box); a ray starting
+		// inside a collider does not hit it.
 		private static IEnumerable<RaycastHit> Cast(Ray ray, float radius, float maxDistance, int layerMask, QueryTriggerInteraction q)
 		{
 			Vector3 o = ray.origin, d = ray.direction;
@@ -267,20 +268,35 @@ namespace UnityEngine
 			{
 				if (!Live(c) || (layerMask & (1 << c._gameObject.layer)) == 0 || c.isTrigger && !triggers)
 					continue;
-				Bounds b = c.WorldBounds();
-				b.extents += Vector3.one * radius;
-				Vector3 lo = b.min, hi = b.max;
+				Transform t = c is BoxCollider ? c.transform : null;
+				Vector3 lo, hi, so = o, sd = d;
+				if (t != null)
+				{
+					// In the box's space the ray keeps its parameter, so the distance stays a world distance.
+					var box = (BoxCollider)c;
+					so = t.InverseTransformPoint(o);
+					sd = t.InverseTransformPoint(o + d) - so;
+					Vector3 s = t.lossyScale, e = box.size * 0.5f;
+					e += new Vector3(radius / Math.Max(Math.Abs(s.x), 1e-6f), radius / Math.Max(Math.Abs(s.y), 1e-6f), radius / Math.Max(Math.Abs(s.z), 1e-6f));
+					(lo, hi) = (box.center - e, box.center + e);
+				}
+				else
+				{
+					Bounds b = c.WorldBounds();
+					b.extents += Vector3.one * radius;
+					(lo, hi) = (b.min, b.max);
+				}
 				float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
 				int axis = -1;
 				bool miss = false;
 				for (int k = 0; k < 3 && !miss; k++)
 				{
-					if (Math.Abs(d[k]) < 1e-8f)
+					if (Math.Abs(sd[k]) < 1e-8f)
 					{
-						miss = o[k] < lo[k] || o[k] > hi[k];
+						miss = so[k] < lo[k] || so[k] > hi[k];
 						continue;
 					}
-					float t1 = (lo[k] - o[k]) / d[k], t2 = (hi[k] - o[k]) / d[k];
+					float t1 = (lo[k] - so[k]) / sd[k], t2 = (hi[k] - so[k]) / sd[k];
 					if (t1 > t2)
 						(t1, t2) = (t2, t1);
 					if (t1 > enter)
@@ -294,7 +310,9 @@ namespace UnityEngine
 				if (miss || axis < 0 || enter < 0f || enter > maxDistance)
 					continue;
 				var normal = Vector3.zero;
-				normal[axis] = d[axis] > 0f ? -1f : 1f;
+				normal[axis] = sd[axis] > 0f ? -1f : 1f;
+				if (t != null)
+					normal = t.TransformDirection(normal).normalized;
 				yield return new RaycastHit { point = o + d * enter, normal = normal, distance = enter, collider = c };
 			}
 		}
