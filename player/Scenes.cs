@@ -11,7 +11,7 @@ namespace Player
 			EngineHost.RegisterScene("menu", MenuScene.Build);
 			EngineHost.RegisterScene("Levelloader", MenuScene.BuildLevelLoader);
 			EngineHost.RegisterScene("IW_World", WorldScene.Build);
-			EngineHost.RegisterScene(WorldScene.TrafficLevel, () => Debug.Log("Loaded scene " + WorldScene.TrafficLevel));
+			EngineHost.RegisterScene(WorldScene.TrafficLevel, TrafficScene.Build);
 		}
 
 		// What lives from the first scene on (DontDestroyOnLoad): the text tables and the device SDK.

@@ -106,6 +106,7 @@ namespace Player
 			cell.E2S = Arrow(go, "E2S");
 			cell.W2N = Arrow(go, "W2N");
 			cell.W2S = Arrow(go, "W2S");
+			TrafficScene.Lights(cell);
 			return go;
 		}
 
@@ -143,7 +144,9 @@ namespace Player
 		}
 
 		// A cell with its ground, one entry and one exit lane on each open side, each entry leading to the exits
-		// of the other sides (a dead end turns back), and one destination slot of the given type.
+		// of the other sides (a dead end turns back), and one destination slot of the given type. Where roads cross,
+		// the straight road through the cell (North-South first) has the right of way: an entry from another side
+		// gives way while cars cross on it (a car is registered on the exit it drives to).
 		static T Cell<T>(string name, int id, IWDirection exits, IWDestinationType destination) where T : IWCell
 		{
 			GameObject go = new GameObject(name);
@@ -159,6 +162,7 @@ namespace Player
 
 			var entries = new List<TrafficWaypoint>();
 			var outs = new List<TrafficWaypoint>();
+			var sides = new List<IWDirection>();
 			foreach (IWDirection side in new[] { IWDirection.IWNorth, IWDirection.IWSouth, IWDirection.IWWest, IWDirection.IWEast })
 			{
 				if (!cell.IsExit(side))
@@ -170,14 +174,27 @@ namespace Player
 				TrafficWaypoint exit = Waypoint(go, side + "Exit", Outward(side) * Edge - right * Lane, -inward);
 				Lanes(cell, side, true)[0] = entry;
 				Lanes(cell, side, false)[0] = exit;
+				entry.Opposite = exit;
+				exit.Opposite = entry;
 				entries.Add(entry);
 				outs.Add(exit);
+				sides.Add(side);
 			}
 			for (int i = 0; i < entries.Count; i++)
 			{
 				List<TrafficWaypoint> others = outs.FindAll(e => e != outs[i]);
 				entries[i].Destinations = (others.Count > 0 ? others : outs).ToArray();
+				// A lane that can only turn signals it.
+				float turn = TrafficLogic.SidedAngle(entries[i].transform.forward, entries[i].Destinations[0].transform.forward);
+				if (entries[i].Destinations.Length == 1 && Mathf.Abs(turn) > 45f)
+					entries[i].Turn = turn > 0f ? TurnDirection.Right : TurnDirection.Left;
 			}
+			IWDirection road = cell.IsExit(IWDirection.IWNorth) && cell.IsExit(IWDirection.IWSouth) ? IWDirection.IWNorth | IWDirection.IWSouth
+				: cell.IsExit(IWDirection.IWWest) && cell.IsExit(IWDirection.IWEast) ? IWDirection.IWWest | IWDirection.IWEast : IWDirection.IWNone;
+			TrafficWaypoint[] crossing = outs.FindAll(e => (road & sides[outs.IndexOf(e)]) != 0).ToArray();
+			for (int i = 0; i < entries.Count; i++)
+				if (road != IWDirection.IWNone && (road & sides[i]) == 0)
+					entries[i].AdditionalPriorities = crossing;
 			return cell;
 		}
 
@@ -213,7 +230,9 @@ namespace Player
 			BoxCollider trigger = go.AddComponent<BoxCollider>();
 			trigger.isTrigger = true;
 			trigger.size = new Vector3(2f * Lane, 4f, 2f);
-			return go.AddComponent<TrafficWaypoint>();
+			TrafficWaypoint tw = go.AddComponent<TrafficWaypoint>();
+			tw.AdditionalPriorities = new TrafficWaypoint[0];
+			return tw;
 		}
 
 		// An arrow shown over the road when the route turns there.

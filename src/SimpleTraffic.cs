@@ -516,6 +516,8 @@ public class SimpleTraffic : MonoBehaviour
 
 	public void Reset()
 	{
+		if (_next != null)
+			_next.RemoveSimpleVehicle(this);
 		_next = null;
 		_forward = null;
 	}

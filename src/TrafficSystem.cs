@@ -104,6 +104,7 @@ public class TrafficSystem : MonoBehaviour
         for (int i = 0; i < _running.Count; ++i)
         {
             var traffic = _running[i].GetComponent<TrafficLogic>();
+            if (traffic == null) { continue; }
             //raycast only when player is close
             traffic.DoRaycast = (iw.Transf.position - traffic.transform.position).sqrMagnitude < (30 * 30);
         }
@@ -113,7 +114,7 @@ public class TrafficSystem : MonoBehaviour
         for (int i = 0; i < _running.Count; ++i)
         {
             var traffic = _running[i].GetComponent<TrafficLogic>();
-            if (!traffic.DoRaycast)
+            if (traffic != null && !traffic.DoRaycast)
             {
                 for (int j = 0; j < _running.Count; ++j)
                 {

@@ -1,0 +1,176 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.Host;
+
+namespace Game.Tests
+{
+	// The traffic scene's cars, in the world reached from the menu.
+	public class TrafficTests
+	{
+		static IEnumerable<GameObject> Cars => TrafficSystem.Instance().Vehicles.Where(v => v.activeSelf);
+		static IEnumerable<TrafficLogic> PhysicsCars => Cars.Select(c => c.GetComponent<TrafficLogic>()).Where(c => c && c.Next);
+		static float Speed(Component c) => c.GetComponent<Rigidbody>().velocity.magnitude;
+		static IWCell CellOf(Component c) => c.GetComponentInParent<IWCell>();
+
+		static void PlayWithoutTraffic()
+		{
+			Start();
+			Run("click Options", "wait 2", "click NoTraffic", "click Back", "wait 2");
+			Play();
+		}
+
+		// Samples the running game every quarter second for the given time, or until until holds.
+		static void Watch(float seconds, System.Func<bool> until)
+		{
+			for (float t = 0f; t < seconds && !until(); t += 0.25f)
+				Run("wait 0.25");
+		}
+
+		[Fact]
+		public void CarsSpawnOnWaypointsNearTheTruckFollowTheLanesAndStopAtRedLights()
+		{
+			Start();
+			Play();
+			Assert.True(TrafficSystem.Instance());
+			var kinds = new HashSet<string>();
+			var running = new HashSet<GameObject>();
+			var cells = new Dictionary<TrafficLogic, HashSet<IWCell>>();
+			TrafficLogic stopped = null;
+			TrafficWaypoint red = null;
+			Watch(120f, () =>
+			{
+				// A car that has just come on stands on a waypoint, away from the truck.
+				foreach (GameObject car in Cars.Where(c => !running.Contains(c)))
+				{
+					Assert.InRange(Vector3.Distance(car.transform.position, Truck), 10f, 150f);
+					Assert.InRange(Object.FindObjectsOfType<TrafficWaypoint>().Min(w => Vector3.Distance(w.transform.position, car.transform.position)), 0f, 5f);
+					kinds.Add(car.GetComponent<TrafficLogic>() ? "physics" : "kinematic");
+				}
+				running = new HashSet<GameObject>(Cars);
+				foreach (TrafficLogic car in PhysicsCars)
+				{
+					if (!cells.ContainsKey(car))
+						cells[car] = new HashSet<IWCell>();
+					cells[car].Add(CellOf(car.Next));
+					// (On the road through a crossing: a side road's entry gives way too once green.)
+					if (red == null && car.Next.Stop && car.Next.AdditionalPriorities.Length == 0 && Speed(car) < 0.1f && Vector3.Distance(car.RaycastOrigin.position, car.Next.transform.position) < 1.5f)
+						(stopped, red) = (car, car.Next);
+				}
+				return red != null && !red.Stop && cells.Values.Any(c => c.Count >= 2);
+			});
+			Assert.Equal(new[] { "kinematic", "physics" }, kinds.OrderBy(k => k));
+			Assert.Contains(cells.Values, c => c.Count >= 2);
+			// It stood at the red light, and drives on when the crossing's manager turns it green.
+			Assert.NotNull(red);
+			TrafficSet set = CellOf(red).GetComponent<TrafficManager>().Sets.First(s => s.Waypoints.Contains(red));
+			Assert.True(set.Lights.All(l => l.Green.activeSelf && !l.Red.activeSelf));
+			Run("wait 6");
+			Assert.NotEqual(red, stopped.Next);
+		}
+
+		[Fact]
+		public void ACarGivesWayAtACrossingWhileACarCrossesOnTheRoad()
+		{
+			Start();
+			Play();
+			for (int tries = 0; tries < 3; tries++)
+			{
+				// A car leaving a cell for a side road's entry into the next one, 15 to 30 units before it.
+				TrafficLogic car = null;
+				TrafficWaypoint exit = null, entry = null;
+				Watch(120f, () => (car = PhysicsCars.FirstOrDefault(c =>
+				{
+					exit = c.Next;
+					entry = exit.Destinations != null && exit.Destinations.Length == 1 ? exit.Destinations[0] : null;
+					float d = entry ? Vector3.Distance(c.RaycastOrigin.position, entry.transform.position) : 0f;
+					return entry && entry.AdditionalPriorities.Length > 0 && !entry.Stop && d > 15f && d < 30f && Speed(c) > 3f;
+				})) != null);
+				Assert.True(car, "no car came to a crossing from a side road");
+				// Another running car stands for one crossing there: it is registered on the exit it drives to.
+				TrafficLogic crossing = PhysicsCars.First(c => c != car);
+				entry.AdditionalPriorities[0].AddPriorityVehicle(crossing);
+				float speed = Speed(car), slowest = speed;
+				Watch(5f, () =>
+				{
+					if (car.Next == exit)
+						slowest = Mathf.Min(slowest, Speed(car));
+					return false;
+				});
+				bool before = car.Next == exit || car.Next == entry;
+				entry.AdditionalPriorities[0].RemovePriorityVehicle(crossing);
+				if (!car.gameObject.activeSelf)
+					continue;
+				// It slows down to let the crossing car by, and drives on into the crossing once it is clear (unless
+				// its light has turned red).
+				Assert.True(before && slowest < speed / 2f, "the car did not give way at " + entry.name);
+				Watch(15f, () => !car.gameObject.activeSelf || car.Next != exit && car.Next != entry || entry.Stop);
+				Assert.True(entry.Stop || !car.gameObject.activeSelf || car.Next != entry, "the car did not go on at " + entry.name);
+				return;
+			}
+		}
+
+		[Fact]
+		public void CarsPullOverWhileTheTrucksBeaconsAreOnNearby()
+		{
+			Start();
+			Play();
+			Watch(30f, () => Cars.Count(c => Vector3.Distance(c.transform.position, Truck) < 45f) > 0);
+			var right = new HashSet<GameObject>();
+			Watch(1f, () =>
+			{
+				right.UnionWith(Cars.Where(RightSignal));
+				return false;
+			});
+			Assert.Empty(right);
+
+			Run("click BeaconsBtn");
+			var near = new HashSet<GameObject>();
+			Watch(1.5f, () =>
+			{
+				near.UnionWith(Cars.Where(c => Vector3.Distance(c.transform.position, Truck) < 45f));
+				right.UnionWith(Cars.Where(RightSignal));
+				return false;
+			});
+			Assert.NotEmpty(near);
+			Assert.Subset(right, near);
+		}
+
+		static bool RightSignal(GameObject car)
+		{
+			TrafficLogic tl = car.GetComponent<TrafficLogic>();
+			Renderer light = tl ? tl.TurnRightLight : car.GetComponent<SimpleTraffic>().TurnRightLight;
+			return light.material.GetFloat("_Intensity") > 0f;
+		}
+
+		[Fact]
+		public void CarsAreReleasedWithTheirCells()
+		{
+			Start();
+			Play();
+			// Only the cells' release takes cars away here: the system keeps far cars and the cars stand still.
+			TrafficSystem ts = TrafficSystem.Instance();
+			(ts.RemoveDistance, ts.RemoveOtherDirection) = (10000f, -10000f);
+			Watch(30f, () => Cars.Count() >= 4);
+			ts.Suspend();
+			Dictionary<TrafficLogic, string> cars = PhysicsCars.ToDictionary(c => c, c => CellOf(c.Next).GetKey());
+			Assert.NotEmpty(cars);
+
+			Run("press Accelerator", "wait 25", "release Accelerator");
+			bool Loaded(string key) => IWManager.Instance.Cells[key].cell;
+			Assert.Contains(cars, c => !Loaded(c.Value));
+			Assert.All(cars.Where(c => !Loaded(c.Value)), c => Assert.False(c.Key.gameObject.activeSelf));
+		}
+
+		[Fact]
+		public void WithTrafficOffThereAreNoCars()
+		{
+			PlayWithoutTraffic();
+			Run("wait 10");
+			Assert.Null(TrafficSystem.Instance());
+			Assert.Empty(Object.FindObjectsOfType<TrafficLogic>());
+			Assert.Empty(Object.FindObjectsOfType<SimpleTraffic>());
+		}
+	}
+}
