@@ -66,7 +66,7 @@ namespace Game.Tests
 			Assert.NotNull(red);
 			TrafficSet set = CellOf(red).GetComponent<TrafficManager>().Sets.First(s => s.Waypoints.Contains(red));
 			Assert.True(set.Lights.All(l => l.Green.activeSelf && !l.Red.activeSelf));
-			Run("wait 6");
+			Watch(6f, () => stopped.Next != red);
 			Assert.NotEqual(red, stopped.Next);
 		}
 
