@@ -1,8 +1,9 @@
 // The scene "IW_Traffic" (WorldScene.TrafficLevel), which the world loads over itself while traffic is on, built from
 // the real classes of src/: the TrafficSystem with its pool of cars, physics cars (TrafficLogic on EVP's
-// VehicleController) and kinematic ones (SimpleTraffic). Also the part of the world's prefabs that traffic uses: the
-// lights of a crossing (TrafficManager cycling TrafficLight).
+// VehicleController) and kinematic ones (SimpleTraffic). Also the parts of the world's prefabs that traffic and
+// pedestrians use: the lights of a crossing (TrafficManager cycling TrafficLight) and the pedestrians (IWNPCMovement).
 using UnityEngine;
+using UnityEngine.AI;
 using static Player.MenuScene;
 
 namespace Player
@@ -11,6 +12,7 @@ namespace Player
 	{
 		// The cars' layer: they see each other (and no waypoint trigger) on it.
 		const int TrafficLayer = 13;
+		const int PedestrianLayer = 10;
 		// The road's ground colliders (WorldScene).
 		const int GroundLayer = 12;
 		// A car's box, and how far ahead of its bumper it looks and measures the distance to its waypoint: it stops
@@ -128,6 +130,53 @@ namespace Player
 				lights[i].Green = Lamp(lights[i].gameObject, "Green").gameObject;
 			}
 			return new TrafficSet { Lights = lights, Waypoints = entries };
+		}
+
+		/// <summary>
+		/// The pedestrians the cells spawn: a walker on its character controller, animated by the locomotion
+		/// controller, waving at the camera when idle, with its skeleton (the ragdoll) and the trigger a vehicle
+		/// hits. The navigation agent's parts ride along switched off (NPCAgent dresses the walker when it wakes).
+		/// </summary>
+		public static GameObject[] Pedestrians()
+		{
+			return new[] { EngineHost.Prefab(Pedestrian) };
+		}
+
+		static GameObject Pedestrian()
+		{
+			GameObject go = new GameObject("Pedestrian");
+			go.layer = PedestrianLayer;
+			CharacterController cc = go.AddComponent<CharacterController>();
+			cc.radius = 0.3f;
+			cc.height = 1.8f;
+			cc.center = new Vector3(0f, 0.9f, 0f);
+			// Kinematic: it carries the triggers' hits to the walker's script.
+			go.AddComponent<Rigidbody>().isKinematic = true;
+			go.AddComponent<Animator>();
+			GameObject body = Obj("Body", go);
+			body.AddComponent<SkinnedMeshRenderer>().sharedMaterials = new[] { GameData.Mat("Skin", Color.white), GameData.Mat("Clothes", Color.grey) };
+			GameObject hips = Obj("Hips", go);
+			hips.tag = "Skeleton";
+			hips.layer = PedestrianLayer;
+			hips.transform.localPosition = new Vector3(0f, 1f, 0f);
+			hips.AddComponent<Rigidbody>();
+			BoxCollider hit = Obj("HitTrigger", go).AddComponent<BoxCollider>();
+			hit.isTrigger = true;
+			hit.size = new Vector3(0.8f, 1.8f, 0.8f);
+			hit.center = new Vector3(0f, 0.9f, 0f);
+
+			IWNPCMovement npc = go.AddComponent<IWNPCMovement>();
+			npc.Wave = true;
+			npc.HitTrigger = hit;
+			npc.Skins = new[] { GameData.Mat("Light", new Color(1f, 0.85f, 0.7f)), GameData.Mat("Dark", new Color(0.45f, 0.3f, 0.2f)) };
+			npc.Clothes = new[] { GameData.Mat("Red", Color.red), GameData.Mat("Blue", Color.blue), GameData.Mat("Green", Color.green) };
+			go.AddComponent<RagdollHelper>();
+			body.AddComponent<NPCHelper>().NPC = npc;
+			go.AddComponent<NavMeshAgent>().enabled = false;
+			NPCAgent agent = go.AddComponent<NPCAgent>();
+			agent.Destinations = new Transform[0];
+			agent.enabled = false;
+			return go;
 		}
 	}
 }

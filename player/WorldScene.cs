@@ -68,10 +68,13 @@ namespace Player
 			iw.NPCWaypoint = EngineHost.Prefab(() =>
 			{
 				GameObject go = Marker("NPCWaypoint");
-				go.AddComponent<IWNPCTarget>();
+				IWNPCTarget target = go.AddComponent<IWNPCTarget>();
+				target.NextTargets = new NPCMovementTarget[0];
+				// A walker stands half a unit above its points (no gravity here): it reaches one within a unit.
+				target.MinDistance = 1f;
 				return go;
 			});
-			iw.NPCPrefabs = new GameObject[0];
+			iw.NPCPrefabs = TrafficScene.Pedestrians();
 			iw.LevelMaterials = new IWLevelMaterial[0];
 		}
 

@@ -856,7 +856,7 @@ public class IWManager : MonoBehaviour
             foreach(var nt in cell.NPCTargets)
             {
                 nt.Transf.parent = null;
-                _npcTargetCache.Add(nt);
+                ReleaseNPCTarget(nt);
             }
             cell.NPCTargets.Clear();
             cell.Pedestrians = false;

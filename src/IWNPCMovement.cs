@@ -6,6 +6,8 @@ using UnityEngine;
 /// </summary>
 public class IWNPCMovement : NPCMovement
 {
+	private const float HitSpeed = 2f;
+
 	private NPCMovementTarget _prevTarget;
 	private bool _suspended;
 	private bool _visible = true;
@@ -44,6 +46,18 @@ public class IWNPCMovement : NPCMovement
 	{
 		_visible = visible;
 		UpdateAnimator();
+	}
+
+	/// <summary>
+	/// A vehicle driving into the pedestrian (a body faster than a walk on one of its triggers) knocks
+	/// it down: it goes limp until the manager takes it again.
+	/// </summary>
+	void OnTriggerEnter(Collider other)
+	{
+		Rigidbody body = other.attachedRigidbody;
+		if (_dead || body == null || body.velocity.sqrMagnitude < HitSpeed * HitSpeed)
+			return;
+		SetDead(true);
 	}
 
 	private void UpdateAnimator()

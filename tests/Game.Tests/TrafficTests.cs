@@ -6,11 +6,12 @@ using static Game.Tests.Host;
 
 namespace Game.Tests
 {
-	// The traffic scene's cars, in the world reached from the menu.
+	// The traffic scene's cars and the cells' pedestrians, in the world reached from the menu.
 	public class TrafficTests
 	{
 		static IEnumerable<GameObject> Cars => TrafficSystem.Instance().Vehicles.Where(v => v.activeSelf);
 		static IEnumerable<TrafficLogic> PhysicsCars => Cars.Select(c => c.GetComponent<TrafficLogic>()).Where(c => c && c.Next);
+		static IWNPCMovement[] Pedestrians => Object.FindObjectsOfType<IWNPCMovement>();
 		static float Speed(Component c) => c.GetComponent<Rigidbody>().velocity.magnitude;
 		static IWCell CellOf(Component c) => c.GetComponentInParent<IWCell>();
 
@@ -171,6 +172,69 @@ namespace Game.Tests
 			Assert.Null(TrafficSystem.Instance());
 			Assert.Empty(Object.FindObjectsOfType<TrafficLogic>());
 			Assert.Empty(Object.FindObjectsOfType<SimpleTraffic>());
+		}
+
+		[Fact]
+		public void PedestriansWalkFromPointToPoint()
+		{
+			PlayWithoutTraffic();
+			IWNPCMovement walker = Pedestrians.First(p => CellOf(p).GetKey() == "-172_-138");
+			var points = new List<NPCMovementTarget>();
+			Watch(30f, () =>
+			{
+				if (walker.LastTarget && !points.Contains(walker.LastTarget))
+					points.Add(walker.LastTarget);
+				return points.Count > 2;
+			});
+			// Round the points of the depot's block, each on from the one before.
+			Assert.Equal(3, points.Count);
+			for (int i = 1; i < points.Count; i++)
+				Assert.Contains(points[i], points[i - 1].NextTargets);
+		}
+
+		[Fact]
+		public void APedestrianWavesAtTheTruckAndGoesLimpWhenHit()
+		{
+			PlayWithoutTraffic();
+			// The one standing in the road south of the depot.
+			Run("press Accelerator", "wait 10.5", "release Accelerator", "press Brake", "wait 2", "release Brake");
+			IWNPCMovement waving = Pedestrians.Single(p => CellOf(p).GetKey() == "-172_-139");
+			Assert.InRange(Vector3.Distance(Camera.main.transform.position, waving.transform.position), 0f, waving.IdleWaveDistance);
+			bool waved = false;
+			for (int i = 0; i < 90 && !waved; i++)
+			{
+				Run("wait 0.03");
+				waved = waving.Animator.GetBool("Wave");
+			}
+			Assert.True(waved);
+
+			Run("press Accelerator", "wait 5");
+			Assert.True(waving.RH.Ragdolled);
+			Assert.False(waving.Animator.enabled || waving.HitTrigger.enabled || waving.GetComponent<CharacterController>().enabled);
+		}
+
+		[Fact]
+		public void PedestriansAreSuspendedDuringAFireFightAndReleasedWithTheirCells()
+		{
+			PlayWithoutTraffic();
+			Run("wait 3");
+			IWNPCMovement[] walkers = Pedestrians.Where(p => CellOf(p).GetKey() == "-172_-138").ToArray();
+			Assert.NotEmpty(walkers);
+			// What the fire fight calls on the game manager.
+			Run("send _GameManager_ SuspendNPCs");
+			Vector3[] at = walkers.Select(w => w.transform.position).ToArray();
+			Run("wait 3");
+			Assert.Equal(at, walkers.Select(w => w.transform.position));
+			Run("send _GameManager_ ResumeNPCs", "wait 1");
+			Assert.All(walkers, w => Assert.NotEqual(at[System.Array.IndexOf(walkers, w)], w.transform.position));
+
+			Run("press Accelerator", "wait 25", "release Accelerator");
+			Assert.All(walkers, w => Assert.False(w.gameObject.activeSelf || w.transform.parent));
+			Assert.Null(IWManager.Instance.Cells["-172_-139"].cell);
+			// Back north (the brake held reverses), the cell south of the depot has its pedestrian again.
+			Run("press Brake");
+			Watch(40f, () => Pedestrians.Any(p => CellOf(p).GetKey() == "-172_-139"));
+			Assert.Contains(Pedestrians, p => CellOf(p).GetKey() == "-172_-139");
 		}
 	}
 }
