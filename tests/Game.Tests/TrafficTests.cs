@@ -117,7 +117,7 @@ namespace Game.Tests
 		{
 			Start();
 			Play();
-			Watch(30f, () => Cars.Count(c => Vector3.Distance(c.transform.position, Truck) < 45f) > 0);
+			Watch(30f, () => Cars.Count(c => Vector3.Distance(c.transform.position, Truck) < 35f) > 0);
 			var right = new HashSet<GameObject>();
 			Watch(1f, () =>
 			{
@@ -127,15 +127,18 @@ namespace Game.Tests
 			Assert.Empty(right);
 
 			Run("click BeaconsBtn");
-			var near = new HashSet<GameObject>();
+			GameObject[] near = Cars.Where(c => Vector3.Distance(c.transform.position, Truck) < 45f).ToArray();
+			var close = new HashSet<GameObject>();
 			Watch(1.5f, () =>
 			{
-				near.UnionWith(Cars.Where(c => Vector3.Distance(c.transform.position, Truck) < 45f));
+				close.UnionWith(Cars.Where(c => Vector3.Distance(c.transform.position, Truck) < 52f));
 				right.UnionWith(Cars.Where(RightSignal));
 				return false;
 			});
+			// Each car near the truck signals right as it keeps to the right of its waypoints; no other does.
 			Assert.NotEmpty(near);
-			Assert.Subset(right, near);
+			Assert.All(near.Where(c => c.activeSelf), c => Assert.Contains(c, right));
+			Assert.Subset(close, right);
 		}
 
 		static bool RightSignal(GameObject car)
@@ -180,16 +183,21 @@ namespace Game.Tests
 			PlayWithoutTraffic();
 			IWNPCMovement walker = Pedestrians.First(p => CellOf(p).GetKey() == "-172_-138");
 			var points = new List<NPCMovementTarget>();
+			Vector3 at = walker.transform.position;
+			float path = 0f, step = 0f;
 			Watch(30f, () =>
 			{
 				if (walker.LastTarget && !points.Contains(walker.LastTarget))
 					points.Add(walker.LastTarget);
+				Vector3 now = walker.transform.position;
+				(path, step, at) = (path + Vector3.Distance(at, now), Mathf.Max(step, Vector3.Distance(at, now)), now);
 				return points.Count > 2;
 			});
-			// Round the points of the depot's block, each on from the one before.
+			// Round the points of the depot's block, each on from the one before, at a walk.
 			Assert.Equal(3, points.Count);
 			for (int i = 1; i < points.Count; i++)
 				Assert.Contains(points[i], points[i - 1].NextTargets);
+			Assert.True(path > 15f && step < 1f, $"walked {path} in steps up to {step}");
 		}
 
 		[Fact]
