@@ -76,9 +76,9 @@ namespace Game.Tests
 		{
 			Start();
 			Play();
-			for (int tries = 0; tries < 3; tries++)
+			for (int tries = 0; tries < 10; tries++)
 			{
-				// A car leaving a cell for a side road's entry into the next one, 15 to 30 units before it.
+				// A car leaving a cell for a side road's entry into the next one, 25 to 35 units before it (room to stop).
 				TrafficLogic car = null;
 				TrafficWaypoint exit = null, entry = null;
 				Watch(120f, () => (car = PhysicsCars.FirstOrDefault(c =>
@@ -86,22 +86,25 @@ namespace Game.Tests
 					exit = c.Next;
 					entry = exit.Destinations != null && exit.Destinations.Length == 1 ? exit.Destinations[0] : null;
 					float d = entry ? Vector3.Distance(c.RaycastOrigin.position, entry.transform.position) : 0f;
-					return entry && entry.AdditionalPriorities.Length > 0 && !entry.Stop && d > 15f && d < 30f && Speed(c) > 3f;
+					return entry && entry.AdditionalPriorities.Length > 0 && !entry.Stop && d > 25f && d < 35f && Speed(c) > 5f;
 				})) != null);
 				Assert.True(car, "no car came to a crossing from a side road");
-				// Another running car stands for one crossing there: it is registered on the exit it drives to.
-				TrafficLogic crossing = PhysicsCars.First(c => c != car);
+				// Another of the system's cars stands for one crossing there: it is registered on the exit it drives to.
+				TrafficLogic crossing = TrafficSystem.Instance().Vehicles.Select(c => c.GetComponent<TrafficLogic>()).First(c => c && c != car);
 				entry.AdditionalPriorities[0].AddPriorityVehicle(crossing);
 				float speed = Speed(car), slowest = speed;
-				Watch(5f, () =>
+				bool red = false;
+				Watch(6f, () =>
 				{
 					if (car.Next == exit)
 						slowest = Mathf.Min(slowest, Speed(car));
+					red |= entry.Stop;
 					return false;
 				});
 				bool before = car.Next == exit || car.Next == entry;
 				entry.AdditionalPriorities[0].RemovePriorityVehicle(crossing);
-				if (!car.gameObject.activeSelf)
+				// A light turning red ahead slows it as well: that try tells nothing.
+				if (!car.gameObject.activeSelf || red)
 					continue;
 				// It slows down to let the crossing car by, and drives on into the crossing once it is clear (unless
 				// its light has turned red).
@@ -110,6 +113,7 @@ namespace Game.Tests
 				Assert.True(entry.Stop || !car.gameObject.activeSelf || car.Next != entry, "the car did not go on at " + entry.name);
 				return;
 			}
+			Assert.True(false, "every car watched met a red light or left");
 		}
 
 		[Fact]
