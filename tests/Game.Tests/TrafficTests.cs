@@ -220,7 +220,8 @@ namespace Game.Tests
 			}
 			Assert.True(waved);
 
-			Run("press Accelerator", "wait 5");
+			// Back a little (the brake held reverses) for a run at it.
+			Run("press Brake", "wait 2", "release Brake", "press Accelerator", "wait 6");
 			Assert.True(waving.RH.Ragdolled);
 			Assert.False(waving.Animator.enabled || waving.HitTrigger.enabled || waving.GetComponent<CharacterController>().enabled);
 		}
