@@ -1533,6 +1533,7 @@ public class IWGameManager : CarGameManager
 
 		_gmh.Fire.Hide();
 		IWFire.current.StopFireFight();
+		ResumeNPCs();
 		TrafficSystem ts = TrafficSystem.Instance();
 		if(ts){
 			ts.Resume();
@@ -1599,6 +1600,12 @@ public class IWGameManager : CarGameManager
             IWFire fire = IWFire.current;
             _fstart = SSTools.Seconds();
             fire.StartFireFight(_vim, _gmh.Fire, FPSCharacter);
+            // Pedestrians and traffic hold still during the fight; they go on when it ends.
+            SuspendNPCs();
+            TrafficSystem ts = TrafficSystem.Instance();
+            if(ts){
+                ts.Suspend();
+            }
             PlayerInput pi = PlayerInput[(int)_local.InputMode];
             pi.gameObject.SetActive(false);
             IWMinimap.Instance.Show(false);
@@ -1638,6 +1645,11 @@ public class IWGameManager : CarGameManager
 
             _gmh.Fire.Hide();
             IWFire.current.StopFireFight();
+            ResumeNPCs();
+            TrafficSystem ts = TrafficSystem.Instance();
+            if(ts){
+                ts.Resume();
+            }
         }
     }
 

@@ -35,7 +35,7 @@ namespace Game.Tests
 		static void ComeToTheFire() => Until(() => GameObject.Find("FireBtn"), 10f);
 
 		// The first fire of a new game: the truck stands by it with the fight view open.
-		static void FightTheTrashcan()
+		internal static void FightTheTrashcan()
 		{
 			Run("click GPS", "wait 0.5", "click Fire1", "wait 1");
 			DriveWest();

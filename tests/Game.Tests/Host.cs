@@ -60,6 +60,14 @@ namespace Game.Tests
 			Assert.True(IWPlayer.Instance, "no truck in the world");
 		}
 
+		// A new game with traffic off (the options' NoTraffic toggle), played into the world.
+		public static void PlayWithoutTraffic()
+		{
+			Start();
+			Run("click Options", "wait 2", "click NoTraffic", "click Back", "wait 2");
+			Play();
+		}
+
 		public static IWGameManager World => (IWGameManager)GameManager.Instance();
 		public static Vector3 Truck => IWPlayer.Instance.Transf.position;
 

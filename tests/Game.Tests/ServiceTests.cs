@@ -92,23 +92,32 @@ namespace Game.Tests
 			Assert.Equal(("3km", IWDestinationType.IWDestination3), (Text("RouteDistance"), IWManager.Instance.RouteTarget.type));
 		}
 
-		[Fact]
-		public void AFreeGateOpensByItselfATollIsPaidAndAFerryGivesTheTicket()
+		// West at the depot's crossing, three cells on, then right (north) into the toll road and through its free gate;
+		// gives the road's gates from south to north.
+		internal static IWTollGate[] DriveIntoTheTollRoad()
 		{
-			Start();
-			Play();
-			// West at the depot's crossing, three cells on, then right (north) into the toll road.
 			Run("press Accelerator", "wait 2.5", "release Accelerator", "wait 1.5");
 			Run(Turn(true, 5.9f));
 			Run("press Accelerator", "wait 10", "release Accelerator", "wait 13.8");
 			Run(Turn(true, 1.7f));
 			Run("wait 5");
-			IWTollGate[] gates = Object.FindObjectsOfType<IWTollGate>().OrderBy(g => g.transform.localPosition.x).ToArray();
+			return Object.FindObjectsOfType<IWTollGate>().OrderBy(g => g.transform.localPosition.x).ToArray();
+		}
+
+		// Stopped at the toll gate.
+		internal static void StopAtTheToll() => Run("wait 2", "press Brake", "wait 1.5", "release Brake", "wait 1");
+
+		[Fact]
+		public void AFreeGateOpensByItselfATollIsPaidAndAFerryGivesTheTicket()
+		{
+			PlayWithoutTraffic();
+			IWTollGate[] gates = DriveIntoTheTollRoad();
 			Assert.Equal(new[] { 0f, 0.1f, 0.2f }, gates.Select(g => g.PriceInAdValue));
 			Assert.True(!gates[0].GateCollider.enabled && gates[1].GateCollider.enabled);
 			Assert.False(Shown("TollBtn"));
 
-			Run("wait 2", "press Brake", "wait 1.5", "release Brake", "wait 1", "click TollBtn", "wait 1");
+			StopAtTheToll();
+			Run("click TollBtn", "wait 1");
 			Assert.Equal("Pay $25", Text("TollUI/TollPay/Label"));
 			Run("click TollPay", "wait 1");
 			Assert.Equal(("4975", false, false), (Text("Funds"), gates[1].GateCollider.enabled, Shown("TollBtn")));

@@ -15,13 +15,6 @@ namespace Game.Tests
 		static float Speed(Component c) => c.GetComponent<Rigidbody>().velocity.magnitude;
 		static IWCell CellOf(Component c) => c.GetComponentInParent<IWCell>();
 
-		static void PlayWithoutTraffic()
-		{
-			Start();
-			Run("click Options", "wait 2", "click NoTraffic", "click Back", "wait 2");
-			Play();
-		}
-
 		// Samples the running game every quarter second for the given time, or until until holds.
 		static void Watch(float seconds, System.Func<bool> until)
 		{
@@ -72,6 +65,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void KinematicCarsOpenATollGateAndCloseItBehindThem()
+		{
+			Start();
+			Play();
+			IWTollGate toll = ServiceTests.DriveIntoTheTollRoad()[1];
+			ServiceTests.StopAtTheToll();
+			Assert.True(toll.GateCollider.enabled);
+			// The truck has not paid: only a car coming through opens the gate.
+			Watch(240f, () => !toll.GateCollider.enabled);
+			Assert.False(toll.GateCollider.enabled);
+			Watch(30f, () => toll.GateCollider.enabled);
+			Assert.True(toll.GateCollider.enabled);
+		}
+
+		[Fact]
 		public void ACarGivesWayAtACrossingWhileACarCrossesOnTheRoad()
 		{
 			Start();
@@ -113,7 +121,7 @@ namespace Game.Tests
 				Assert.True(entry.Stop || !car.gameObject.activeSelf || car.Next != entry, "the car did not go on at " + entry.name);
 				return;
 			}
-			Assert.True(false, "every car watched met a red light or left");
+			Assert.Fail("every car watched met a red light or left");
 		}
 
 		[Fact]
@@ -230,24 +238,25 @@ namespace Game.Tests
 		public void PedestriansAreSuspendedDuringAFireFightAndReleasedWithTheirCells()
 		{
 			PlayWithoutTraffic();
-			Run("wait 3");
-			IWNPCMovement[] walkers = Pedestrians.Where(p => CellOf(p).GetKey() == "-172_-138").ToArray();
+			// The first fire's crossing has walkers; during the fight they stand, and they walk on after it.
+			FireTests.FightTheTrashcan();
+			IWNPCMovement[] walkers = Pedestrians.Where(p => CellOf(p).GetKey() == "-171_-138").ToArray();
 			Assert.NotEmpty(walkers);
-			// What the fire fight calls on the game manager.
-			Run("send _GameManager_ SuspendNPCs");
 			Vector3[] at = walkers.Select(w => w.transform.position).ToArray();
 			Run("wait 3");
 			Assert.Equal(at, walkers.Select(w => w.transform.position));
-			Run("send _GameManager_ ResumeNPCs", "wait 1");
+			Run("send FireUI OnClose", "wait 2");
+			if (GameObject.Find("RewardOk"))
+				Run("click RewardOk", "wait 2");
 			Assert.All(walkers, w => Assert.NotEqual(at[System.Array.IndexOf(walkers, w)], w.transform.position));
 
-			Run("press Accelerator", "wait 25", "release Accelerator");
+			// On west, the crossing's cell goes out with its walkers; back (the brake held reverses), they are there again.
+			Run("press Accelerator", "wait 20", "release Accelerator");
 			Assert.All(walkers, w => Assert.False(w.gameObject.activeSelf || w.transform.parent));
-			Assert.Null(IWManager.Instance.Cells["-172_-139"].cell);
-			// Back north (the brake held reverses), the cell south of the depot has its pedestrian again.
+			Assert.Null(IWManager.Instance.Cells["-171_-138"].cell);
 			Run("press Brake");
-			Watch(40f, () => Pedestrians.Any(p => CellOf(p).GetKey() == "-172_-139"));
-			Assert.Contains(Pedestrians, p => CellOf(p).GetKey() == "-172_-139");
+			Watch(40f, () => Pedestrians.Any(p => CellOf(p).GetKey() == "-171_-138"));
+			Assert.Contains(Pedestrians, p => CellOf(p).GetKey() == "-171_-138");
 		}
 	}
 }
