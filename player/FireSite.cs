@@ -22,7 +22,7 @@ namespace Player
 				fire.PrefabId = id;
 				fire.Type = IWAssetType.Building;
 				fire.FireCat = category;
-				fire.DefaultObject = Model(go, "Site");
+				fire.DefaultObject = WorldScene.Marker("Site", go);
 				fire.Steam = Obj("Steam", go).AddComponent<ParticleSystem>();
 				fire.Steam.gameObject.AddComponent<AudioSource>();
 				// The site stands 10 units north and 12 west of its cell's centre: the trigger covers the crossing
@@ -57,15 +57,6 @@ namespace Player
 			box.size = new Vector3(3f, 4f, 3f);
 			go.AddComponent<AudioSource>();
 			return new IWFire.Fire { MinHealth = 100f, MaxHealth = 150f, FireCollider = go.AddComponent<WaterParticles>(), Particles = new[] { flames } };
-		}
-
-		// A blank placeholder for a model.
-		static GameObject Model(GameObject parent, string name)
-		{
-			GameObject go = Obj(name, parent);
-			go.AddComponent<MeshFilter>();
-			go.AddComponent<MeshRenderer>();
-			return go;
 		}
 	}
 }

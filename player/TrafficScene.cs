@@ -99,9 +99,7 @@ namespace Player
 
 		static Renderer Lamp(GameObject parent, string name)
 		{
-			GameObject go = Obj(name, parent);
-			go.AddComponent<MeshFilter>();
-			MeshRenderer r = go.AddComponent<MeshRenderer>();
+			MeshRenderer r = WorldScene.Marker(name, parent).GetComponent<MeshRenderer>();
 			r.sharedMaterials = new[] { GameData.Mat(name, Color.yellow) };
 			return r;
 		}

@@ -241,17 +241,16 @@ namespace Player
 		// An arrow shown over the road when the route turns there.
 		static GameObject Arrow(GameObject cell, string name)
 		{
-			GameObject go = Marker(name);
-			go.transform.SetParent(cell.transform, false);
+			GameObject go = Marker(name, cell);
 			go.transform.localPosition = new Vector3(0f, 2.9f, 0f);
 			go.SetActive(false);
 			return go;
 		}
 
 		// A blank placeholder for a model.
-		static GameObject Marker(string name)
+		internal static GameObject Marker(string name, GameObject parent = null)
 		{
-			GameObject go = new GameObject(name);
+			GameObject go = Obj(name, parent);
 			go.AddComponent<MeshFilter>();
 			go.AddComponent<MeshRenderer>();
 			return go;

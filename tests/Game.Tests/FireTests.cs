@@ -9,7 +9,7 @@ namespace Game.Tests
 	// own commands.
 	public class FireTests
 	{
-		static FireObjectData Fire(int number) => Object.FindObjectOfType<GameDataProperties>().GetFireObjectDataNum(number);
+		static FireObjectData Fire(int number) => Catalogue.GetFireObjectDataNum(number);
 		static FireObjectData[] Burning => Enumerable.Range(356, 12).Select(Fire).Where(f => f.FireTime > 0).ToArray();
 		static TweenColor Pulse => GameObject.Find("GPS").GetComponent<TweenColor>();
 		static Color LabelColor(string name) => GameObject.Find(name).GetComponent<UILabel>().color;

@@ -93,7 +93,8 @@ namespace Game.Tests
 		}
 
 		public static LocalPlayer Local => LocalPlayer.Instance();
-		public static VehicleProperties Pumper => UnityEngine.Object.FindObjectOfType<GameDataProperties>().GetVehicle(0);
+		public static GameDataProperties Catalogue => UnityEngine.Object.FindObjectOfType<GameDataProperties>();
+		public static VehicleProperties Pumper => Catalogue.GetVehicle(0);
 
 		// The unlocked achievement ids, in the order they were unlocked.
 		public static string[] Unlocked => (AchievementManager.Instance.Serialize()["unlocked"] as IList ?? new string[0]).Cast<string>().ToArray();

@@ -37,7 +37,7 @@ namespace Game.Tests
 			Assert.Equal("$25000", Text("Price"));
 			Assert.Equal("Needed: $20000", Text("Locked/Reason"));
 			Run("click BuySell");
-			Assert.False(UnityEngine.Object.FindObjectOfType<GameDataProperties>().GetVehicle(1).Owned);
+			Assert.False(Catalogue.GetVehicle(1).Owned);
 			Run("click NextVehicle");
 			Assert.Equal("Unlocks 'Rescue' for good", Text("Locked/Reason"));
 			Assert.True(GameObject.Find("BuyIAP"));

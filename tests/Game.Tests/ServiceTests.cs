@@ -12,7 +12,6 @@ namespace Game.Tests
 	{
 		const string FillUp = "ACHIEVEMENT_ID_FILL_UP", Hydrant = "CgkIkIvSpc8DEAIQCQ", Polished = "CgkIkIvSpc8DEAIQCg";
 
-		static GameDataProperties Data => Object.FindObjectOfType<GameDataProperties>();
 		static VehicleInputManager Vim => World.VIM;
 		static float FuelGauge => GameMenuHelper.Instance.Fuel.fillAmount;
 		static string Note => Text("Notification/Text");
@@ -86,7 +85,7 @@ namespace Game.Tests
 			// Its water used up at a fire, the truck starts the next game on the way to the depot.
 			Run("click ExitButton", "click QuitYes", "wait 8");
 			Pumper.Water = 0f;
-			Local.Save(Data);
+			Local.Save(Catalogue);
 			Start(dir);
 			Play();
 			Assert.Equal(("3km", IWDestinationType.IWDestination3), (Text("RouteDistance"), IWManager.Instance.RouteTarget.type));
@@ -172,7 +171,7 @@ namespace Game.Tests
 		{
 			string dir = Start();
 			APIManager.Instance.SendRequest("/devadd/", new Dictionary<string, object> { { "vid", 0 }, { "funds", -4900 } }, null);
-			Local.Save(Data);
+			Local.Save(Catalogue);
 			Start(dir);
 			Play();
 			float fuel = Vim.GetFuelLevel();

@@ -13,7 +13,6 @@ namespace Game.Tests
 		const string FirstFire = "ACHIEVEMENT_ID_FIRST_FIRE", FiveFires = "ACHIEVEMENT_ID_5_FIRES", TwoVehicles = "ACHIEVEMENT_ID_DOUBLE_FORCE";
 		const string MyColor = "CgkIkIvSpc8DEAIQCw", Suppressant = "CgkIkIvSpc8DEAIQDA", AllSuppressant = "CgkIkIvSpc8DEAIQGA", Polished = "CgkIkIvSpc8DEAIQCg";
 
-		static GameDataProperties Data => UnityEngine.Object.FindObjectOfType<GameDataProperties>();
 		static string[] Sorted(params string[] ids) => ids.OrderBy(s => s, StringComparer.Ordinal).ToArray();
 
 		// A new profile back from a drive (the world's own /fire/ requests, then the vehicle as left), started again.
@@ -24,7 +23,7 @@ namespace Game.Tests
 				APIManager.Instance.SendRequest("/fire/", new Dictionary<string, object> { { "id", Local.ActiveProfile.ID }, { "vid", 0 }, { "time", 0 }, { "nr", 356 } }, null);
 			Pumper.Fuel = fuel;
 			Pumper.Dirt = dirt;
-			Local.Save(Data);
+			Local.Save(Catalogue);
 			Start(dir);
 			return dir;
 		}
