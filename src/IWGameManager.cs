@@ -1078,6 +1078,7 @@ public class IWGameManager : CarGameManager
     public void OnNavigateToFuel()
     {
         IWPlayer player = IWPlayer.Instance;
+        _iw.HideDirectionArrows();
 		IWManager.IWRouteData[] routes = _iw.FindDestinationRoute(player.Cell, player.Waypoint, IWDestinationType.IWDestination4, 1);
         if(routes != null && routes.Length > 0 && routes[0].path != null)
         {

@@ -103,9 +103,10 @@ namespace Game.Tests
 
 			Run("click GPS", "wait 0.5");
 			Assert.Equal("垃圾箱, 1 km", Text("Fire1/Label"));
-			Run("click NavigateFuel", "wait 1");
+			// The fuel route takes the place of the fire's, arrows and all.
+			Run("click Fire1", "wait 1", "click GPS", "wait 0.5", "click NavigateFuel", "wait 1");
 			Assert.Equal("4km", Text("RouteDistance"));
-			Assert.True(GameObject.Find("-172_-138/ArrowStraight(Clone)"));
+			Assert.True(GameObject.Find("-172_-138/ArrowStraight(Clone)") && !GameObject.Find("-172_-138/ArrowTurnB(Clone)"));
 			Run("press Accelerator", "wait 11", "release Accelerator");
 			Assert.Equal("3km", Text("RouteDistance"));
 			Assert.True(GameObject.Find("-172_-139/N2S") && GameObject.Find("-172_-140/N2W"));
