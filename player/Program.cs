@@ -47,7 +47,7 @@ namespace Player
 				}
 				case "click":
 				{
-					GameObject go = Find(p);
+					GameObject go = Touched(p);
 					if (go)
 						go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 					UnityEngine.UI.Button button = go ? go.GetComponent<UnityEngine.UI.Button>() : null;
@@ -58,7 +58,7 @@ namespace Player
 				case "press":
 				{
 					// A touch held on the object (NGUI's OnPress), at an offset from its centre when given.
-					GameObject go = Find(p);
+					GameObject go = Touched(p);
 					if (go)
 					{
 						UICamera.lastHit = new RaycastHit { point = go.transform.position + Offset(p) };
@@ -69,7 +69,7 @@ namespace Player
 				case "drag":
 				{
 					// The held touch moves to the offset from the object's centre (NGUI's OnDragStart, then OnDrag).
-					GameObject go = Find(p);
+					GameObject go = Touched(p);
 					if (go)
 					{
 						Vector3 from = UICamera.lastHit.point;
@@ -138,6 +138,19 @@ namespace Player
 			GameObject go = p.Length > 1 ? GameObject.Find(p[1]) : null;
 			if (!go)
 				Console.WriteLine("No active object: " + (p.Length > 1 ? p[1] : ""));
+			return go;
+		}
+
+		// A touch reaches no object whose collider is switched off (one without a collider is reached as it is).
+		static GameObject Touched(string[] p)
+		{
+			GameObject go = Find(p);
+			Collider collider = go ? go.GetComponent<Collider>() : null;
+			if (collider && !collider.enabled)
+			{
+				Console.WriteLine("Switched off: " + p[1]);
+				return null;
+			}
 			return go;
 		}
 

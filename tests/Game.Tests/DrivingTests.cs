@@ -56,13 +56,13 @@ namespace Game.Tests
 			Run("release Accelerator", "press Brake", "wait 5");
 			Assert.Equal(Gearbox.firstReverse, Gearbox.gear);
 
-			// Manual: the numbered buttons; reverse is refused while rolling.
+			// Manual: the numbered buttons; reverse is refused while rolling, and the 4-speed truck's fifth is switched off.
 			Start();
 			Run("click Play", "wait 2.5", "click GearboxManual", "click Next", "wait 4");
 			Assert.True(GameObject.Find("Manual") && !GameObject.Find("SemiAuto"));
 			Run("press Accelerator", "wait 2", "click Gear2", "wait 2");
 			Assert.Equal(Gearbox.first + 1, Gearbox.gear);
-			Run("click GearR", "wait 0.5");
+			Run("click GearR", "wait 0.5", "click Gear5", "wait 0.5");
 			Assert.Equal((Gearbox.first + 1, true), (Gearbox.gear, Gearbox.grindGears));
 
 			// Semi-automatic: drive and reverse buttons, the drive label following the gear.
