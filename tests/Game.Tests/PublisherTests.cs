@@ -1,3 +1,7 @@
+using System;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 using static Game.Tests.Host;
@@ -51,6 +55,46 @@ namespace Game.Tests
 			Assert.Equal((false, true), ((bool)GameObject.Find("AboutPanel/About"), (bool)GameObject.Find("AboutPanel/UserAgreement")));
 			Run("click UserAgreementBack", "click CloseButton");
 			Assert.Equal((1f, false, false), (Time.timeScale, (bool)GameObject.Find("UtilityBlock/Block"), (bool)GameObject.Find("AboutPanel/About")));
+		}
+
+		[Fact]
+		public void TheAgreementsAreDownloadedFromThePublishersServer()
+		{
+			// A server on this machine in the publisher's place (the setting keeps the path the game asks for).
+			var free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			string host = "http://localhost:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+			free.Stop();
+			using var server = new HttpListener();
+			server.Prefixes.Add(host);
+			server.Start();
+			Task.Run(async () =>
+			{
+				for (int i = 0; i < 2; i++)
+				{
+					HttpListenerContext c = await server.GetContextAsync();
+					byte[] body = Encoding.UTF8.GetBytes("text of " + c.Request.Url.AbsolutePath);
+					c.Response.OutputStream.Write(body, 0, body.Length);
+					c.Response.Close();
+				}
+			});
+			Environment.SetEnvironmentVariable("GAME_DOWNLOAD_HOST", host);
+			try
+			{
+				Start();
+				Run("click AboutButton");
+				About about = UnityEngine.Object.FindObjectOfType<About>();
+				for (DateTime until = DateTime.Now.AddSeconds(10); (about.yh.text == "" || about.ys.text == "") && DateTime.Now < until;)
+					Run("wait 0.1");
+				Run("click UserAgreementButton");
+				Assert.Equal("text of /apk/raw/None/yhxy.txt", Text("UserAgreement/Text"));
+				Run("click UserAgreementBack", "click PrivacyButton");
+				Assert.Equal("text of /apk/raw/None/yszc.txt", Text("Privacy/Text"));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("GAME_DOWNLOAD_HOST", null);
+			}
 		}
 
 		[Fact]
