@@ -19,7 +19,7 @@ namespace Game.Tests
 		public void PedalsAndWheelDriveBrakeAndTurnTheTruck()
 		{
 			Start();
-			Play();
+			Play(false);
 			Run("press Accelerator", "wait 4");
 			Assert.InRange(Speed, 20, 60);
 			Assert.Equal(270f, Heading, 0);
@@ -37,7 +37,7 @@ namespace Game.Tests
 		{
 			Start();
 			Run("gamepad");
-			Play();
+			Play(false);
 			Assert.False(GameObject.Find("ButtonsInput"));
 			Run("axis Vertical 1", "wait 3", "axis Horizontal -1", "wait 1");
 			Assert.InRange(Speed, 15, 60);
@@ -50,7 +50,7 @@ namespace Game.Tests
 		{
 			// Automatic: up through the gears by itself, and braking at a standstill reverses.
 			Start();
-			Play();
+			Play(false);
 			Run("press Accelerator", "wait 6");
 			Assert.True(Gearbox.gear > Gearbox.first);
 			Run("release Accelerator", "press Brake", "wait 5");
@@ -58,6 +58,7 @@ namespace Game.Tests
 
 			// Manual: the numbered buttons; reverse is refused while rolling, and the 4-speed truck's fifth is switched off.
 			Start();
+			TrafficOff();
 			Run("click Play", "wait 2.5", "click GearboxManual", "click Next", "wait 4");
 			Assert.True(GameObject.Find("Manual") && !GameObject.Find("SemiAuto"));
 			Run("press Accelerator", "wait 2", "click Gear2", "wait 2");
@@ -67,6 +68,7 @@ namespace Game.Tests
 
 			// Semi-automatic: drive and reverse buttons, the drive label following the gear.
 			Start();
+			TrafficOff();
 			Run("click Play", "wait 2.5", "click GearboxSemiAuto", "click Next", "wait 4");
 			Run("press Brake", "wait 2", "click SemiautoReverse", "wait 1");
 			Assert.Equal(Gearbox.firstReverse, Gearbox.gear);
@@ -79,7 +81,7 @@ namespace Game.Tests
 		public void DrivingBurnsFuelAndAnEmptyTankStopsTheEngine()
 		{
 			Start();
-			Play();
+			Play(false);
 			Run("press Accelerator", "wait 4");
 			float fill = GameMenuHelper.Instance.Fuel.fillAmount;
 			Assert.InRange(fill, 0.9f, 0.9999f);
@@ -94,7 +96,7 @@ namespace Game.Tests
 		public void LightsSignalsHornAndBeaconsFollowTheirButtons()
 		{
 			Start();
-			Play();
+			Play(false);
 			Run("click Headlights");
 			Assert.True(Vim.IsHeadlamps() && GameObject.Find("HeadlightBeam"));
 			Run("click HeadlightBeam");
@@ -129,7 +131,7 @@ namespace Game.Tests
 		public void TheCameraButtonCyclesTheViewsThatFollowTheTruck()
 		{
 			string dir = Start();
-			Play();
+			Play(false);
 			Camera cam = World.MainCamera;
 			Assert.Equal(("3", true), (Text("CameraName"), cam.GetComponent<CameraSmoothFollow>().enabled));
 			Run("press Accelerator", "wait 3");
@@ -146,7 +148,7 @@ namespace Game.Tests
 			Assert.Equal(1, Local.DriveCam);
 
 			Start(dir);
-			Play();
+			Play(false);
 			Assert.Equal("2", Text("CameraName"));
 		}
 
@@ -154,7 +156,7 @@ namespace Game.Tests
 		public void TheParkingBrakeHoldsTheTruckAndCruiseControlHoldsTheSpeed()
 		{
 			Start();
-			Play();
+			Play(false);
 			Run("wait 2", "click ParkingBrake", "press Accelerator", "wait 3");
 			Assert.Equal((Color.red, 0), (GameObject.Find("ParkingBrake/Label").GetComponent<UILabel>().color, Speed));
 			Run("click ParkingBrake", "wait 5", "release Accelerator");
@@ -174,7 +176,7 @@ namespace Game.Tests
 		public void TheDistanceDrivenGoesOnTheMileageAndTheDistanceAchievements()
 		{
 			string dir = Start();
-			Play();
+			Play(false);
 			Run("press Accelerator", "wait 14", "release Accelerator", "press Brake", "wait 6");
 			int driven = Vim.TravelDistance;
 			Assert.InRange(driven, 1000, 2000);

@@ -47,7 +47,7 @@ namespace Game.Tests
 		public void AFirstGameBurnsFourFiresOneOfEachCategoryFirstAndTargetsTheTrashcan()
 		{
 			Start();
-			Play();
+			Play(false);
 			Assert.Equal(new[] { 1, 2, 2, 4 }, Burning.Select(f => f.Category).OrderBy(c => c));
 			Assert.Equal((true, 1), (Fire(356).FireTime > 0, Fire(356).FireLod));
 			Run("click GPS", "wait 0.5");
@@ -62,7 +62,7 @@ namespace Game.Tests
 		public void AFireGrowsOnlyOutOfSightBurnsOutAtItsLastLevelAndComesBackAfterItsResetTime()
 		{
 			Start();
-			Play();
+			Play(false);
 			FireObjectData target = Fire(356);
 			FireObjectData far = Burning.First(f => f.Category == 2 && !IWManager.Instance.IsCellVisible(f.Key));
 			Assert.True(IWManager.Instance.IsCellVisible(target.Key));
@@ -91,11 +91,11 @@ namespace Game.Tests
 		public void TheGPSRoutesCellByCellAndPulsesWithoutATarget()
 		{
 			string dir = Start();
-			Play();
+			Play(false);
 			Run("click DepotBtn", "wait 8");
 			// A game with its fires saved has no target.
 			Start(dir);
-			Play();
+			Play(false);
 			Run("wait 30");
 			Assert.True(Pulse.enabled);
 			Run("wait 5");
@@ -121,7 +121,7 @@ namespace Game.Tests
 		public void TheHoseFightsTheFireUntilTheTankRunsDryAndAFireLeftBurningCanBeFoughtAgain()
 		{
 			Start();
-			Play();
+			Play(false);
 			Run("click GPS", "wait 0.5", "click Fire1", "wait 1");
 			Assert.Equal("1km", Text("RouteDistance"));
 			DriveWest();
@@ -161,7 +161,7 @@ namespace Game.Tests
 		{
 			string dir = Start();
 			Run("click Garage", "wait 2", "click Paints", "wait 2.5", "click NextPaint", "click BuySell", "click Back", "wait 2", "click Back", "wait 2");
-			Play();
+			Play(false);
 			FightTheTrashcan();
 			// The second fire, right of the first, then back to the truck.
 			Run("press AimKnob", "drag AimKnob 50 0", "wait 1.4", "release AimKnob", "wait 6");

@@ -50,9 +50,11 @@ namespace Game.Tests
 		}
 
 		// From the menu into the world: Play (and Next on the controls sheet shown before the first fire), then
-		// the loading and the world's own load, until the truck stands there.
-		public static void Play()
+		// the loading and the world's own load, until the truck stands there; without traffic, as TrafficOff.
+		public static void Play(bool traffic = true)
 		{
+			if (!traffic)
+				TrafficOff();
 			Run("click Play", "wait 2.5");
 			if (GameObject.Find("ControlsSheet/UI"))
 				Run("click Next");
@@ -60,12 +62,18 @@ namespace Game.Tests
 			Assert.True(IWPlayer.Instance, "no truck in the world");
 		}
 
+		// The options' NoTraffic toggle turned on (it is saved), so that no random car changes a drive.
+		public static void TrafficOff()
+		{
+			if (Local.Traffic)
+				Run("click Options", "wait 2", "click NoTraffic", "click Back", "wait 2");
+		}
+
 		// A new game with traffic off (the options' NoTraffic toggle), played into the world.
 		public static void PlayWithoutTraffic()
 		{
 			Start();
-			Run("click Options", "wait 2", "click NoTraffic", "click Back", "wait 2");
-			Play();
+			Play(false);
 		}
 
 		public static IWGameManager World => (IWGameManager)GameManager.Instance();

@@ -37,7 +37,7 @@ namespace Game.Tests
 		{
 			string dir = Start();
 			Pumper.Fuel = 40f;
-			Play();
+			Play(false);
 			DriveToTheFuelStation();
 			Assert.True(Shown("FuelBtn"));
 			// The bar set at 80% buys what the tank lacks of that, at a dollar a litre.
@@ -57,7 +57,7 @@ namespace Game.Tests
 			// The tank runs dry on the way: once the truck stands, help is offered, and an ad brings 20 litres.
 			Start(dir);
 			Pumper.Fuel = 0.05f;
-			Play();
+			Play(false);
 			Run("press Accelerator", "wait 8", "release Accelerator", "press Brake", "wait 2.5", "release Brake", "wait 1");
 			Assert.Equal("You have no fuel, call for help!", Text("MessageUI/Message"));
 			Vector3 stood = Truck;
@@ -75,7 +75,7 @@ namespace Game.Tests
 			string dir = Start();
 			Pumper.Water = 1600f;
 			Pumper.Suppressant = 0.5f;
-			Play();
+			Play(false);
 			Run("press Accelerator", "wait 8", "release Accelerator", "wait 6", "click HydrantBtn");
 			Assert.Equal(("Slow down!", 1600f), (Note, Vim.Water));
 			Run("press Brake", "wait 1.5", "release Brake", "wait 2", "click HydrantBtn", "wait 2");
@@ -87,7 +87,7 @@ namespace Game.Tests
 			Pumper.Water = 0f;
 			Local.Save(Catalogue);
 			Start(dir);
-			Play();
+			Play(false);
 			Assert.Equal(("3km", IWDestinationType.IWDestination3), (Text("RouteDistance"), IWManager.Instance.RouteTarget.type));
 		}
 
@@ -132,7 +132,7 @@ namespace Game.Tests
 		public void TheCarWashLeavesTheTruckClean()
 		{
 			Start();
-			Play();
+			Play(false);
 			// East at the depot's crossing, three cells on, then left (north) two cells to the car wash.
 			Run("press Accelerator", "wait 2.5", "release Accelerator", "wait 2.8");
 			Run(Turn(false, 6.95f));
@@ -152,7 +152,7 @@ namespace Game.Tests
 		{
 			Start();
 			Pumper.Fuel = 30f;
-			Play();
+			Play(false);
 			// Into the next cell south, then off the road to the west.
 			Run("press Accelerator", "wait 9", "release Accelerator", "press Wheel 0 1", "drag Wheel 1 0", "wait 3", "release Wheel");
 			Run("press Brake", "wait 2.5", "release Brake", "click HelpButton", "wait 1");
@@ -173,7 +173,7 @@ namespace Game.Tests
 			APIManager.Instance.SendRequest("/devadd/", new Dictionary<string, object> { { "vid", 0 }, { "funds", -4900 } }, null);
 			Local.Save(Catalogue);
 			Start(dir);
-			Play();
+			Play(false);
 			float fuel = Vim.GetFuelLevel();
 			Run("click HelpButton", "wait 1", "click HelpPay", "wait 2");
 			Assert.Equal(("Not enough money!", 100), (Note, Local.Funds));
@@ -184,7 +184,7 @@ namespace Game.Tests
 		public void TheDayRunsOrStaysAsChosenStreetLightsShineAtNightAndRainComesAndGoes()
 		{
 			string dir = Start();
-			Play();
+			Play(false);
 			IWClimate climate = IWClimate.Instance;
 			Light lamp = Object.FindObjectOfType<IWStreetLight>().GetComponentInChildren<Light>();
 			Assert.True(!climate.Night && climate.Sun.enabled && !lamp.enabled);
@@ -208,7 +208,7 @@ namespace Game.Tests
 			// Always night: the sun stays down, the street light and the headlights are on.
 			Run("click ExitButton", "click QuitYes", "wait 8", "click Options", "wait 2", "click Advanced", "wait 2", "click DayNight", "click DayNight", "click Back", "wait 2", "click Back", "wait 2");
 			Start(dir);
-			Play();
+			Play(false);
 			climate = IWClimate.Instance;
 			sun = climate.Sun.transform.forward;
 			Wait(60);
@@ -244,7 +244,7 @@ namespace Game.Tests
 		public void TheSeatMovesTheDriversCameraAndIsKeptWithTheVehicle()
 		{
 			string dir = Start();
-			Play();
+			Play(false);
 			Transform seat = Vim.DrivingCameras[0];
 			Vector3 home = seat.localPosition;
 			Run("click AdjustSeatBtn", "wait 1", "send SeatUpDown Set 1", "send SeatFwdBck Set 0", "send SeatLeftRight Set 0.75");
@@ -254,7 +254,7 @@ namespace Game.Tests
 			Run("click SeatContinue", "wait 1", "click ExitButton", "click QuitYes", "wait 8");
 
 			Start(dir);
-			Play();
+			Play(false);
 			Assert.Equal(new[] { 1f, 0f, 0.75f }, Pumper.SeatPos);
 			Assert.Equal(0f, Vector3.Distance(moved, Vim.DrivingCameras[0].localPosition), 3);
 		}

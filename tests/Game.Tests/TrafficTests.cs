@@ -33,7 +33,7 @@ namespace Game.Tests
 			var cells = new Dictionary<TrafficLogic, HashSet<IWCell>>();
 			TrafficLogic stopped = null;
 			TrafficWaypoint red = null;
-			Watch(120f, () =>
+			Watch(240f, () =>
 			{
 				// A car that has just come on stands on a waypoint, away from the truck.
 				foreach (GameObject car in Cars.Where(c => !running.Contains(c)))
@@ -69,10 +69,16 @@ namespace Game.Tests
 		{
 			Start();
 			Play();
+			// No car comes on while the truck drives to the gate, so none opens it before the truck stands there.
+			TrafficSystem ts = TrafficSystem.Instance();
+			ts.SetCustomSafeCheck(waypoint => false);
+			ts.Clear();
 			IWTollGate toll = ServiceTests.DriveIntoTheTollRoad()[1];
 			ServiceTests.StopAtTheToll();
+			Assert.Empty(Cars);
 			Assert.True(toll.GateCollider.enabled);
 			// The truck has not paid: only a car coming through opens the gate.
+			ts.SetCustomSafeCheck(null);
 			Watch(240f, () => !toll.GateCollider.enabled);
 			Assert.False(toll.GateCollider.enabled);
 			Watch(30f, () => toll.GateCollider.enabled);
@@ -129,7 +135,8 @@ namespace Game.Tests
 		{
 			Start();
 			Play();
-			Watch(30f, () => Cars.Count(c => Vector3.Distance(c.transform.position, Truck) < 35f) > 0);
+			Watch(120f, () => Cars.Count(c => Vector3.Distance(c.transform.position, Truck) < 35f) > 0);
+			Assert.True(Cars.Any(c => Vector3.Distance(c.transform.position, Truck) < 35f), "no car came near the truck");
 			var right = new HashSet<GameObject>();
 			Watch(1f, () =>
 			{

@@ -15,6 +15,7 @@ namespace Game.Tests
 		public void ANewGameStartsInTheDepotAndStreamsTheCellsAround()
 		{
 			Start();
+			TrafficOff();
 			Run("click Play", "wait 2.5", "click Next", "wait 2.6");
 			Assert.StartsWith("Loading the world ", Text("Overlay/Text"));
 			Run("wait 1.5");
@@ -38,7 +39,7 @@ namespace Game.Tests
 		public void QuittingSavesWhereTheTruckStandsAndTheNextGameStartsThere()
 		{
 			string dir = Start();
-			Play();
+			Play(false);
 			Run("press Accelerator", "wait 12", "release Accelerator", "press Brake", "wait 6");
 			Vector3 left = Truck - new Vector3(-108f, 0f, 0f);
 			Run("click ExitButton");
@@ -49,7 +50,7 @@ namespace Game.Tests
 			Assert.True(Pumper.Mileage > 0 && Pumper.Fuel < 100f);
 
 			Start(dir);
-			Play();
+			Play(false);
 			Assert.InRange(Vector3.Distance(left, Truck), 0f, 2f);
 		}
 
@@ -57,17 +58,17 @@ namespace Game.Tests
 		public void TheDepotButtonParksTheTruckInTheDepot()
 		{
 			string dir = Start();
-			Play();
+			Play(false);
 			Run("click ExitButton", "click QuitYes", "wait 8");
 			Assert.False(Pumper.InDepot);
 
 			Start(dir);
-			Play();
+			Play(false);
 			Run("click DepotBtn", "wait 8");
 			Assert.Equal(("menu", true, 0), (SceneManager.GetActiveScene().name, Pumper.InDepot, Pumper.State.Count));
 
 			Start(dir);
-			Play();
+			Play(false);
 			AtTheDepot();
 		}
 
@@ -82,8 +83,8 @@ namespace Game.Tests
 		public void ALowFrameRateDropsTheFarClipAtLowQuality()
 		{
 			Start();
-			Run("click Options", "wait 2", "click QualityLow", "click Back", "wait 2");
-			Play();
+			Run("click Options", "wait 2", "click QualityLow", "click NoTraffic", "click Back", "wait 2");
+			Play(false);
 			Assert.Equal(1000f, World.MainCamera.farClipPlane);
 			Player.Program.FrameTime = 0.1f;
 			try
