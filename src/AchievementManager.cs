@@ -152,7 +152,7 @@ public class AchievementManager
 
     /// <summary>
     /// Progress is stored before achievements are notified. The callback fires for any listed
-    /// achievement that is Unlocked after this report.
+    /// achievement that this report unlocks.
     /// </summary>
     public void SetProgress(string key, object args)
     {
@@ -164,8 +164,9 @@ public class AchievementManager
 
             for (int i = 0; i < list.Count; ++i)
             {
+                bool unlocked = list[i].Unlocked;
                 list[i].Report(key, args);
-                if (_unlockCallback != null && list[i].Unlocked)
+                if (_unlockCallback != null && !unlocked && list[i].Unlocked)
                 {
                     _unlockCallback.Invoke(list[i]);
                 }

@@ -70,6 +70,8 @@ namespace Game.Tests
 		public void FuelAndSuppressantAreBoughtWithFundsAndByAd()
 		{
 			string dir = AfterADrive(0, 40f, 1f);
+			int unlocks = 0;
+			AchievementManager.Instance.UnlockCallback = a => unlocks++;
 			Assert.Equal(("40%", "31%"), (Text("FuelLevel"), Text("WaterLevel")));
 			Run("click BuyFuel", "wait 0.5", "send FuelAmount Set 0.8");
 			Assert.Equal(("40", "$40"), (Text("BuyFuelUI/Liters"), Text("BuyFuelUI/Price")));
@@ -89,6 +91,8 @@ namespace Game.Tests
 			Run("click BuyWater", "wait 0.5", "send WaterAmount Set 0.5", "click WaterBuy", "wait 0.5");
 			Assert.Equal("$2714", Text("Funds"));
 			Assert.Equal(0.5f, Pumper.Suppressant, 3);
+			// Suppressant unlocks once; the second purchase reports it again.
+			Assert.Equal(1, unlocks);
 
 			Start(dir);
 			Assert.Equal(("100%", "100%", "$2714"), (Text("FuelLevel"), Text("WaterLevel"), Text("Funds")));
