@@ -934,7 +934,8 @@ public class WelcomeSheet : SSMenuSheet
         base.UpdateFunds();
         TMP_Funds.text = "$" + _local.Funds.ToString();
         TMP_Fires.text = "FIRES:"+_local.Fires.ToString();
-        // This assumes the selected vehicle ID resolves to a vehicle.
-        TMP_Vehicle.text = _data.GetVehicle(_local.VehicleID).Name.ToUpper();
+        // No name while no vehicle is selected (a negative ID).
+        VehicleProperties vp = _data.GetVehicle(_local.VehicleID);
+        TMP_Vehicle.text = vp ? vp.Name.ToUpper() : string.Empty;
     }
 }

@@ -120,6 +120,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void WithNoVehicleSelectedTheStartStillAsksForTheRating()
+		{
+			string dir = AfterADrive(5, 100f, 1f);
+			Local.VehicleID = -1;
+			Local.Save(Catalogue);
+			Start(dir);
+			Assert.Equal(("$10000", "PUMPER"), (Text("Funds"), Text("Vehicle")));
+			Assert.True(GameObject.Find("RateUI"));
+		}
+
+		[Fact]
 		public void MenuAchievementsUnlockByTheirRulesAndKeep()
 		{
 			string dir = AfterADrive(10, 100f, 1f);
