@@ -51,10 +51,10 @@ namespace Player
 			vp.Prefab = EngineHost.Prefab(() => VehiclePrefab(name, n));
 
 			GameObject paints = MenuScene.Obj("Paints", go);
+			vp.CustomPaint = Paint(paints, Globals.CustomPaintId, "Custom", 2500, Color.white);
 			Paint(paints, 0, "Factory", 0, color);
 			Paint(paints, n * 100 + 1, "White", 1500 * n, Color.white);
 			Paint(paints, n * 100 + 2, "Lime", 2500 * n, new Color(0.6f, 0.9f, 0.2f)).IAPId = n == 1 ? "lime" : null;
-			vp.CustomPaint = Paint(paints, Globals.CustomPaintId, "Custom", 2500, Color.white);
 
 			GameObject wheels = MenuScene.Obj("Wheels", go);
 			Wheel(wheels, 0, "Steel", 0);

@@ -74,8 +74,14 @@ public class PaintsSheet : SSMenuSheet{
 		{
 			// The custom paint always sorts first; remaining order is unlock value, then price,
 			// then name when prices tie.
+			if (x == y) {
+				return 0;
+			}
 			if (x == _vehicle.CustomPaint) {
 				return -1;
+			}
+			if (y == _vehicle.CustomPaint) {
+				return 1;
 			}
 
 			if (x.UnlockValue != y.UnlockValue) {
