@@ -41,7 +41,8 @@ public class DepotConfigurator : MonoBehaviour {
 	{
 		foreach(AudioSource source in DepotAudios)
 		{
-			source.Play();
+			if(play) source.Play();
+			else source.Stop();
 		}
 	}
 	
@@ -52,13 +53,13 @@ public class DepotConfigurator : MonoBehaviour {
 		{
 			if(_sfxcurvolume < _sfxvolume)
 			{
-				_sfxcurvolume += Time.time * _sfxvolume / 1000;
+				_sfxcurvolume += Time.deltaTime;
 				if(_sfxcurvolume > _sfxvolume) _sfxcurvolume = _sfxvolume;
 				ApplyVolume(_sfxcurvolume);
 			}
 			else
 			{
-				_sfxcurvolume -= Time.time * _sfxvolume / 1000;
+				_sfxcurvolume -= Time.deltaTime;
 				if(_sfxcurvolume < _sfxvolume) _sfxcurvolume = _sfxvolume;
 				ApplyVolume(_sfxcurvolume);
 			}

@@ -94,12 +94,18 @@ namespace Game.Tests
 		{
 			Start();
 			AudioSource music = GameObject.Find("_GameManager_").GetComponent<AudioSource>();
-			Assert.Equal(Local.MusicVolume, music.volume);
+			AudioSource ambience = GameObject.Find("Ambience").GetComponent<AudioSource>();
+			// The depot's sound fades to half the effects volume, and its sources take half of that.
+			Assert.Equal((Local.MusicVolume, Local.SoundFxVolume / 4), (music.volume, ambience.volume));
 			Run("click Exit", "wait 1.5");
 			Assert.True(music.volume < Local.MusicVolume);
 			Run("wait 1");
 			Assert.True(EngineHost.QuitRequested);
-			Assert.Equal(0f, music.volume);
+			Assert.Equal((0f, 0f), (music.volume, ambience.volume));
+			DepotConfigurator depot = Object.FindObjectOfType<DepotConfigurator>();
+			depot.PlayAudio(true);
+			depot.PlayAudio(false);
+			Assert.False(ambience.isPlaying);
 		}
 	}
 }
