@@ -179,12 +179,12 @@ public class DepotSheet : SSMenuSheet {
 				p.Owned = true;
 			}
 			
-			// Selection or earlier changed?
-			if(_current == p)
+			// Shown, saved and refreshed even when another part is selected by now.
+			if(p)
 			{
 				DepConf.SetProperties(_data.DepotMods);
 				_local.Save(_data);		// save for faster access!
-				UpdateBuySellInfo(p);
+				UpdateBuySellInfo(_current);
 				UpdateUpgradeButtons();
 			}
 			
@@ -196,10 +196,12 @@ public class DepotSheet : SSMenuSheet {
 		else if(r.Error == "errNoFunds")
 		{
 			_manager.Notification.Add("Not enough funds!", false);
+			UpdateBuySellInfo(_current);
 		}
 		else
 		{
 			_manager.Notification.Add("Transaction failed, please try again later!", false);
+			UpdateBuySellInfo(_current);
 		}
 	}
 	
