@@ -267,10 +267,12 @@ public class AccessorySheet : SSMenuSheet {
         else if (r.Error == "errNoFunds")
         {
             _manager.Notification.Add("Not enough funds!", false);
+            UpdateBuySellInfo(_current);
         }
         else
         {
             _manager.Notification.Add("Transaction failed, please try again later!", false);
+            UpdateBuySellInfo(_current);
         }
     }
 
