@@ -234,10 +234,12 @@ public class VehiclesSheet : SSMenuSheet
 		else if (r.Error == "errNoFunds")
 		{
 			_manager.Notification.Add("Not enough funds!",false);
+			UpdateBuySellInfo(_current);
 		}
 		else
 		{
 			_manager.Notification.Add("Transaction failed, please try again later!",false);
+			UpdateBuySellInfo(_current);
 		}
 	}
 	

@@ -226,7 +226,7 @@ public class WheelsSheet : SSMenuSheet {
 
     public void OnBuySellButton() {
         // Disabled so one tap sends one request. It is enabled again only by UpdateBuySellInfo:
-        // after a successful purchase of the still-centred wheel, or on the next centring.
+        // after the reply (for the still-centred wheel on a success), or on the next centring.
         BuySellBtn.isEnabled = false;
 
         Dictionary<string, object> dict = new Dictionary<string, object>();
@@ -264,6 +264,7 @@ public class WheelsSheet : SSMenuSheet {
             else {
                 _manager.Notification.Add("Transaction failed, please try again later!", false);
             }
+            UpdateBuySellInfo(_current);
         }
     }
 
