@@ -60,8 +60,10 @@ public class TurnSignals : MonoBehaviour
     {
         _left = left;
         _right = right;
-        // The steering baseline that the auto-off check compares against.
+        // The steering baseline that the auto-off check compares against; a setting by hand
+        // disarms an auto-off armed for the previous signal.
         _turnStart = _controller.steerInput;
+        _autooff = false;
         _phaseTime = Time.time;
 
         DirLeftMat.SetFloat("_Intensity", InitialIntensity);

@@ -111,6 +111,11 @@ namespace Game.Tests
 			Assert.True(signals.Left);
 			Run("release Wheel", "wait 3");
 			Assert.False(signals.Left);
+			// Cancelled by hand mid-turn and set again, the signal stays on.
+			Run("click DirLeft");
+			Run(TurnRight);
+			Run("wait 0.2", "click DirLeft", "click DirLeft", "wait 0.5", "release Wheel");
+			Assert.True(signals.Left);
 
 			Run("press Horn");
 			Assert.True(Vim.HornAudio.isPlaying);
