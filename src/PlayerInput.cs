@@ -50,7 +50,8 @@ public abstract class PlayerInput : MonoBehaviour {
 
 	// Update is called once per frame
 	protected virtual void Update () {
-		if (_drivetrain != null && _gear > _drivetrain.first && _drivetrain.burnClutch) {
+		// Only the manual box shows the numbered gear buttons that the warning blinks.
+		if (_drivetrain != null && Gearboxes != null && Gearboxes [2].activeSelf && _gear > _drivetrain.first && _drivetrain.burnClutch) {
 			// -1 means idle; 0 means a warning is running; a positive value is when the warning
 			// will fire after one second of clutch burning.
 			if (_clutchWarningTime == -1) {
