@@ -12,7 +12,8 @@ public class ReverseLights : MonoBehaviour
     {
         drivetrain = transform.GetComponent<Drivetrain>();
         // When the material is set and no initial intensity is given, the material's own value is
-        // the resting level. Otherwise the given value is written to the material.
+        // the resting level. Otherwise the given value is written to the material, if there is one
+        // yet; Initialize supplies a later one.
         if (ReverseMat && InitialIntensity == 0f)
         {
             startValue = ReverseMat.GetFloat("_Intensity");
@@ -20,7 +21,8 @@ public class ReverseLights : MonoBehaviour
         else
         {
             startValue = InitialIntensity;
-            ReverseMat.SetFloat("_Intensity", startValue);
+            if (ReverseMat)
+                ReverseMat.SetFloat("_Intensity", startValue);
         }
     }
 
@@ -30,7 +32,8 @@ public class ReverseLights : MonoBehaviour
 
         if (InitialIntensity == 0f)
         {
-            intensityValue = mat.GetFloat("_Intensity");
+            // The new material's own value is the resting level, as in Awake.
+            startValue = intensityValue = mat.GetFloat("_Intensity");
         }
         else
         {
