@@ -148,7 +148,7 @@ public class VehicleInputManager : CarController
         // Converts accumulated world distance into the value used for achievement progress.
         // Example: 108 units of travel gives 108*1000/108 = 1000, and 54 units gives 500.
         get { return Mathf.RoundToInt(_travelDistance*1000/(27*4));}
-        set { _travelDistance = value; }
+        set { _travelDistance = value/1000f*(27*4); }
     }
 
     public void ResetDistancePosition()
@@ -282,8 +282,8 @@ public class VehicleInputManager : CarController
             {
                 // Exhausts stop emitting when the tank is empty. Emission rate and start speed
                 // scale with rpm, for example 3000 rpm gives 36 per second and 1.5. Smoke darkens
-                // with throttle.
-                if (FuelTank.currentFuel > 0)
+                // with throttle. Without a tank the engine never runs dry, so they always emit.
+                if (FuelTank == null || FuelTank.currentFuel > 0)
                 {
                     ps.emissionRate = drivetrain.rpm * 0.012f;
                     ps.startSpeed = drivetrain.rpm * 0.0005f;
@@ -296,7 +296,7 @@ public class VehicleInputManager : CarController
             }
         }
 
-        if(FuelTank != null)
+        if(FuelTank != null && _fuelui != null)
         {
             // Colour bands of the fuel gauge: green at half full or above, yellow from 0.3, orange
             // from 0.15, and red below that.
@@ -391,7 +391,8 @@ public class VehicleInputManager : CarController
         }
         
         // The parking brake button is shown only when speed is under 2.
-        GameMenuHelper.Instance.ParkingBrake.gameObject.SetActive(drivetrain.velo < 2);
+        if (GameMenuHelper.Instance)
+            GameMenuHelper.Instance.ParkingBrake.gameObject.SetActive(drivetrain.velo < 2);
     }
 
     protected override void GetInput(out float throttleInput, out float brakeInput, out float steerInput, out float handbrakeInput,
@@ -561,8 +562,9 @@ public class VehicleInputManager : CarController
         SetSuspensionProperties(rigidBody.mass, 0.9f, 1.1f);
 
         _iw = IWManager.Instance;
-        // Subscribes to route events on every call. Calling Initialize again adds a second
-        // handler.
+        // Subscribes to route events; a handler from an earlier call is removed first, and
+        // OnDestroy removes it.
+        _iw.OnTargetReached -= OnIWTargetReached;
         _iw.OnTargetReached += OnIWTargetReached;
         // Small forward velocity of 1 along the car's facing at spawn.
         rigidBody.velocity = _transf.forward * 1;  // give it a kick start
@@ -662,6 +664,12 @@ public class VehicleInputManager : CarController
                 }
             }
         }
+    }
+
+    private void OnDestroy()
+    {
+        if (_iw)
+            _iw.OnTargetReached -= OnIWTargetReached;
     }
 
     private void OnIWTargetReached(object arg)
