@@ -29,6 +29,10 @@ public class AdjustSeatUI : MonoBehaviour
 		Hide ();
 	}
 	public void OnReset(){
+		// After Hide, _vim is cleared while the dialog fades out.
+		if (_done) {
+			return;
+		}
 		// 0.5 is the midpoint of NGUI's 0–1 slider range.
 		_updown = 0.5f;
 		_fwdbck = 0.5f;
@@ -81,22 +85,22 @@ public class AdjustSeatUI : MonoBehaviour
 	}
 	public void OnSliderUpDown(){
 		// Show sets slider values before activating, so this guard skips those change events; _vim
-		// is also null after Hide.
-		if (!gameObject.activeSelf) {
+		// is also null after Hide, while the dialog fades out.
+		if (!gameObject.activeSelf || _done) {
 			return;
 		}
 		_updown = UIProgressBar.current.value;
 		_vim.AdjustSeat (_updown, _fwdbck, _leftright);
 	}
 	public void OnSliderFwdBck(){
-		if (!gameObject.activeSelf) {
+		if (!gameObject.activeSelf || _done) {
 			return;
 		}
 		_fwdbck = UIProgressBar.current.value;
 		_vim.AdjustSeat (_updown, _fwdbck, _leftright);
 	}
 	public void OnSliderLeftRight(){
-		if (!gameObject.activeSelf) {
+		if (!gameObject.activeSelf || _done) {
 			return;
 		}
 		_leftright = UIProgressBar.current.value;

@@ -178,7 +178,7 @@ public class CameraFreeView : MonoBehaviour {
                         m_rotV -= v;
                         _lastTouchPos=touch.position;
                     }
-                }else if(touch.phase==TouchPhase.Ended)
+                }else if((touch.phase==TouchPhase.Ended||touch.phase==TouchPhase.Canceled)&&touch.fingerId==_fingerId)
                 {
                     _fingerId=-1;
                 }

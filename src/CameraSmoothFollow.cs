@@ -153,9 +153,9 @@ public class CameraSmoothFollow : MonoBehaviour
                             _mouseX += inputX;
                         }
                     }
-                    else if (touch.phase == TouchPhase.Ended)
+                    else if ((touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled) && touch.fingerId == _orbitFingerId)
                     {
-                        // Any finger that lifts ends the orbit, not only the orbit finger.
+                        // The orbit finger lifting, or its touch cancelled by the system, ends the orbit.
                         _orbitActive = false;
                         _orbitFingerId = -1;
                     }

@@ -84,9 +84,9 @@ public class SceneRecorder : MonoBehaviour
 	public void Record(float offset = 0)
 	{
 		_record = true;
-		// Backdates the start by 0.02 s, one step at the default fixed timestep, so the first
-		// sample falls at or after the start time.
-		_startTime = Time.time - 0.02f + offset;
+		// Backdates the start by 0.02 s, one step at the default fixed timestep, and by the offset,
+		// as the first sample below, so the first sample falls at or after the start time.
+		_startTime = Time.time - 0.02f - offset;
 		
 		foreach(Transform t in Samples.Keys)
 		{

@@ -125,9 +125,13 @@ public class WheelPlayerInput : PlayerInput {
             RaycastHit hit = UICamera.lastHit;
 
             // Touches within 0.1 units of the centre (squared distance 0.01) give an unstable
-            // direction, so they are ignored. The previous angle is then left as it was.
+            // direction, so they are ignored. The previous angle is then unknown (-1), and the
+            // first drag away from the centre takes its angle without turning the wheel.
             if ((hit.point - widget.worldCenter).sqrMagnitude > 0.01f) {
                 _prevWheelAngle = Vector3.Angle(Vector3.up, hit.point - widget.worldCenter);
+            }
+            else {
+                _prevWheelAngle = -1;
             }
         }
     }
@@ -141,6 +145,9 @@ public class WheelPlayerInput : PlayerInput {
             // the sign. On the right half, a growing angle from up is a clockwise drag and lowers
             // the Z angle.
             float dirFull = Vector3.Angle(Vector3.up, hit.point - widget.worldCenter);
+            if (_prevWheelAngle < 0) {
+                _prevWheelAngle = dirFull;
+            }
             
             if (hit.point.x > widget.worldCenter.x) {
                 _wheelAngle -= (dirFull - _prevWheelAngle) * _local.SSensitivity;
