@@ -54,21 +54,25 @@ public class ProgressScroller : MonoBehaviour
 		int num = Mathf.RoundToInt(Duration / StepDuration);
 		_tws.duration = StepDuration;
 		
-		// Per-tick amount, at least 1. With diff 100, Duration 5 and StepDuration 0.25 there are
-		// 20 ticks and a step of 5.
-		_step = Mathf.Clamp(Mathf.CeilToInt( (float)diff / (float)num ), 1, int.MaxValue);
+		// Per-tick amount, at least 1, signed as diff. With diff 100 (or -100), Duration 5 and
+		// StepDuration 0.25 there are 20 ticks and a step of 5 (or -5).
+		_step = Mathf.Clamp(Mathf.CeilToInt( (float)Mathf.Abs(diff) / (float)num ), 1, int.MaxValue);
 		if (diff < 0) {
 			_step = -_step;
 		}
 		
 		_current = ValueBegin;
 		
-		// Tick count, 20 in the example above. A zero diff skips the timer and shows the start
-		// value at once.
+		// Tick count, 20 in the example above. A zero diff skips the timer, shows the start
+		// value and completes at once.
 		var num2 = Mathf.CeilToInt( (float)diff / (float)_step );
 		num4 = num2;
 		if (num2 == 0) {
-			ActiveValue.text = (ShowSign ? (_current < 0 ? "-" : "+") : string.Empty) + _current.ToString();
+			ActiveValue.text = (ShowSign && _current >= 0 ? "+" : string.Empty) + _current.ToString();
+			if (completed != null) {
+				_onCompleted = null;
+				completed();
+			}
 		}
 		else {
 			// Runs OnStepCompleted num4 times, StepDuration apart, after a first delay of
@@ -79,31 +83,36 @@ public class ProgressScroller : MonoBehaviour
 	
 	private void OnStepCompleted () {
 		_current += _step;
-		if (_current > ValueEnd) {
+		if (_step > 0 ? _current > ValueEnd : _current < ValueEnd) {
 			_current = ValueEnd;
 		}
 		
-		ActiveValue.text = (ShowSign ? (_current < 0 ? "-" : "+") : string.Empty) + _current.ToString();
+		ActiveValue.text = (ShowSign && _current >= 0 ? "+" : string.Empty) + _current.ToString();
 		
 		UpdateProgress();
 		
 		_tws.ResetToBeginning();
 		_tws.PlayForward();
 		
-		if (_current + ValueBegin == ValueEnd && _onCompleted != null) {
-			_onCompleted();
+		if (_current == ValueEnd && _onCompleted != null) {
+			// Cleared before the call, so that a count started from the callback keeps its own.
+			var completed = _onCompleted;
 			_onCompleted = null;
+			completed();
 		}
 	}
 	
 	public void Reset () {
+		if (_timer != null) {
+			_timer.Cancel();
+		}
 		_current = 0;
 		ValueBegin = 0;
 		ValueEnd = 0;
 		
 		ActiveValue.text = string.Empty;
 		_tws.ResetToBeginning();
-		if (Progress) {
+		if (Progress && ProgressEnd != 0) {
 			Progress.value = Mathf.Clamp01( (float)(ProgressBegin + _current) / (float)ProgressEnd );
 		}
 	}

@@ -157,6 +157,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheRewardCounterCountsOnFromItsStartDownAndNotAtAllAndEachTimeSaysItIsDone()
+		{
+			PlayWithoutTraffic();
+			ProgressScroller counter = GameMenuHelper.Instance.Reward.Reward;
+			int done = 0;
+			int[][] counts = { new[] { 1000, 1250 }, new[] { 1250, 1000 }, new[] { 1000, 1000 } };
+			for (int i = 0; i < counts.Length; i++)
+			{
+				counter.ValueBegin = counts[i][0];
+				counter.ValueEnd = counts[i][1];
+				counter.PlayProgress(() => done++);
+				Run("wait 5.5");
+				Assert.Equal((counts[i][1].ToString(), i + 1), (counter.ActiveValue.text, done));
+			}
+		}
+
+		[Fact]
 		public void AFireOutIsCreditedCountedUpWithTheAdBonusAndTheNextEmergencyIsRouted()
 		{
 			string dir = Start();
