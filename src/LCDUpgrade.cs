@@ -70,7 +70,7 @@ public class LCDUpgrade : MonoBehaviour {
 
                 // Shown as a percentage of the base vehicle's consumption, e.g. 0.5 against 2.0
                 // gives 25.
-                ret += Mathf.RoundToInt( e.FuelConsumption * 100.0f / vp.Engine.FuelConsumption ).ToString() + LocalizationManager.instance.localizationMap["% fuel consumption"];
+                ret += Mathf.RoundToInt( Mathf.Abs( e.FuelConsumption ) * 100.0f / vp.Engine.FuelConsumption ).ToString() + LocalizationManager.instance.localizationMap["% fuel consumption"];
             }
         }
 

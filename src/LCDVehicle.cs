@@ -48,6 +48,7 @@ public class LCDVehicle : MonoBehaviour {
             Property1.text      = string.Empty;
             Property2.text      = string.Empty;
             Property3.text      = string.Empty;
+            Property4.text      = string.Empty;
 
             Mileage.text        = LocalizationManager.instance.localizationMap["-km"];
         }

@@ -38,9 +38,10 @@ public class MessageUI : MonoBehaviour{
    {
       if (_done)
          return;
+      // Hidden first, so that a message the callback shows stays open.
+      Hide();
       if (_okCallback != null)
          _okCallback();
-      Hide();
    }	
 
 	public void Show(string title, string message, SSTools.Callback okCallback = null, SSTools.Callback onClosedCallback = null, string oktext = null)
