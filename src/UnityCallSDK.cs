@@ -497,6 +497,11 @@ public class UnityCallSDK : MonoBehaviour
             waiteTime = float.Parse (message.timeInterval);
             U3dCallSDK (ADsID.InsertAD_01);
         }
+        else
+        {
+            // No ad will close to answer 106, so the countdown starts again here.
+            startTime = false;
+        }
 
 
 

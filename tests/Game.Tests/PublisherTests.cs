@@ -39,6 +39,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ThePeriodicAdIsAskedForAgainWhenNoneWasReady()
+		{
+			Start();
+			// 106 (an ad closed) starts the 50 s countdown to the next query; a "not ready" answer starts it again.
+			Run("send UnityCallSDK SDKCallU3D 106", "wait 50.1", "send UnityCallSDK ThreadGetState {\"id\":\"106\",\"state\":\"0\"}");
+			Run("wait 50.1", "send UnityCallSDK ThreadGetState {\"id\":\"106\",\"state\":\"1\",\"timeInterval\":\"50\"}");
+			Assert.Equal((0f, true), (Time.timeScale, (bool)GameObject.Find("MaskMgr/Mask")));
+		}
+
+		[Fact]
 		public void TheNoticeHidesAndTheAboutPanelsOpenAndClose()
 		{
 			Start(null, 1.9f);
