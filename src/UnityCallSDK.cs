@@ -303,8 +303,8 @@ public class UnityCallSDK : MonoBehaviour
 
     public void StartTimeEight ()
     {
-        Thread thread = new Thread (new ThreadStart (ThreadTimeEight));
-        thread.Start ();
+        threadEight = new Thread (new ThreadStart (ThreadTimeEight));
+        threadEight.Start ();
 
     }
     void ThreadTimeEight ()
