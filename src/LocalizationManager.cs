@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Loads the Chinese text tables into maps that last across scenes; any component that reads them
-/// must run after Start.
+/// must run after its Awake.
 /// </summary>
 public class LocalizationManager : MonoBehaviour {
 
@@ -22,9 +22,11 @@ public class LocalizationManager : MonoBehaviour {
 		// The last instance to run Awake becomes instance; there is no check for duplicates.
 		instance = this;
 		DontDestroyOnLoad(gameObject);
+		// Filled here, not in Start, so that labels of the same scene find the maps in their own Awake.
+		Load();
 	}
 
-	void Start()
+	void Load()
 	{
 		//在根目录下加载"Localization_CN"文件(若格式为txt，则这里的名字是不包括txt后缀的)
 		//返回的是Object源文件

@@ -108,6 +108,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ALabelOfTheFirstSceneIsLocalizedInItsAwake()
+		{
+			Fresh();
+			UILabel label = null;
+			// The text tables and a localized label, made in one scene as the first scene holds them.
+			EngineHost.Build(() =>
+			{
+				Player.Scenes.Persistent();
+				label = new GameObject("Title").AddComponent<UILabel>();
+				label.gameObject.AddComponent<Localization_CN>().ID = "51137";
+			});
+			Assert.Equal("Loading ", label.text);
+		}
+
+		[Fact]
 		public void TheLanguagePopupListsTheLanguagesAndSetsTheChosenOne()
 		{
 			Start();
