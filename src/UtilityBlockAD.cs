@@ -13,6 +13,12 @@ public class UtilityBlockAD : MonoBehaviour
 
     void Awake()
     {
+        // The scene loaded again brings a copy: the overlay kept from the first load stays the only one.
+        if (instance)
+        {
+            Destroy(gameObject);
+            return;
+        }
         instance = this;
         DontDestroyOnLoad(gameObject);
     }

@@ -49,6 +49,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheOverlaysLoadedAgainStayOne()
+		{
+			Start();
+			GameObject ad = null;
+			EngineHost.Build(() =>
+			{
+				ad = new GameObject("UtilityBlockAD");
+				new GameObject("Block").transform.parent = ad.transform;
+				new GameObject("UguiBlock").transform.parent = ad.transform;
+				ad.AddComponent<UtilityBlockAD>();
+			});
+			// A second load of their scene brings a copy of each.
+			UnityEngine.Object.Instantiate(ad);
+			UnityEngine.Object.Instantiate(UtilityBlock.instance.gameObject);
+			Run("key Q");
+			Assert.Equal((1, 1), (UnityEngine.Object.FindObjectsOfType<UtilityBlock>().Length, UnityEngine.Object.FindObjectsOfType<UtilityBlockAD>().Length));
+		}
+
+		[Fact]
 		public void TheNoticeHidesAndTheAboutPanelsOpenAndClose()
 		{
 			Start(null, 1.9f);
