@@ -1,18 +1,22 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
 
 /// <summary>
-/// Reads the first line of StreamingAssets/TEST.txt through an Android jar path and logs it.
+/// Reads the first line of StreamingAssets/TEST.txt (inside the package's jar on Android) and logs it.
 /// </summary>
 public class TestScript : MonoBehaviour
 {
     public List<GameObject> TestList = new List<GameObject>();
 
-    void Start()
+    IEnumerator Start()
     {
-        // File.ReadAllLines throws on a jar: path, and list[0] throws on an empty file.
-        string[] list= File.ReadAllLines("jar:file://" + Application.dataPath + "!/assets/StreamingAssets/TEST.txt");
+        // File cannot read a jar: URL; WWW can. On Android the folder's files lie at the jar's assets/.
+        WWW w = new WWW(Application.streamingAssetsPath + "/TEST.txt");
+        yield return w;
+        string[] list= w.text.Split('\n');
         Debug.Log(list[0]);
+        w.Dispose();
     }
 }

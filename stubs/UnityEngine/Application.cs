@@ -25,6 +25,7 @@ namespace UnityEngine
 		}
 
 		public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
+		public static string streamingAssetsPath => dataPath + "/StreamingAssets";
 		public static bool isPlaying => true;
 		public static bool runInBackground { get; set; }
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
