@@ -88,7 +88,7 @@ public class AddFundsUI : MonoBehaviour
 			AdsLbl.text = "Sorry��free funds not available!";
 		}
 		var btn= AdsLbl.GetComponentInParent<UIButton> ();
-		btn.isEnabled = ads;
+		btn.isEnabled = ads && adValue > 0;
         foreach (var i in BuyFundsBtn)
         {
             var lbl = i.GetComponentInChildren<UILabel>();
