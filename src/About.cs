@@ -56,5 +56,6 @@ public class About : MonoBehaviour
                 ys.text = w.text;
                 break;
         }
+        w.Dispose();
     }
 }
