@@ -303,8 +303,8 @@ public class UnityCallSDK : MonoBehaviour
 
     public void StartTimeEight ()
     {
-        Thread thread = new Thread (new ThreadStart (ThreadTimeEight));
-        thread.Start ();
+        threadEight = new Thread (new ThreadStart (ThreadTimeEight));
+        threadEight.Start ();
 
     }
     void ThreadTimeEight ()
@@ -496,6 +496,11 @@ public class UnityCallSDK : MonoBehaviour
             Time.timeScale = 0;
             waiteTime = float.Parse (message.timeInterval);
             U3dCallSDK (ADsID.InsertAD_01);
+        }
+        else
+        {
+            // No ad will close to answer 106, so the countdown starts again here.
+            startTime = false;
         }
 
 

@@ -39,6 +39,35 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ThePeriodicAdIsAskedForAgainWhenNoneWasReady()
+		{
+			Start();
+			// 106 (an ad closed) starts the 50 s countdown to the next query; a "not ready" answer starts it again.
+			Run("send UnityCallSDK SDKCallU3D 106", "wait 50.1", "send UnityCallSDK ThreadGetState {\"id\":\"106\",\"state\":\"0\"}");
+			Run("wait 50.1", "send UnityCallSDK ThreadGetState {\"id\":\"106\",\"state\":\"1\",\"timeInterval\":\"50\"}");
+			Assert.Equal((0f, true), (Time.timeScale, (bool)GameObject.Find("MaskMgr/Mask")));
+		}
+
+		[Fact]
+		public void TheOverlaysLoadedAgainStayOne()
+		{
+			Start();
+			GameObject ad = null;
+			EngineHost.Build(() =>
+			{
+				ad = new GameObject("UtilityBlockAD");
+				new GameObject("Block").transform.parent = ad.transform;
+				new GameObject("UguiBlock").transform.parent = ad.transform;
+				ad.AddComponent<UtilityBlockAD>();
+			});
+			// A second load of their scene brings a copy of each.
+			UnityEngine.Object.Instantiate(ad);
+			UnityEngine.Object.Instantiate(UtilityBlock.instance.gameObject);
+			Run("key Q");
+			Assert.Equal((1, 1), (UnityEngine.Object.FindObjectsOfType<UtilityBlock>().Length, UnityEngine.Object.FindObjectsOfType<UtilityBlockAD>().Length));
+		}
+
+		[Fact]
 		public void TheNoticeHidesAndTheAboutPanelsOpenAndClose()
 		{
 			Start(null, 1.9f);
@@ -95,6 +124,21 @@ namespace Game.Tests
 			{
 				Environment.SetEnvironmentVariable("GAME_DOWNLOAD_HOST", null);
 			}
+		}
+
+		[Fact]
+		public void ALabelOfTheFirstSceneIsLocalizedInItsAwake()
+		{
+			Fresh();
+			UILabel label = null;
+			// The text tables and a localized label, made in one scene as the first scene holds them.
+			EngineHost.Build(() =>
+			{
+				Player.Scenes.Persistent();
+				label = new GameObject("Title").AddComponent<UILabel>();
+				label.gameObject.AddComponent<Localization_CN>().ID = "51137";
+			});
+			Assert.Equal("Loading ", label.text);
 		}
 
 		[Fact]
