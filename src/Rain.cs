@@ -442,7 +442,8 @@ public class Rain : MonoBehaviour
 
     private void UpdateEnvironment(float f)
     {
-        // Assumes SetRaining(true) has already assigned _rainAudio.
-        _rainAudio.volume = Mathf.Lerp(0f, _rainAudioVolume, f);
+        // No source is left when the camera moved while the rain faded out.
+        if (_rainAudio)
+            _rainAudio.volume = Mathf.Lerp(0f, _rainAudioVolume, f);
     }
 }

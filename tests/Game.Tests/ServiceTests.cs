@@ -204,6 +204,12 @@ namespace Game.Tests
 			}
 			Assert.Equal(new[] { SSTools.darkgreen, Color.blue, Color.white }, colors);
 			Assert.True(RainUntil(false), "the rain never stops");
+			// A shower whose fading the view change meets dries off too.
+			World.OnStartRain();
+			Run("wait 2");
+			World.OnStartRain();
+			Run("click DriverCamera");
+			Assert.True(RainUntil(false), "the windscreen stays wet");
 
 			// Always night: the sun stays down, the street light and the headlights are on.
 			Run("click ExitButton", "click QuitYes", "wait 8", "click Options", "wait 2", "click Advanced", "wait 2", "click DayNight", "click DayNight", "click Back", "wait 2", "click Back", "wait 2");
