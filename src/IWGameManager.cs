@@ -1720,6 +1720,18 @@ public class IWGameManager : CarGameManager
                 }
             }, null);
         }
+        else {
+            HandleResponseError(r);
+            // A network error's retry sends the report again; any other refusal ends the fight as
+            // one left unfinished: the fire goes back to the active set and the driving view returns.
+            if (r.Error != "HTTP Error") {
+                IWFire fire = r.Context as IWFire;
+                _activefires.Add(fire.Number, GameData.GetFireObjectDataNum(fire.Number));
+                PlayerInput[(int)_local.InputMode].gameObject.SetActive(true);
+                ShowFireGameplayUI(true);
+                OnRewardOk(0);
+            }
+        }
     }
 
 	public void OnFireAssetLoaded(IWFire f)

@@ -187,5 +187,20 @@ namespace Game.Tests
 			Run("click GPS", "wait 0.5");
 			Assert.StartsWith("[ff0000]2[-]", Text("NewItems"));
 		}
+
+		[Fact]
+		public void AFireReportTheServerRefusesEndsTheFightAndTheFireBurnsOn()
+		{
+			// Started in the world alone, the game has no profile on the server.
+			Start(null, 4f, "IW_World");
+			FightTheTrashcan();
+			Run("press AimKnob", "drag AimKnob 50 0", "wait 1.4", "release AimKnob", "wait 6");
+			Run("click Water", "press AimKnob", "drag AimKnob -100 0", "wait 1.6", "release AimKnob", "wait 0.5");
+			Run("press AimKnob", "drag AimKnob 0 -100", "wait 0.3", "release AimKnob", "wait 0.5", "click CloseFire", "wait 8");
+			Assert.StartsWith("Your session has expired!", Text("MessageUI/Message"));
+			Assert.True(!GameObject.Find("FireUI") && GameObject.Find("Accelerator"));
+			Run("click GPS", "wait 0.5");
+			Assert.StartsWith("垃圾箱", Text("Fire1/Label"));
+		}
 	}
 }

@@ -31,8 +31,8 @@ namespace Game.Tests
 			return go.GetComponent<GameDataProperties>();
 		}
 
-		// A program start on the save folder dir (a new one when null), run for seconds (up to the welcome sheet); gives the folder.
-		public static string Start(string dir = null, float seconds = 2.5f)
+		// A program start on the save folder dir (a new one when null) in the scene, run for seconds (up to the welcome sheet); gives the folder.
+		public static string Start(string dir = null, float seconds = 2.5f, string scene = "menu")
 		{
 			if (dir == null)
 				dir = Fresh();
@@ -44,7 +44,7 @@ namespace Game.Tests
 			foreach (Type t in new[] { typeof(LocalPlayer), typeof(APIManager), typeof(AchievementManager), typeof(IAPManager) })
 				t.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			WelcomeSheet.gbFirstTime = true;
-			SceneManager.LoadScene("menu");
+			SceneManager.LoadScene(scene);
 			Run(FormattableString.Invariant($"wait {seconds}"));
 			return dir;
 		}
