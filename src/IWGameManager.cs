@@ -1856,8 +1856,7 @@ public class IWGameManager : CarGameManager
 
     /// <summary>
     /// Draws random fire data of a category until one is available, with at most 100 draws. Returns
-    /// null when no data is found, and can also return an unavailable entry when the loop hits its
-    /// limit.
+    /// null when no available data is found.
     /// </summary>
     FireObjectData GetAvailableFireData(FireCategory cat)
     {
@@ -1866,6 +1865,7 @@ public class IWGameManager : CarGameManager
         do {
             ++cnt;
             if (cnt > 100) {
+                fod = null;
                 break;
             }
             fod = GameData.GetFireObjectData(cat);

@@ -88,6 +88,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AFireBurnedOutWithNoOtherOfItsCategoryFreeLeavesItsPlaceEmpty()
+		{
+			PlayWithoutTraffic();
+			int now = SSTools.Seconds();
+			foreach (FireObjectData f in Enumerable.Range(356, 12).Select(Fire).Where(f => f.Category == 2 && f.IsAvailable()))
+				f.ResetTime = now + 60;
+			FireObjectData far = Burning.First(f => f.Category == 2 && !IWManager.Instance.IsCellVisible(f.Key));
+			FireObjectData other = Burning.First(f => f.Category == 2 && f != far);
+			int time = other.FireTime;
+			far.FireLod = far.MaxLod;
+			far.FireTime = now - 1;
+			Run("wait 1.1");
+			Assert.Equal(new[] { 1, 2, 4 }, Burning.Select(f => f.Category).OrderBy(c => c));
+			Assert.Equal(time, other.FireTime);
+		}
+
+		[Fact]
 		public void TheGPSRoutesCellByCellAndPulsesWithoutATarget()
 		{
 			string dir = Start();
