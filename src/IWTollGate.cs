@@ -122,6 +122,7 @@ public class IWTollGate : IWAsset
     void OnDisable()
     {
         _counter = 0;
+        _npccounter = 0;
         if (_tw)
         {
             _tw.ResetToBeginning();

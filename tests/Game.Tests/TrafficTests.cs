@@ -81,6 +81,12 @@ namespace Game.Tests
 			ts.SetCustomSafeCheck(null);
 			Watch(240f, () => !toll.GateCollider.enabled);
 			Assert.False(toll.GateCollider.enabled);
+			// Switched off and on again (as a cell leaving the view and coming back) with the car inside, it opens again.
+			toll.gameObject.SetActive(false);
+			Run("wait 0.1");
+			toll.gameObject.SetActive(true);
+			Run("wait 0.1");
+			Assert.False(toll.GateCollider.enabled);
 			Watch(30f, () => toll.GateCollider.enabled);
 			Assert.True(toll.GateCollider.enabled);
 		}
