@@ -86,7 +86,7 @@ public class GameManager : MonoBehaviour {
 	}
 
 	protected virtual void Update() {
-		if( !_autoLowQuality && _local.GameQuality==Quality.eLow ) {
+		if( !_autoLowQuality && _local.GameQuality!=Quality.eLow ) {
 			// FPS under 20 held for over 3 seconds triggers OnAutoLowQuality once. A reading of 0
 			// or any good frame restarts the timer.
 			if( PerfStats.FPS>0 && PerfStats.FPS<20 ) {

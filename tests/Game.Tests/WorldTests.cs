@@ -80,12 +80,10 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ALowFrameRateDropsTheFarClipAtLowQuality()
+		public void ALowFrameRateDropsAHigherQualityToLow()
 		{
-			Start();
-			Run("click Options", "wait 2", "click QualityLow", "click NoTraffic", "click Back", "wait 2");
-			Play(false);
-			Assert.Equal(1000f, World.MainCamera.farClipPlane);
+			PlayWithoutTraffic();
+			Assert.Equal(260f, World.MainCamera.farClipPlane);
 			Player.Program.FrameTime = 0.1f;
 			try
 			{
@@ -95,7 +93,7 @@ namespace Game.Tests
 			{
 				Player.Program.FrameTime = 1f / 30f;
 			}
-			Assert.Equal((125f, LightShadows.None), (World.MainCamera.farClipPlane, World.DirectionalLight.shadows));
+			Assert.Equal((Quality.eLow, 125f, LightShadows.None), (Local.GameQuality, World.MainCamera.farClipPlane, World.DirectionalLight.shadows));
 		}
 	}
 }
