@@ -75,6 +75,17 @@ public class IWText : IWAsset
     }
 
 
+    void OnDestroy()
+    {
+        // The copy and the texture rendered for it belong to this text alone.
+        if (_mat)
+        {
+            Destroy(_mat.mainTexture);
+            Destroy(_mat);
+        }
+    }
+
+
     /// <summary>
     /// Keeps retrying every frame while the manager is missing or busy.
     /// </summary>
@@ -105,7 +116,10 @@ public class IWText : IWAsset
         // A copy per instance, so each text keeps its own texture and shares nothing with
         // BaseMaterial.
         if (null == _mat)
+        {
             _mat = new Material(BaseMaterial);
+            _mat.mainTexture = null;
+        }
         twm.RenderText(Text, FontSize, BackColor, _mat, GetComponent<Renderer>());
     }
 }

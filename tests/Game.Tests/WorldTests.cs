@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -70,6 +71,25 @@ namespace Game.Tests
 			Start(dir);
 			Play(false);
 			AtTheDepot();
+		}
+
+		[Fact]
+		public void EachTextOfTheWorldRendersIntoATextureOfItsOwn()
+		{
+			Fresh();
+			GameObject go = new GameObject("TextManager");
+			IWTextManager tm = go.AddComponent<IWTextManager>();
+			(tm.TextLabel, tm.TextCamera) = (go.AddComponent<UILabel>(), go.AddComponent<Camera>());
+			Material mat = new Material((Shader)null) { mainTexture = new Texture2D(256, 64) };
+			IWText[] texts = new[] { "Depot", "Garage" }.Select(t =>
+			{
+				IWText text = new GameObject(t, typeof(MeshRenderer)).AddComponent<IWText>();
+				text.BaseMaterial = mat;
+				text.DeSerializeCustom(new List<object> { t, 24, new List<object> { 0.0, 0.0, 0.0, 1.0 }, 1.0 });
+				return text;
+			}).ToArray();
+			Run("wait 0.2");
+			Assert.True(texts[0].Mat.mainTexture && texts[0].Mat.mainTexture != texts[1].Mat.mainTexture);
 		}
 
 		// On the southbound lane by the depot, where its Spawn stands.
