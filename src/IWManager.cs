@@ -280,6 +280,7 @@ public class IWManager : MonoBehaviour
                 var o = new IWSubLevel(ld);
                 ls.Add(o);
                 int extidx = o.Name.LastIndexOf(".");
+                n = o.Name;
                 if(extidx >= 0)
                 {
                     n = o.Name.Substring(0, extidx);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -90,6 +91,27 @@ namespace Game.Tests
 			}).ToArray();
 			Run("wait 0.2");
 			Assert.True(texts[0].Mat.mainTexture && texts[0].Mat.mainTexture != texts[1].Mat.mainTexture);
+		}
+
+		[Fact]
+		public void ASubLevelNamedWithoutExtensionLoadsItsOwnCells()
+		{
+			Fresh();
+			string file = Path.Combine(System.AppContext.BaseDirectory, "Resources", "withsublevel.json");
+			File.WriteAllText(file, "{\"Cells\": {}, \"SubLevels\": [{\"name\": \"map\", \"attach\": [1, 0], \"anchor\": [0, 0]}]}");
+			try
+			{
+				GameObject go = new GameObject("World");
+				go.SetActive(false);
+				IWManager iw = go.AddComponent<IWManager>();
+				(iw.SavePath, iw.LevelMaterials) = ("withsublevel.iw", new IWLevelMaterial[0]);
+				iw.LoadWorld(iw.SavePath);
+				Assert.Contains("-171_-137", iw.Cells.Keys);
+			}
+			finally
+			{
+				File.Delete(file);
+			}
 		}
 
 		// On the southbound lane by the depot, where its Spawn stands.
