@@ -55,8 +55,9 @@ public class CarGameManager : GameManager
                 DestroyImmediate(ext.gameObject);
             }
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            Debug.LogException(e);
         }
     }
 
