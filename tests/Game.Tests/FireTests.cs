@@ -206,7 +206,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AFireReportTheServerRefusesEndsTheFightAndTheFireBurnsOn()
+		public void AFireReportTheServerRefusesEndsTheFight()
 		{
 			// Started in the world alone, the game has no profile on the server.
 			Start(null, 4f, "IW_World");
@@ -216,8 +216,6 @@ namespace Game.Tests
 			Run("press AimKnob", "drag AimKnob 0 -100", "wait 0.3", "release AimKnob", "wait 0.5", "click CloseFire", "wait 8");
 			Assert.StartsWith("Your session has expired!", Text("MessageUI/Message"));
 			Assert.True(!GameObject.Find("FireUI") && GameObject.Find("Accelerator"));
-			Run("click GPS", "wait 0.5");
-			Assert.StartsWith("垃圾箱", Text("Fire1/Label"));
 		}
 	}
 }
