@@ -869,8 +869,8 @@ public class IWCell : MonoBehaviour {
 			GameObject go = null;
 			
 			// The cache key is entry times 10 plus exit. Each arrow is made once per cell and
-			// reused after that. A destroyed arrow compares as null, so it gets rebuilt and then
-			// added under a key that already exists.
+			// reused after that. A destroyed arrow compares as null, so it gets rebuilt and takes
+			// the place of the old one under its key.
 			int cachekey = ((int)cellentry * 10) + (int)cellexit;
 			if(_directionArrows.ContainsKey(cachekey))
 			{
@@ -884,7 +884,7 @@ public class IWCell : MonoBehaviour {
 				go.transform.localEulerAngles = new Vector3(0f, arroworientation, 0f);
 				go.transform.localPosition = new Vector3(0f, 2.9f, 0f);
 				
-				_directionArrows.Add(cachekey, go);
+				_directionArrows[cachekey] = go;
 			}
 			
 			go.SetActive(true);
