@@ -603,6 +603,9 @@ public class IWFire : IWAsset
             else
             {
                 emission.rateOverTimeMultiplier = 0;
+                if (_waterAudio) {
+                    _waterAudio.volume = 0f;
+                }
             }
 
             this._activelod.UpdateFires(Time.deltaTime);
