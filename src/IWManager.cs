@@ -1883,7 +1883,8 @@ public class IWManager : MonoBehaviour
 
         // The far-away sentinel target means no cell key ever matches it. Expand therefore never
         // restricts entry sides during this search. Expand still reads _routeTarget, so it must
-        // not be null here.
+        // not be null here; the route target followed until now comes back on both exits.
+        IWRouteData oldt = _routeTarget;
         _routeTarget = new IWRouteData(1000000, 1000000, IWDirection.IWNone);
 
         List<IWRouteData> lr = new List<IWRouteData>();
@@ -1977,7 +1978,7 @@ public class IWManager : MonoBehaviour
                                 // searched.
                                 if (lr.Count == count)
                                 {
-                                    _routeTarget = null;
+                                    _routeTarget = oldt;
                                     return lr.ToArray();
                                 }
                             }
@@ -1997,9 +1998,8 @@ public class IWManager : MonoBehaviour
                 }
             }
         }
-        // _routeTarget is cleared on both exits so the sentinel does not stay in place as a live
-        // route target.
-        _routeTarget = null;
+        // The sentinel does not stay in place as a live route target.
+        _routeTarget = oldt;
         return lr.ToArray();
     }
     public void BuildRoute(int destinationCount, 
