@@ -121,6 +121,8 @@ public class FireUI : MonoBehaviour
     {
         if (_done)
             return;
+        // Once closed, a second tap does not end the fight again.
+        _done = true;
 
         //Disattiva l'input
         UIEventListener uie = UIEventListener.Get(AimKnob);

@@ -187,7 +187,8 @@ namespace Game.Tests
 			Run("click Water", "press AimKnob", "drag AimKnob -100 0", "wait 1.6", "release AimKnob", "wait 0.5");
 			Run("press AimKnob", "drag AimKnob 0 -100", "wait 0.3", "release AimKnob", "wait 0.5");
 			int water = Mathf.RoundToInt(Fire(356).WaterUsed);
-			Run("click CloseFire", "wait 8");
+			// A second tap on Close does not report the fire again.
+			Run("click CloseFire", "wait 0.2", "click CloseFire", "wait 8");
 			Assert.Equal(("1000", water.ToString(), "2"), (Text("RewardValue"), Text("WaterValue"), Text("UnlocksValue")));
 
 			Run("click RewardBonus", "wait 6");
