@@ -1709,10 +1709,10 @@ public class IWGameManager : CarGameManager
                     // with the count taken when the fight began.
                     int cnt = GameData.AvailableItemCount(funds, _local.Fires) - _fitems;
                     List<FireObjectData> fodl = new List<FireObjectData>(_activefires.Values);
-                    // Picks a random active fire to suggest as the next target. Random.Range(0, 0)
-                    // returns 0, so an empty active set would throw here.
-                    FireObjectData near = fodl[UnityEngine.Random.Range(0, fodl.Count)];
-                    var route = _iw.FindRouteToCell(near.X, near.Y, near.AccessFrom, IWPlayer.Instance.Waypoint, IWDestinationType.IWDestination1, false);
+                    // Picks a random active fire to suggest as the next target; with none active
+                    // (no free fire refilled the set) the reward suggests none.
+                    FireObjectData near = fodl.Count > 0 ? fodl[UnityEngine.Random.Range(0, fodl.Count)] : null;
+                    var route = near != null ? _iw.FindRouteToCell(near.X, near.Y, near.AccessFrom, IWPlayer.Instance.Waypoint, IWDestinationType.IWDestination1, false) : null;
                     if(route != null && route.path != null){
                         near.LastGPSDistance = route.path.Count - 1;
                     }

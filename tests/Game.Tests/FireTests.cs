@@ -43,6 +43,15 @@ namespace Game.Tests
 			Run("press Brake", "wait 1.6", "release Brake", "click FireBtn", "wait 3", "click Water", "wait 6");
 		}
 
+		// Both of its fires put out, the water closed and the truck looked at, then Close.
+		static void PutOutTheTrashcan()
+		{
+			FightTheTrashcan();
+			Run("press AimKnob", "drag AimKnob 50 0", "wait 1.4", "release AimKnob", "wait 6");
+			Run("click Water", "press AimKnob", "drag AimKnob -100 0", "wait 1.6", "release AimKnob", "wait 0.5");
+			Run("press AimKnob", "drag AimKnob 0 -100", "wait 0.3", "release AimKnob", "wait 0.5", "click CloseFire", "wait 8");
+		}
+
 		[Fact]
 		public void AFirstGameBurnsFourFiresOneOfEachCategoryFirstAndTargetsTheTrashcan()
 		{
@@ -102,6 +111,20 @@ namespace Game.Tests
 			Run("wait 1.1");
 			Assert.Equal(new[] { 1, 2, 4 }, Burning.Select(f => f.Category).OrderBy(c => c));
 			Assert.Equal(time, other.FireTime);
+		}
+
+		[Fact]
+		public void TheLastFireOutIsRewardedWithNoNextEmergency()
+		{
+			Start();
+			// Every other fire was put out lately.
+			foreach (FireObjectData f in Enumerable.Range(357, 11).Select(Fire))
+				f.ResetTime = SSTools.Seconds() + 3600;
+			Play(false);
+			Assert.Equal(new[] { Fire(356) }, Burning);
+			PutOutTheTrashcan();
+			Assert.Equal("1000", Text("RewardValue"));
+			Assert.False(GameObject.Find("NextEmergency").GetComponent<UIButton>().isEnabled);
 		}
 
 		[Fact]
@@ -211,10 +234,7 @@ namespace Game.Tests
 		{
 			// Started in the world alone, the game has no profile on the server.
 			Start(null, 4f, "IW_World");
-			FightTheTrashcan();
-			Run("press AimKnob", "drag AimKnob 50 0", "wait 1.4", "release AimKnob", "wait 6");
-			Run("click Water", "press AimKnob", "drag AimKnob -100 0", "wait 1.6", "release AimKnob", "wait 0.5");
-			Run("press AimKnob", "drag AimKnob 0 -100", "wait 0.3", "release AimKnob", "wait 0.5", "click CloseFire", "wait 8");
+			PutOutTheTrashcan();
 			Assert.StartsWith("Your session has expired!", Text("MessageUI/Message"));
 			Assert.True(!GameObject.Find("FireUI") && GameObject.Find("Accelerator"));
 		}
