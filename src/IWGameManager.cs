@@ -1709,16 +1709,28 @@ public class IWGameManager : CarGameManager
                     // with the count taken when the fight began.
                     int cnt = GameData.AvailableItemCount(funds, _local.Fires) - _fitems;
                     List<FireObjectData> fodl = new List<FireObjectData>(_activefires.Values);
-                    // Picks a random active fire to suggest as the next target. Random.Range(0, 0)
-                    // returns 0, so an empty active set would throw here.
-                    FireObjectData near = fodl[UnityEngine.Random.Range(0, fodl.Count)];
-                    var route = _iw.FindRouteToCell(near.X, near.Y, near.AccessFrom, IWPlayer.Instance.Waypoint, IWDestinationType.IWDestination1, false);
+                    // Picks a random active fire to suggest as the next target; with none active
+                    // (no free fire refilled the set) the reward suggests none.
+                    FireObjectData near = fodl.Count > 0 ? fodl[UnityEngine.Random.Range(0, fodl.Count)] : null;
+                    var route = near != null ? _iw.FindRouteToCell(near.X, near.Y, near.AccessFrom, IWPlayer.Instance.Waypoint, IWDestinationType.IWDestination1, false) : null;
                     if(route != null && route.path != null){
                         near.LastGPSDistance = route.path.Count - 1;
                     }
                     _gmh.Reward.Show(Mathf.RoundToInt(_local.AdValue * (1.0f + _local.Bonus)), _local.Ads.IsRewardedVideoReady(), funds - _local.Funds, cnt, Mathf.RoundToInt(fod.WaterUsed), near, OnRewardOk, OnRewardBonus);
                 }
             }, null);
+        }
+        else {
+            HandleResponseError(r);
+            // A network error's retry sends the report again; any other refusal ends the fight as
+            // one left unfinished: the fire goes back to the active set and the driving view returns.
+            if (r.Error != "HTTP Error") {
+                IWFire fire = r.Context as IWFire;
+                _activefires.Add(fire.Number, GameData.GetFireObjectDataNum(fire.Number));
+                PlayerInput[(int)_local.InputMode].gameObject.SetActive(true);
+                ShowFireGameplayUI(true);
+                OnRewardOk(0);
+            }
         }
     }
 
@@ -1844,8 +1856,7 @@ public class IWGameManager : CarGameManager
 
     /// <summary>
     /// Draws random fire data of a category until one is available, with at most 100 draws. Returns
-    /// null when no data is found, and can also return an unavailable entry when the loop hits its
-    /// limit.
+    /// null when no available data is found.
     /// </summary>
     FireObjectData GetAvailableFireData(FireCategory cat)
     {
@@ -1854,6 +1865,7 @@ public class IWGameManager : CarGameManager
         do {
             ++cnt;
             if (cnt > 100) {
+                fod = null;
                 break;
             }
             fod = GameData.GetFireObjectData(cat);

@@ -43,6 +43,15 @@ namespace Game.Tests
 			Run("press Brake", "wait 1.6", "release Brake", "click FireBtn", "wait 3", "click Water", "wait 6");
 		}
 
+		// Both of its fires put out, the water closed and the truck looked at, then Close.
+		static void PutOutTheTrashcan()
+		{
+			FightTheTrashcan();
+			Run("press AimKnob", "drag AimKnob 50 0", "wait 1.4", "release AimKnob", "wait 6");
+			Run("click Water", "press AimKnob", "drag AimKnob -100 0", "wait 1.6", "release AimKnob", "wait 0.5");
+			Run("press AimKnob", "drag AimKnob 0 -100", "wait 0.3", "release AimKnob", "wait 0.5", "click CloseFire", "wait 8");
+		}
+
 		[Fact]
 		public void AFirstGameBurnsFourFiresOneOfEachCategoryFirstAndTargetsTheTrashcan()
 		{
@@ -85,6 +94,37 @@ namespace Game.Tests
 			far.ResetTime = now - 1;
 			Run("wait 1.1");
 			Assert.True(far.IsAvailable());
+		}
+
+		[Fact]
+		public void AFireBurnedOutWithNoOtherOfItsCategoryFreeLeavesItsPlaceEmpty()
+		{
+			PlayWithoutTraffic();
+			int now = SSTools.Seconds();
+			foreach (FireObjectData f in Enumerable.Range(356, 12).Select(Fire).Where(f => f.Category == 2 && f.IsAvailable()))
+				f.ResetTime = now + 60;
+			FireObjectData far = Burning.First(f => f.Category == 2 && !IWManager.Instance.IsCellVisible(f.Key));
+			FireObjectData other = Burning.First(f => f.Category == 2 && f != far);
+			int time = other.FireTime;
+			far.FireLod = far.MaxLod;
+			far.FireTime = now - 1;
+			Run("wait 1.1");
+			Assert.Equal(new[] { 1, 2, 4 }, Burning.Select(f => f.Category).OrderBy(c => c));
+			Assert.Equal(time, other.FireTime);
+		}
+
+		[Fact]
+		public void TheLastFireOutIsRewardedWithNoNextEmergency()
+		{
+			Start();
+			// Every other fire was put out lately.
+			foreach (FireObjectData f in Enumerable.Range(357, 11).Select(Fire))
+				f.ResetTime = SSTools.Seconds() + 3600;
+			Play(false);
+			Assert.Equal(new[] { Fire(356) }, Burning);
+			PutOutTheTrashcan();
+			Assert.Equal("1000", Text("RewardValue"));
+			Assert.False(GameObject.Find("NextEmergency").GetComponent<UIButton>().isEnabled);
 		}
 
 		[Fact]
@@ -187,7 +227,8 @@ namespace Game.Tests
 			Run("click Water", "press AimKnob", "drag AimKnob -100 0", "wait 1.6", "release AimKnob", "wait 0.5");
 			Run("press AimKnob", "drag AimKnob 0 -100", "wait 0.3", "release AimKnob", "wait 0.5");
 			int water = Mathf.RoundToInt(Fire(356).WaterUsed);
-			Run("click CloseFire", "wait 8");
+			// A second tap on Close does not report the fire again.
+			Run("click CloseFire", "wait 0.2", "click CloseFire", "wait 8");
 			Assert.Equal(("1000", water.ToString(), "2"), (Text("RewardValue"), Text("WaterValue"), Text("UnlocksValue")));
 
 			Run("click RewardBonus", "wait 6");
@@ -203,6 +244,16 @@ namespace Game.Tests
 			Assert.Equal(water, AchievementManager.Instance.GetIntProgress("water"));
 			Run("click GPS", "wait 0.5");
 			Assert.StartsWith("[ff0000]2[-]", Text("NewItems"));
+		}
+
+		[Fact]
+		public void AFireReportTheServerRefusesEndsTheFight()
+		{
+			// Started in the world alone, the game has no profile on the server.
+			Start(null, 4f, "IW_World");
+			PutOutTheTrashcan();
+			Assert.StartsWith("Your session has expired!", Text("MessageUI/Message"));
+			Assert.True(!GameObject.Find("FireUI") && GameObject.Find("Accelerator"));
 		}
 	}
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -72,6 +74,46 @@ namespace Game.Tests
 			AtTheDepot();
 		}
 
+		[Fact]
+		public void EachTextOfTheWorldRendersIntoATextureOfItsOwn()
+		{
+			Fresh();
+			GameObject go = new GameObject("TextManager");
+			IWTextManager tm = go.AddComponent<IWTextManager>();
+			(tm.TextLabel, tm.TextCamera) = (go.AddComponent<UILabel>(), go.AddComponent<Camera>());
+			Material mat = new Material((Shader)null) { mainTexture = new Texture2D(256, 64) };
+			IWText[] texts = new[] { "Depot", "Garage" }.Select(t =>
+			{
+				IWText text = new GameObject(t, typeof(MeshRenderer)).AddComponent<IWText>();
+				text.BaseMaterial = mat;
+				text.DeSerializeCustom(new List<object> { t, 24, new List<object> { 0.0, 0.0, 0.0, 1.0 }, 1.0 });
+				return text;
+			}).ToArray();
+			Run("wait 0.2");
+			Assert.True(texts[0].Mat.mainTexture && texts[0].Mat.mainTexture != texts[1].Mat.mainTexture);
+		}
+
+		[Fact]
+		public void ASubLevelNamedWithoutExtensionLoadsItsOwnCells()
+		{
+			Fresh();
+			string file = Path.Combine(System.AppContext.BaseDirectory, "Resources", "withsublevel.json");
+			File.WriteAllText(file, "{\"Cells\": {}, \"SubLevels\": [{\"name\": \"map\", \"attach\": [1, 0], \"anchor\": [0, 0]}]}");
+			try
+			{
+				GameObject go = new GameObject("World");
+				go.SetActive(false);
+				IWManager iw = go.AddComponent<IWManager>();
+				(iw.SavePath, iw.LevelMaterials) = ("withsublevel.iw", new IWLevelMaterial[0]);
+				iw.LoadWorld(iw.SavePath);
+				Assert.Contains("-171_-137", iw.Cells.Keys);
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
 		// On the southbound lane by the depot, where its Spawn stands.
 		static void AtTheDepot()
 		{
@@ -80,12 +122,10 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ALowFrameRateDropsTheFarClipAtLowQuality()
+		public void ALowFrameRateDropsAHigherQualityToLow()
 		{
-			Start();
-			Run("click Options", "wait 2", "click QualityLow", "click NoTraffic", "click Back", "wait 2");
-			Play(false);
-			Assert.Equal(1000f, World.MainCamera.farClipPlane);
+			PlayWithoutTraffic();
+			Assert.Equal(260f, World.MainCamera.farClipPlane);
 			Player.Program.FrameTime = 0.1f;
 			try
 			{
@@ -95,7 +135,7 @@ namespace Game.Tests
 			{
 				Player.Program.FrameTime = 1f / 30f;
 			}
-			Assert.Equal((125f, LightShadows.None), (World.MainCamera.farClipPlane, World.DirectionalLight.shadows));
+			Assert.Equal((Quality.eLow, 125f, LightShadows.None), (Local.GameQuality, World.MainCamera.farClipPlane, World.DirectionalLight.shadows));
 		}
 	}
 }
