@@ -191,10 +191,10 @@ public class RewardUI : MonoBehaviour
             _admoney = 0;
             _animDone = false;
             Reward.PlayProgress(OnRewardCompleted);
+            return;
         }
 
-        // This also runs right after a new count-up has been started, so _animDone is true while
-        // that animation is still playing.
+        // Reached once no ad money waits, so the count-up has finished.
         _animDone = true;
     }
 }
