@@ -277,8 +277,8 @@ public class TrafficLogic : VehicleController {
 		} else {
 			_forced_drive = false;
 			float speed = UpdateTrafficObstacles();
-			// Waypoint braking applies only while moving; -1 means there is no constraint.
-			if (_desiredSpeed > 0 && speed >= 0) {
+			// -1 means there is no constraint; a car held at zero stays held.
+			if (speed >= 0) {
 				_desiredSpeed = speed;
             } else if (_malfunction) {
                 // 16 is 4 m squared: the car crawls at 4 m/s until it is within 4 m of the offset
@@ -290,9 +290,8 @@ public class TrafficLogic : VehicleController {
                 }
 			} else {
 				float spd2 = _speedLimit / 3.6f;
-				// Compares m/s against km/h; the branch only picks the easing rate of 5 or 4 m/s
-				// per second.
-				if (_desiredSpeed > _speedLimit) {
+				// Above the limit the car eases down at 5 m/s per second, otherwise toward it at 4.
+				if (_desiredSpeed > spd2) {
 					_desiredSpeed = Mathf.MoveTowards(_desiredSpeed, spd2, Time.deltaTime * 5);
 				} else {
 					_desiredSpeed = Mathf.MoveTowards(_desiredSpeed, spd2, Time.deltaTime * 4);
@@ -646,7 +645,7 @@ public class TrafficLogic : VehicleController {
 	bool Depends(TrafficLogic other) {
 		// Reports whether other is registered on a crossing that this car's next or forward
 		// waypoint must yield to.
-		if (_next == null || _next.AdditionalPriorities.Length == 0) return false;
+		if (_next == null) return false;
 
 		for (int i = 0; i < _next.AdditionalPriorities.Length; i++) {
 			TrafficWaypoint _ad = _next.AdditionalPriorities[i];
