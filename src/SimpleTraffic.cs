@@ -116,7 +116,7 @@ public class SimpleTraffic : MonoBehaviour
 
 		float sl = _speedLimit / 3.6f;
 
-		if (_desiredSpeed > _speedLimit)
+		if (_desiredSpeed > sl)
 		{
 			_desiredSpeed = Mathf.MoveTowards(_desiredSpeed, sl, Time.deltaTime * 4.0f);
 		}
@@ -225,7 +225,7 @@ public class SimpleTraffic : MonoBehaviour
 			_transf.rotation = Quaternion.RotateTowards(_transf.rotation, Quaternion.LookRotation(target), Time.deltaTime * Vector3.Angle(target, fwd) * ( _speed <= 20 ? 2 : _speed / 10));
 		}
 
-		if (speed > _desiredSpeed)
+		if (speed > _desiredSpeed && _brakeMat != null)
 		{
 			if (_brakeIntensity != 1f)
 			{
@@ -233,7 +233,7 @@ public class SimpleTraffic : MonoBehaviour
 				_brakeMat.SetFloat("_Intensity", _brakeIntensity);
 			}
 		}
-		else if(_brakeIntensity != 0f)
+		else if(_brakeIntensity != 0f && _brakeMat != null)
 		{
 			_brakeIntensity = 0f;
 			_brakeMat.SetFloat("_Intensity", _brakeIntensity);
