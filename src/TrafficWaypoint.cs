@@ -171,9 +171,11 @@ public class TrafficWaypoint : MonoBehaviour
             // first copy reached has the fewest hops.
             _checked.Add(x.wp);
 
+            // A lane out of the loaded cells has no Destinations, or a null one.
+            if (x.wp.Destinations == null) continue;
             foreach (var d in x.wp.Destinations)
             {
-                if (!_checked.Contains(d))
+                if (d != null && !_checked.Contains(d))
                     _available.AddLast(new PathFinderData(x, d));
             }
         }
