@@ -48,6 +48,10 @@ public class NPCMovement : MonoBehaviour
         _lockTimer.Cancel();
         _lockTimer = null;
       }
+      if (_startTimer) {
+        _startTimer.Cancel();
+        _startTimer = null;
+      }
       // Dropping the target stops both path following and the root-motion movement in
       // OnAnimatorMove.
       _target = null;
@@ -276,9 +280,8 @@ public class NPCMovement : MonoBehaviour
       if (_loco != null) {
         _loco.Do(0, 0);
       }
-      // The waving flag is only set once the delayed timer fires, so an NPC in range can schedule
-      // more wave timers while one is pending.
-      if (Wave && !_waving && Camera.main) {
+      // One wave timer at a time, so StopWave can cancel it.
+      if (Wave && !_waving && !_waveTimer && Camera.main) {
         if ((Camera.main.transform.position - _transf.position).sqrMagnitude <= IdleWaveDistance * IdleWaveDistance) {
           _waveTimer = vp_Timer.In(Random.Range(0.5f, 2.0f), delegate() {
             if (_target == null) {
