@@ -161,15 +161,14 @@ public class RagdollHelper : MonoBehaviour {
 			return;
 		// The impulse is applied every frame for 0.25 s after AddForce, not once. A higher frame
 		// rate therefore adds more total velocity.
-		if(Time.time < _impactEndTime)
+		if(Time.time < _impactEndTime && _impactTarget)
 		{
 			_impactTarget.AddForce(_impact, ForceMode.VelocityChange);
 		}
 	}
 	/// <summary>
 	/// Matches body parts by exact transform name. An unknown name leaves any earlier impact in
-	/// place. A matched part with no Rigidbody would leave the target null while the window is
-	/// still open.
+	/// place. A matched part with no Rigidbody takes no impact.
 	/// </summary>
 	public void AddForce(Vector3 force, string bodyPart)
 	{

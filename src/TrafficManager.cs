@@ -93,4 +93,9 @@ public class TrafficManager : MonoBehaviour {
 
 	}
 
+	void OnDisable() {
+		// OnEnable starts the cycle again.
+		StopAllCoroutines ();
+	}
+
 }

@@ -227,8 +227,8 @@ public class TrafficSystem : MonoBehaviour
             // tried.
             if (IsSafeSpawn(tw))
             {
-                rnd = Random.Range(0, _available.size);
-                var vehicle = _available[rnd];
+                var pick = Random.Range(0, _available.size);
+                var vehicle = _available[pick];
                 var stVehicle = vehicle.GetComponent<SimpleTraffic>();
                 var tlVehicle = vehicle.GetComponent<TrafficLogic>();
                 _spawns.RemoveAt(rnd);
@@ -257,7 +257,7 @@ public class TrafficSystem : MonoBehaviour
                     tlVehicle.Next = available.GetComponent<TrafficWaypoint>();
                 }
 
-                _available.RemoveAt(rnd);
+                _available.RemoveAt(pick);
                 vehicle.SetActive(true);
                 // The body keeps half of its leftover speed, redirected along the new heading.
                 vehicle.GetComponent<Rigidbody>().velocity = vehicle.transform.forward * vehicle.GetComponent<Rigidbody>().velocity.magnitude/2.0f;

@@ -67,6 +67,7 @@ namespace UnityEngine
 		internal bool _started;
 
 		public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
+		public void StopAllCoroutines() => Coroutines.Stop(this);
 
 		public void Invoke(string methodName, float time) => Invoker.Add(this, methodName, time, -1f);
 		public void InvokeRepeating(string methodName, float time, float repeatRate) => Invoker.Add(this, methodName, time, repeatRate);
