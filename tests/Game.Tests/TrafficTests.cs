@@ -106,6 +106,8 @@ namespace Game.Tests
 				// Another of the system's cars stands for one crossing there: it is registered on the exit it drives to.
 				TrafficLogic crossing = TrafficSystem.Instance().Vehicles.Select(c => c.GetComponent<TrafficLogic>()).First(c => c && c != car);
 				entry.AdditionalPriorities[0].AddPriorityVehicle(crossing);
+				// The car waits on the crossing car (a stand-off between them is forced open).
+				Assert.True((bool)typeof(TrafficLogic).GetMethod("Depends", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(car, new object[] { crossing }));
 				float speed = Speed(car), slowest = speed;
 				bool red = false;
 				Watch(6f, () =>
@@ -128,6 +130,70 @@ namespace Game.Tests
 				return;
 			}
 			Assert.Fail("every car watched met a red light or left");
+		}
+
+		[Fact]
+		public void ACarHeldAtASideRoadsRedLightStillGivesWayOnceGreen()
+		{
+			Start();
+			Play();
+			TrafficLogic car = null;
+			TrafficWaypoint red = null;
+			Watch(400f, () => (car = PhysicsCars.FirstOrDefault(c => (red = c.Next).Stop && red.AdditionalPriorities.Length > 0 && Speed(c) < 0.1f && Vector3.Distance(c.RaycastOrigin.position, red.transform.position) < 1.5f)) != null);
+			Assert.True(car, "no car stood at a side road's red light");
+			TrafficLogic crossing = TrafficSystem.Instance().Vehicles.Select(c => c.GetComponent<TrafficLogic>()).First(c => c && c != car);
+			red.AdditionalPriorities[0].AddPriorityVehicle(crossing);
+			Watch(30f, () => !red.Stop);
+			Assert.False(red.Stop);
+			// Green, but a car crosses: it stays at a standstill until the crossing is clear.
+			Watch(3f, () => car.Speed > 0f);
+			Assert.Equal(0f, car.Speed);
+			red.AdditionalPriorities[0].RemovePriorityVehicle(crossing);
+			Watch(6f, () => car.Next != red);
+			Assert.NotEqual(red, car.Next);
+		}
+
+		[Fact]
+		public void KinematicCarsWithoutBrakeLightsSlowDown()
+		{
+			Start();
+			Run("click Play", "wait 2.5");
+			if (GameObject.Find("ControlsSheet/UI"))
+				Run("click Next");
+			Watch(4f, () => TrafficSystem.Instance());
+			// The traffic scene is there and its cars are not on yet.
+			Assert.Empty(Cars);
+			foreach (SimpleTraffic st in TrafficSystem.Instance().Vehicles.Select(v => v.GetComponent<SimpleTraffic>()).Where(st => st))
+				st.BrakeLight = null;
+			var log = new System.IO.StringWriter();
+			System.IO.TextWriter output = System.Console.Out;
+			System.Console.SetOut(log);
+			var speeds = new Dictionary<GameObject, float>();
+			bool slowed = false;
+			Watch(120f, () =>
+			{
+				foreach (GameObject c in Cars.Where(c => c.GetComponent<SimpleTraffic>()))
+				{
+					slowed |= speeds.TryGetValue(c, out float was) && Speed(c.transform) < was - 0.1f;
+					speeds[c] = Speed(c.transform);
+				}
+				return slowed;
+			});
+			System.Console.SetOut(output);
+			Assert.True(slowed, "no kinematic car slowed down");
+			Assert.DoesNotContain("NullReferenceException", log.ToString());
+		}
+
+		[Fact]
+		public void APathIsFoundOverTheLoadedCellsWaypoints()
+		{
+			PlayWithoutTraffic();
+			TrafficWaypoint[] all = Object.FindObjectsOfType<TrafficWaypoint>();
+			// The lanes out of the loaded cells lead nowhere.
+			Assert.Contains(all, w => w.Destinations == null || w.Destinations.Contains(null));
+			TrafficWaypoint entry = all.First(w => w.Destinations != null && w.Destinations.Length > 1);
+			Assert.Equal(new[] { entry, entry.Destinations[1] }, TrafficWaypoint.FindPath(entry, entry.Destinations[1]));
+			Assert.Null(TrafficWaypoint.FindPath(entry, new GameObject("Nowhere").AddComponent<TrafficWaypoint>()));
 		}
 
 		[Fact]
@@ -217,6 +283,11 @@ namespace Game.Tests
 			for (int i = 1; i < points.Count; i++)
 				Assert.Contains(points[i], points[i - 1].NextTargets);
 			Assert.True(path > 15f && step < 1f, $"walked {path} in steps up to {step}");
+			// Sent back to the first point and knocked down before it sets off, it walks to no point.
+			walker.SetTarget(points[0]);
+			walker.SetDead(true);
+			Run("wait 3");
+			Assert.NotEqual(points[0], walker.LastTarget);
 		}
 
 		[Fact]
@@ -234,6 +305,10 @@ namespace Game.Tests
 				waved = waving.Animator.GetBool("Wave");
 			}
 			Assert.True(waved);
+			// Told to stop waving, it waves no more.
+			waving.StopWave();
+			Watch(2.5f, () => waving.Animator.GetBool("Wave"));
+			Assert.False(waving.Animator.GetBool("Wave"));
 
 			// Back a little (the brake held reverses) for a run at it.
 			Run("press Brake", "wait 2", "release Brake", "press Accelerator", "wait 6");
