@@ -468,7 +468,7 @@ public class IWCell : MonoBehaviour {
 	public int Y { get { return _y; } }
 	
 	private int _altitude;
-	private float _spwnassetTime;
+	private float _nextAssetCheck;
 	IWCellData _iwcd;
 	public void Initialize(int x, int y, int ox, int oy, int altitude, uint seed, IWCellData cd)
 	{
@@ -482,7 +482,7 @@ public class IWCell : MonoBehaviour {
 		// position (-108, altitude, 216).
 		Vector3 pos = new Vector3((float)(_y-oy)*108f, (float)(_altitude)*1f, (float)(_x-ox)*108f);
 		Transf.position = pos;
-		_spwnassetTime = Time.time + 0.5f;
+		_nextAssetCheck = Time.time + 0.5f;
 	}
 	
 	public void AddAsset(IWAsset a)
@@ -644,15 +644,15 @@ public class IWCell : MonoBehaviour {
 						if(mag < 3600f &&
 							mag > 625f )
 						{
-							IWNPCMovement ma = IWManager.Instance.GetNPC();
-							if(ma != null) {
+							IWNPCMovement npc = IWManager.Instance.GetNPC();
+							if(npc != null) {
 								Vector3 newpos = iwnpctp.Pos;
 								// This lifts the NPC a quarter unit above its stored position.
 								newpos.y += 0.25f;
-								ma.Transf.parent = Transf;
-								ma.Transf.localPosition = newpos;
-								ma.SetTarget(iwnpctp.Target);
-								iwnpctp.NPC = ma;
+								npc.Transf.parent = Transf;
+								npc.Transf.localPosition = newpos;
+								npc.SetTarget(iwnpctp.Target);
+								iwnpctp.NPC = npc;
 							}
 						}	
 					}
@@ -662,9 +662,9 @@ public class IWCell : MonoBehaviour {
 			// Medium and Near assets have their visibility rechecked every 0.5 s. Initialize sets
 			// the first check to 0.5 s after placement, and a value of zero or less switches the
 			// checks off.
-			if(_spwnassetTime > 0f && _spwnassetTime < Time.time)
+			if(_nextAssetCheck > 0f && _nextAssetCheck < Time.time)
 			{
-				_spwnassetTime = Time.time + 0.5f;
+				_nextAssetCheck = Time.time + 0.5f;
 				for(int i=0;i<_assets.Count;i++)
 				{
 					IWAsset ia = _assets[i];
@@ -1001,12 +1001,12 @@ public class IWCellData {
 			
 			if(assets.Count > 0)
 			{
-				List<object> assss = new List<object>();
+				List<object> assetList = new List<object>();
 				foreach(IWAssetData iwa in assets)
 				{
-					assss.Add(iwa.Data);
+					assetList.Add(iwa.Data);
 				}
-				d.Add("assets", assss);
+				d.Add("assets", assetList);
 			}
 			
 			if(npctargets != null && npctargets.Count > 0)
