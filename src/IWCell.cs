@@ -480,7 +480,7 @@ public class IWCell : MonoBehaviour {
 		// Grid X runs along world Z and grid Y along world X, each cell 108 units wide and placed
 		// relative to the origin cell (ox, oy). For example, _x=2, _y=-1 and origin (0,0) give the
 		// position (-108, altitude, 216).
-		Vector3 pos = new Vector3((float)(_y-oy)*108f, (float)(_altitude)*1f, (float)(_x-ox)*108f);
+		Vector3 pos = new Vector3((_y-oy)*108f, _altitude*1f, (_x-ox)*108f);
 		Transf.position = pos;
 		_nextAssetCheck = Time.time + 0.5f;
 	}
@@ -500,7 +500,7 @@ public class IWCell : MonoBehaviour {
 	{
 		// Uses the same mapping as Initialize, so each cell keeps its grid spot relative to the
 		// new origin when the world is recentred.
-		Vector3 pos = new Vector3((float)(_y-y)*108f, (float)(_altitude)*1f, (float)(_x-x)*108f);
+		Vector3 pos = new Vector3((_y-y)*108f, _altitude*1f, (_x-x)*108f);
 		Transf.position = pos;
 	}
 	
@@ -687,7 +687,7 @@ public class IWCell : MonoBehaviour {
 	{
 		// Among the open exits that have no neighbour yet, this picks the one whose next cell
 		// centre is nearest the player. Only one cell is added per call.
-		IWDirection dir = (IWDirection)0;
+		IWDirection dir = IWDirection.IWNone;
 		float best = float.MaxValue;
 		int count = 0;
 		if(IsExit(IWDirection.IWNorth) && _neighbors[0] == null)
@@ -879,7 +879,7 @@ public class IWCell : MonoBehaviour {
 			
 			if(go == null)
 			{
-				go = (GameObject)GameObject.Instantiate(arrowprefab, Vector3.zero, Quaternion.identity);
+				go = GameObject.Instantiate(arrowprefab, Vector3.zero, Quaternion.identity);
 				go.transform.parent = this.Transf;
 				go.transform.localEulerAngles = new Vector3(0f, arroworientation, 0f);
 				go.transform.localPosition = new Vector3(0f, 2.9f, 0f);
