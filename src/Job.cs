@@ -11,14 +11,14 @@ public class Job
 	private int _cargotype;
 	private int _cargoid;
 	private int _weight;
-	private List<string> _targetes;
+	private List<string> _targets;
 	private int _progress;
 	private string _pickup;
-	private IList _lst;
+	private IList _data;
 
     public IList Data
 	{
-		get { return this._lst; }
+		get { return this._data; }
     }
 
 	private BetterList<JobDestination> _destinations = new BetterList<JobDestination>();
@@ -31,7 +31,7 @@ public class Job
 	public Job(IList data)
 	{
 		if (data.Count > 0) {
-			_lst = data;
+			_data = data;
 			_id = (int)(long)data [0];
 			_cargoid = (int)(long)data [1];
 			_name = data [2] as string;
@@ -80,14 +80,14 @@ public class Job
 	/// </summary>
 	public string Destination {
 		get {
-			if (_targetes.Count <= 0)
+			if (_targets.Count <= 0)
 				return string.Empty;
             // Drops everything from the last space on, so "A B" gives "A". A text without a space
             // is returned whole.
-            int port = _targetes[0].LastIndexOf(" ");
-            if (port >= 0)
-                return _targetes[0].Substring(0, port);
-            return _targetes[0];
+            int lastSpace = _targets[0].LastIndexOf(" ");
+            if (lastSpace >= 0)
+                return _targets[0].Substring(0, lastSpace);
+            return _targets[0];
 		}
 	}
 	
@@ -96,48 +96,48 @@ public class Job
 	/// </summary>
 	public bool International {
 		get {
-			return null != this._targetes && this._targetes.Count > 1;
+			return null != this._targets && this._targets.Count > 1;
 		}
 	}
 	
 	public string PickupPort {
 		get {
-			if (_targetes.Count <= 0)
+			if (_targets.Count <= 0)
 				return string.Empty;
-            int port = _targetes[0].LastIndexOf(" ");
-            if (port >= 0)
-                return _targetes[0].Substring(0, port);
-			return _targetes [0];
+            int lastSpace = _targets[0].LastIndexOf(" ");
+            if (lastSpace >= 0)
+                return _targets[0].Substring(0, lastSpace);
+			return _targets [0];
 		}
 	}
 	
 	public string DeliveryPort {
 		get {
-			if (_targetes.Count > 1)
-				return _targetes [1];
+			if (_targets.Count > 1)
+				return _targets [1];
 			return string.Empty;
 		}
 	}
 	
 	public string DeliveryDestination {
 		get {
-			if (_targetes.Count > 2)
-				return _targetes [2];
+			if (_targets.Count > 2)
+				return _targets [2];
 			return string.Empty;
 		}
 	}
 	
 	public string DeliveryMap {
 		get {
-			if (_targetes.Count > 3)
-				return _targetes [3];
+			if (_targets.Count > 3)
+				return _targets [3];
 			return string.Empty;
 		}
 	}
 	
 	public List<string> TargetDestination {
-		get { return _targetes; }
-		set { _targetes = value; }
+		get { return _targets; }
+		set { _targets = value; }
 	}
 	
 	public int Progress {
