@@ -13,7 +13,7 @@ public class LevelLoader : MonoBehaviour {
 
 	public Light LoadingLight;
 	
-	private	AsyncOperation	_an;
+	private	AsyncOperation	_loadOperation;
 
     private LocalPlayer _local;
 
@@ -62,7 +62,7 @@ public class LevelLoader : MonoBehaviour {
 
         if(_loadStart == 0)
         {
-            _an = SceneManager.LoadSceneAsync( Globals.NextLevelName );
+            _loadOperation = SceneManager.LoadSceneAsync( Globals.NextLevelName );
         
             Globals.NextLevelName  = null;
         }
@@ -78,16 +78,16 @@ public class LevelLoader : MonoBehaviour {
     void Update ()
 	{
         // Allow scene activation.
-        if( Input.GetKeyDown( KeyCode.W ) && _an != null )
-			_an.allowSceneActivation = true;
+        if( Input.GetKeyDown( KeyCode.W ) && _loadOperation != null )
+			_loadOperation.allowSceneActivation = true;
 	
-		if( _an != null )
+		if( _loadOperation != null )
 		{
 			// Progress runs from 0 to 1 and is shown as a whole percent.
-			ProgressLabel.text = LocalizationManager.instance.localizationMap["51137"] + Mathf.RoundToInt( _an.progress * 100.0f ).ToString() + "%";
+			ProgressLabel.text = LocalizationManager.instance.localizationMap["51137"] + Mathf.RoundToInt( _loadOperation.progress * 100.0f ).ToString() + "%";
 			if( LoadingLight )
 			{
-				LoadingLight.intensity = _an.progress;
+				LoadingLight.intensity = _loadOperation.progress;
 			}
 		}
         else
@@ -99,14 +99,14 @@ public class LevelLoader : MonoBehaviour {
         // cleared after use.
         if( _loadStart > 0.0f && _loadStart < Time.time )
         {
-            _an = SceneManager.LoadSceneAsync( Globals.NextLevelName );
+            _loadOperation = SceneManager.LoadSceneAsync( Globals.NextLevelName );
             var LoadingADState = UnityCallSDK.U3dCallSDKReturnString("113");
             Debug.Log("113������ѯ���:" + LoadingADState[0]);
             // Activation is set only when the SDK answer's first entry is "1"; pressing W also
             // sets it.
             if (LoadingADState[0] == "1")
             {
-                _an.allowSceneActivation = true;
+                _loadOperation.allowSceneActivation = true;
             }
             Globals.NextLevelName = null;
             _loadStart = 0.0f;
