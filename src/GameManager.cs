@@ -49,7 +49,7 @@ public class GameManager : MonoBehaviour {
 			if( _gamedata==null ) {
 				GameObject obj = GameObject.Find("_GameData_");
 				if(obj==null) {
-					obj = Object.Instantiate(GameDataPrefab) as GameObject;
+					obj = Object.Instantiate(GameDataPrefab);
 					obj.name = "_GameData_";
 				}
 				_gamedata = obj.GetComponent<GameDataProperties>();
@@ -145,13 +145,13 @@ public class GameManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// True when transf is tf itself or any of its ancestors.
+	/// True when parent is child itself or any of its ancestors.
 	/// </summary>
-	public static bool IsParentTransform( Transform tf, Transform transf ) {
-		if( tf==transf ) return true;
-		while( tf.parent!=null ) {
-			tf = tf.parent;
-			if( tf==transf ) return true;
+	public static bool IsParentTransform( Transform child, Transform parent ) {
+		if( child==parent ) return true;
+		while( child.parent!=null ) {
+			child = child.parent;
+			if( child==parent ) return true;
 		}
 		return false;
 	}
