@@ -161,21 +161,15 @@ public class IWGameManager : CarGameManager
 
         OverlayManager.Instance.SetBlack();
 
-        IWManager iw = _iw;
-        iw.OnPathUpdated = (SSTools.CallbackArg) Delegate.Combine(iw.OnPathUpdated, new SSTools.CallbackArg(OnIWPathUpdated));
+        _iw.OnPathUpdated += OnIWPathUpdated;
 
-        IWManager iw2 = _iw;
-        iw2.OnTargetReached = (SSTools.CallbackArg) Delegate.Combine(iw2.OnTargetReached, new SSTools.CallbackArg(OnIWTargetReached));
+        _iw.OnTargetReached += OnIWTargetReached;
 
-        IWManager iw3 = _iw;
-        iw3.OnCellChanged = (SSTools.CallbackArg) Delegate.Combine(iw3.OnCellChanged, new SSTools.CallbackArg(OnIWCellChanged));
+        _iw.OnCellChanged += OnIWCellChanged;
 
-        IWManager iw4 = _iw;
-        iw4.OnNextTarget = (SSTools.CallbackArg) Delegate.Combine(iw4.OnNextTarget, new SSTools.CallbackArg(OnIWNextTarget));
+        _iw.OnNextTarget += OnIWNextTarget;
 
-        IWClimate climate = IWClimate.Instance;
-        IWClimate climate2 = climate;
-        climate2.RainCallback = (SSTools.CallbackArg) Delegate.Combine(climate2.RainCallback, new SSTools.CallbackArg(OnRainStateChanged));
+        IWClimate.Instance.RainCallback += OnRainStateChanged;
 
         // Day length is set very long and the climate is disabled until the world is ready;
         // OnIWReady sets the real time of day.
@@ -412,7 +406,7 @@ public class IWGameManager : CarGameManager
         BetterList<GameObject> gol = _objectCache[key];
         if(gol.Count == 0)
         {
-            gol.Add(Instantiate(prefab, pos, rot) as GameObject);
+            gol.Add(Instantiate(prefab, pos, rot));
         }
 
         GameObject go = gol.Pop();
@@ -667,11 +661,10 @@ public class IWGameManager : CarGameManager
         }
         _gmh.QuitConfirm.SetActive(false);
 
-        VehicleInputManager vim = _vim;
-        if(vim != null){
-            _local.DriveCam = vim.ActiveCamera;
+        if(_vim != null){
+            _local.DriveCam = _vim.ActiveCamera;
             VehicleProperties vi = GameData.GetVehicle(_local.VehicleID);
-            vi.Fuel = vim.GetFuelLevel();
+            vi.Fuel = _vim.GetFuelLevel();
         }
         _local.Save(GameData);
         OverlayManager.Instance.DoCycle(() => { Application.Quit(); });
@@ -830,8 +823,7 @@ public class IWGameManager : CarGameManager
 		Axles axles = _localVehicle.GetComponent<Axles> ();
 		_vim = _localVehicle.GetComponent<VehicleInputManager>();
 
-		GameMenuHelper gmh = GameMenuHelper.Instance;
-		gmh.CameraName.text = string.Format ("{0}", _local.DriveCam + 1);
+		GameMenuHelper.Instance.CameraName.text = string.Format ("{0}", _local.DriveCam + 1);
 
 		PlayerInput pi = IsGamepad() ? _gamepadInput : PlayerInput[(int)_local.InputMode];
 		GearboxType gt = _local.Gearbox;
@@ -889,32 +881,27 @@ public class IWGameManager : CarGameManager
         {
             int camIdx = _vim.ChangeCamera();
 
-            GameMenuHelper gmh = GameMenuHelper.Instance;
-            gmh.CameraName.text = string.Format("{0}", camIdx + 1);
+            GameMenuHelper.Instance.CameraName.text = string.Format("{0}", camIdx + 1);
         }
     }
 
     public void UpdateUICamera(){
-        GameMenuHelper gmh = GameMenuHelper.Instance;
-        gmh.CameraName.text = string.Format("{0}", _vim.GetActiveCamera() + 1);
+        GameMenuHelper.Instance.CameraName.text = string.Format("{0}", _vim.GetActiveCamera() + 1);
     }
 
     public void ChangeHeadlights()
     {
         if(_localVehicle)
         {
-            var vim = _vim;
-            bool active = vim.ChangeHeadlights();
+            bool active = _vim.ChangeHeadlights();
             if(active)
             {
-                GameMenuHelper gmh = GameMenuHelper.Instance;
-                gmh.Headlights.defaultColor = Color.green;
+                GameMenuHelper.Instance.Headlights.defaultColor = Color.green;
                 _gmh.HeadlightBeam.gameObject.SetActive(true);
             }
             else
             {
-                GameMenuHelper gmh = GameMenuHelper.Instance;
-                gmh.Headlights.defaultColor = Color.white;
+                GameMenuHelper.Instance.Headlights.defaultColor = Color.white;
                 _gmh.HeadlightBeam.gameObject.SetActive(false);
             }
         }
@@ -929,7 +916,7 @@ public class IWGameManager : CarGameManager
 
         int bm = _vim.ChangeBeam();
         WidgetHelper wh = _gmh.HeadlightBeam.GetComponent<WidgetHelper>();
-        ((wh.Widgets[0] as UILabel)).text = bm == 0 ? "低" : "高";
+        (wh.Widgets[0] as UILabel).text = bm == 0 ? "低" : "高";
     }
 
     public void ShowDriverCamera(bool show)
@@ -1508,8 +1495,7 @@ public class IWGameManager : CarGameManager
 
     void ResetVehiclePosition(Transform location)
     {
-        var vim = _vim;
-        vim.transform.rotation = location.rotation;
+        _vim.transform.rotation = location.rotation;
 
         GameObject tmp = new GameObject("helpspawnpoint");
         Vector3 pos = location.position;
@@ -1522,7 +1508,7 @@ public class IWGameManager : CarGameManager
             tmp.transform.Translate(0.8f * Vector3.up);
         }
 
-        vim.transform.position = tmp.transform.position;
+        _vim.transform.position = tmp.transform.position;
         // Temporary object used only to compute the position, so it is removed at once.
         DestroyImmediate(tmp);
     }
@@ -2103,8 +2089,7 @@ public class IWGameManager : CarGameManager
 	{
 		if (_vim != null) {
 			bool on = _vim.ToggleHandBrake ();
-			GameMenuHelper gmh = GameMenuHelper.Instance;
-			UILabel l = gmh.ParkingBrake.GetComponentInChildren<UILabel>();
+			UILabel l = GameMenuHelper.Instance.ParkingBrake.GetComponentInChildren<UILabel>();
 			l.color = on ? Color.red : Color.white;
 		}
 	}
