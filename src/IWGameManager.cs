@@ -343,7 +343,7 @@ public class IWGameManager : CarGameManager
         SceneManager.sceneLoaded += SceneManager_sceneLoaded;
     }
 
-    void SceneManager_sceneLoaded(Scene scene, LoadSceneMode arg1)
+    void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
     {
         if(scene.name == TrafficLevel)
         {
@@ -2225,12 +2225,12 @@ public class IWGameManager : CarGameManager
         if(!_vim){
             return;
         }
-        int itm = _vim.OnWipers();
+        int wiperMode = _vim.OnWipers();
         UIButton btn = UIButton.current;
-        if(itm == 2){
+        if(wiperMode == 2){
             btn.defaultColor = Color.blue;
         }
-        else if(itm == 1){
+        else if(wiperMode == 1){
             btn.defaultColor = SSTools.darkgreen;
         }
         else{
