@@ -1810,21 +1810,21 @@ public class IWGameManager : CarGameManager
         // free fire data is found, so fewer than four can stay active.
         while (_activefires.Count < 4) {
             FireObjectData fod;
-            if(cnt[1] == 0){
+            if(cnt[(int)FireCategory.eSimple] == 0){
                 fod = GetAvailableFireData(FireCategory.eSimple);
-                cnt[1]++;
+                cnt[(int)FireCategory.eSimple]++;
             }
-            else if(cnt[2] == 0){
+            else if(cnt[(int)FireCategory.eNormal] == 0){
                 fod = GetAvailableFireData(FireCategory.eNormal);
-                cnt[2]++;
+                cnt[(int)FireCategory.eNormal]++;
             }
-            else if(cnt[4] == 0){
+            else if(cnt[(int)FireCategory.eDifficult] == 0){
                 fod = GetAvailableFireData(FireCategory.eDifficult);
-                cnt[4]++;
+                cnt[(int)FireCategory.eDifficult]++;
             }
             else {
                 fod = GetAvailableFireData(FireCategory.eNormal);
-                cnt[2]++;
+                cnt[(int)FireCategory.eNormal]++;
             }
 
             if(fod == null) {
