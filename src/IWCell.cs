@@ -468,7 +468,7 @@ public class IWCell : MonoBehaviour {
 	public int Y { get { return _y; } }
 	
 	private int _altitude;
-	private float _spwnassetTime;
+	private float _nextAssetCheck;
 	IWCellData _iwcd;
 	public void Initialize(int x, int y, int ox, int oy, int altitude, uint seed, IWCellData cd)
 	{
@@ -480,9 +480,9 @@ public class IWCell : MonoBehaviour {
 		// Grid X runs along world Z and grid Y along world X, each cell 108 units wide and placed
 		// relative to the origin cell (ox, oy). For example, _x=2, _y=-1 and origin (0,0) give the
 		// position (-108, altitude, 216).
-		Vector3 pos = new Vector3((float)(_y-oy)*108f, (float)(_altitude)*1f, (float)(_x-ox)*108f);
+		Vector3 pos = new Vector3((_y-oy)*108f, _altitude*1f, (_x-ox)*108f);
 		Transf.position = pos;
-		_spwnassetTime = Time.time + 0.5f;
+		_nextAssetCheck = Time.time + 0.5f;
 	}
 	
 	public void AddAsset(IWAsset a)
@@ -500,7 +500,7 @@ public class IWCell : MonoBehaviour {
 	{
 		// Uses the same mapping as Initialize, so each cell keeps its grid spot relative to the
 		// new origin when the world is recentred.
-		Vector3 pos = new Vector3((float)(_y-y)*108f, (float)(_altitude)*1f, (float)(_x-x)*108f);
+		Vector3 pos = new Vector3((_y-y)*108f, _altitude*1f, (_x-x)*108f);
 		Transf.position = pos;
 	}
 	
@@ -644,15 +644,15 @@ public class IWCell : MonoBehaviour {
 						if(mag < 3600f &&
 							mag > 625f )
 						{
-							IWNPCMovement ma = IWManager.Instance.GetNPC();
-							if(ma != null) {
+							IWNPCMovement npc = IWManager.Instance.GetNPC();
+							if(npc != null) {
 								Vector3 newpos = iwnpctp.Pos;
 								// This lifts the NPC a quarter unit above its stored position.
 								newpos.y += 0.25f;
-								ma.Transf.parent = Transf;
-								ma.Transf.localPosition = newpos;
-								ma.SetTarget(iwnpctp.Target);
-								iwnpctp.NPC = ma;
+								npc.Transf.parent = Transf;
+								npc.Transf.localPosition = newpos;
+								npc.SetTarget(iwnpctp.Target);
+								iwnpctp.NPC = npc;
 							}
 						}	
 					}
@@ -662,9 +662,9 @@ public class IWCell : MonoBehaviour {
 			// Medium and Near assets have their visibility rechecked every 0.5 s. Initialize sets
 			// the first check to 0.5 s after placement, and a value of zero or less switches the
 			// checks off.
-			if(_spwnassetTime > 0f && _spwnassetTime < Time.time)
+			if(_nextAssetCheck > 0f && _nextAssetCheck < Time.time)
 			{
-				_spwnassetTime = Time.time + 0.5f;
+				_nextAssetCheck = Time.time + 0.5f;
 				for(int i=0;i<_assets.Count;i++)
 				{
 					IWAsset ia = _assets[i];
@@ -687,7 +687,7 @@ public class IWCell : MonoBehaviour {
 	{
 		// Among the open exits that have no neighbour yet, this picks the one whose next cell
 		// centre is nearest the player. Only one cell is added per call.
-		IWDirection dir = (IWDirection)0;
+		IWDirection dir = IWDirection.IWNone;
 		float best = float.MaxValue;
 		int count = 0;
 		if(IsExit(IWDirection.IWNorth) && _neighbors[0] == null)
@@ -879,7 +879,7 @@ public class IWCell : MonoBehaviour {
 			
 			if(go == null)
 			{
-				go = (GameObject)GameObject.Instantiate(arrowprefab, Vector3.zero, Quaternion.identity);
+				go = GameObject.Instantiate(arrowprefab, Vector3.zero, Quaternion.identity);
 				go.transform.parent = this.Transf;
 				go.transform.localEulerAngles = new Vector3(0f, arroworientation, 0f);
 				go.transform.localPosition = new Vector3(0f, 2.9f, 0f);
@@ -1001,12 +1001,12 @@ public class IWCellData {
 			
 			if(assets.Count > 0)
 			{
-				List<object> assss = new List<object>();
+				List<object> assetList = new List<object>();
 				foreach(IWAssetData iwa in assets)
 				{
-					assss.Add(iwa.Data);
+					assetList.Add(iwa.Data);
 				}
-				d.Add("assets", assss);
+				d.Add("assets", assetList);
 			}
 			
 			if(npctargets != null && npctargets.Count > 0)
