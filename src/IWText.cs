@@ -49,17 +49,16 @@ public class IWText : IWAsset
     /// </summary>
     override public void DeSerializeCustom(object custom)
     {
-        IList recipients = custom as IList;
-        this.Text = recipients[0] as string;
-        this.FontSize = System.Convert.ToInt32(recipients[1]);
-        IList bactograb = recipients[2] as IList;
-        this.BackColor.r = (float)System.Convert.ToDouble(bactograb[0]);
-        this.BackColor.g = (float)System.Convert.ToDouble(bactograb[1]);
-        this.BackColor.b = (float)System.Convert.ToDouble(bactograb[2]);
-        this.BackColor.a = (float)System.Convert.ToDouble(bactograb[3]);
-        this.Scale = (float)System.Convert.ToDouble(recipients[3]);
-        Vector3 sc = _scale * Scale;
-        Transf.localScale = sc;
+        IList values = custom as IList;
+        this.Text = values[0] as string;
+        this.FontSize = System.Convert.ToInt32(values[1]);
+        IList backColor = values[2] as IList;
+        this.BackColor.r = (float)System.Convert.ToDouble(backColor[0]);
+        this.BackColor.g = (float)System.Convert.ToDouble(backColor[1]);
+        this.BackColor.b = (float)System.Convert.ToDouble(backColor[2]);
+        this.BackColor.a = (float)System.Convert.ToDouble(backColor[3]);
+        this.Scale = (float)System.Convert.ToDouble(values[3]);
+        Transf.localScale = _scale * Scale;
         _update = true;
     }
 
