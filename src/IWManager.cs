@@ -583,14 +583,14 @@ public class IWManager : MonoBehaviour
         return c;
     }
 
-    private int GetEntryCell(int lines, IWDirection entry, uint i)
+    private int GetEntryCell(int lines, IWDirection entry, uint seed)
     {
         var d = _line2entry[lines];
         List<int> le = d[entry];
         // A new cell's prefab is the seed modulo the number of prefabs that have a matching exit
         // side and lane count. For example, seed 17 with 3 candidates picks the second one. An
         // unknown lane count throws a key error, and an empty list throws on the modulo.
-        return le[(int)(i % le.Count)];
+        return le[(int)(seed % le.Count)];
     }
 
     public void SpawnCellAssets(IWCell cell, IWCellData iwcd)
@@ -1900,19 +1900,19 @@ public class IWManager : MonoBehaviour
 
             var curcell = pd.cd;
 
-            bool destifiypathvisited = false;
+            bool routeEndsInCell = false;
             foreach (var lp in lr)
             {
                 // Only one route is kept per cell. Once any route ends in a cell, that cell is
                 // neither rechecked nor expanded again.
                 if (lp.celldata == curcell)
                 {
-                    destifiypathvisited = true;
+                    routeEndsInCell = true;
                     break;
                 }
             }
 
-            if (!destifiypathvisited)
+            if (!routeEndsInCell)
             {
                 if (curcell.destinations)
                 {
@@ -1925,8 +1925,8 @@ public class IWManager : MonoBehaviour
                             // If destassets lists more entries than the prefab has Destinations,
                             // the rest are ignored.
                             if (cell.Destinations.Length <= i) break;
-                            var id = cell.Destinations[i];
-                            if ((id.AccessFrom & pd.entry) > 0 && id.Type == desttype)
+                            var dest = cell.Destinations[i];
+                            if ((dest.AccessFrom & pd.entry) > 0 && dest.Type == desttype)
                             {
                                 if (customCheck != null)
                                 {
@@ -2068,10 +2068,10 @@ public class IWManager : MonoBehaviour
                         // Unlike FindDestinationRoute, this loop does not check the Destinations
                         // length. Each non-negative destassets index must have a Destinations
                         // entry on the prefab.
-                        var id = cell.Destinations[i];
-                        if ((id.AccessFrom & origin.entry) > 0 && id.Type == type)
+                        var dest = cell.Destinations[i];
+                        if ((dest.AccessFrom & origin.entry) > 0 && dest.Type == type)
                         {
-                            origin.type = id.Type;
+                            origin.type = dest.Type;
                             dc--;
                             origin.path = _path;
                             // The new path segment starts at the cell where the last destination
