@@ -138,8 +138,7 @@ public class IWManager : MonoBehaviour
             {
                 _assetPrefabs.Add(asset.Type, new List<GameObject>());
             }
-            var list = _assetPrefabs[asset.Type];
-            list.Add(go);
+            _assetPrefabs[asset.Type].Add(go);
             // Each asset prefab needs a unique PrefabId; a duplicate throws on Add. The same
             // prefab can be listed under only one asset type.
             _asset2Prefab.Add(asset.PrefabId, go);
@@ -179,8 +178,7 @@ public class IWManager : MonoBehaviour
                         d.Add(IWDirection.IWEast, new List<int>());
                         _line2entry.Add(lines, d);
                     }
-                    var d2 = _line2entry[lines];
-                    d2[IWDirection.IWNorth].Add(cell.PrefabId);
+                    _line2entry[lines][IWDirection.IWNorth].Add(cell.PrefabId);
                 }
                 if (cell.IsExit(IWDirection.IWSouth))
                 {
@@ -194,8 +192,7 @@ public class IWManager : MonoBehaviour
                         d.Add(IWDirection.IWEast, new List<int>());
                         _line2entry.Add(lines, d);
                     }
-                    var d2 = _line2entry[lines];
-                    d2[IWDirection.IWSouth].Add(cell.PrefabId);
+                    _line2entry[lines][IWDirection.IWSouth].Add(cell.PrefabId);
                 }
                 if (cell.IsExit(IWDirection.IWWest))
                 {
@@ -209,8 +206,7 @@ public class IWManager : MonoBehaviour
                         d.Add(IWDirection.IWEast, new List<int>());
                         _line2entry.Add(lines, d);
                     }
-                    var d2 = _line2entry[lines];
-                    d2[IWDirection.IWWest].Add(cell.PrefabId);
+                    _line2entry[lines][IWDirection.IWWest].Add(cell.PrefabId);
                 }
                 if (cell.IsExit(IWDirection.IWEast))
                 {
@@ -224,8 +220,7 @@ public class IWManager : MonoBehaviour
                         d.Add(IWDirection.IWEast, new List<int>());
                         _line2entry.Add(lines, d);
                     }
-                    var d2 = _line2entry[lines];
-                    d2[IWDirection.IWEast].Add(cell.PrefabId);
+                    _line2entry[lines][IWDirection.IWEast].Add(cell.PrefabId);
                 }
             }
         }
@@ -261,8 +256,7 @@ public class IWManager : MonoBehaviour
         _spawnPoint = null;
         _spawnWaypoint = null;
         var mainlvl = MiniJSONSS.Json.Deserialize(save) as IDictionary<string, object>;
-        var mln = mainlvl["Cells"] as IDictionary;
-        LoadCells(mln);
+        LoadCells(mainlvl["Cells"] as IDictionary);
 
         if(mainlvl.ContainsKey("version"))
         {
@@ -616,8 +610,7 @@ public class IWManager : MonoBehaviour
                     int idx = iwcd.destassets[i];
                     // A negative index means that destination has no asset.
                     if (idx < 0) continue;
-                    var asset = cell.GetAsset(idx);
-                    cell.Destinations[i].Asset = asset;
+                    cell.Destinations[i].Asset = cell.GetAsset(idx);
                 }
                 else
                     break;
@@ -717,8 +710,7 @@ public class IWManager : MonoBehaviour
                 Vector3 pos = npct.Transf.localPosition;
                 // Pedestrians are placed a quarter unit above their target.
                 pos.y += 0.25f;
-                var tp = new IWNPCTargetPos(pos, npct);
-                cell.NPCTPs.Add(tp);
+                cell.NPCTPs.Add(new IWNPCTargetPos(pos, npct));
             }
         }
     }
@@ -783,8 +775,7 @@ public class IWManager : MonoBehaviour
         {
             var l = _assetPrefabs[type];
             // The seed picks a prefab of the given type by modulo. An unknown type returns null.
-            int idx = (int)(seed % l.Count);
-            var go = l[idx];
+            var go = l[(int)(seed % l.Count)];
             var asset = go.GetComponent<IWAsset>();
             if(_assetCache.ContainsKey(asset.PrefabId) == false)
             {
@@ -793,8 +784,7 @@ public class IWManager : MonoBehaviour
             BetterList<IWAsset> al = _assetCache[asset.PrefabId];
             if(al.Count == 0)
             {
-                IWAsset aa = Instantiate(go).GetComponent<IWAsset>();
-                al.Add(aa);
+                al.Add(Instantiate(go).GetComponent<IWAsset>());
             }
             IWAsset a = al.Pop();
             a.gameObject.SetActive(true);
@@ -823,8 +813,7 @@ public class IWManager : MonoBehaviour
                 return null;
             }
             GameObject go = _asset2Prefab[prefabId];
-            IWAsset aa = Instantiate(go).GetComponent<IWAsset>();
-            al.Add(aa);
+            al.Add(Instantiate(go).GetComponent<IWAsset>());
         }
         IWAsset a = al.Pop();
         a.gameObject.SetActive(true);
@@ -1427,8 +1416,7 @@ public class IWManager : MonoBehaviour
 
     private bool IsPathVisited(string key, IWDirection entry)
     {
-        string k = key + "_" + entry.ToString();
-        return _pathVisited.ContainsKey(k);
+        return _pathVisited.ContainsKey(key + "_" + entry.ToString());
     }
 
     private bool _IsExitAvailable(TrafficWaypoint wp, TrafficWaypoint exit, Transform parent)
@@ -1449,8 +1437,7 @@ public class IWManager : MonoBehaviour
                 // Leaving the cell's transform ends the scan with no match, so exits are only
                 // found through waypoints inside the cell.
                 if (!SSTools.IsParentTransform(ww.Transf, parent)) return false;
-                bool e = _IsExitAvailable(ww, exit, parent);
-                if (e) return e;
+                if (_IsExitAvailable(ww, exit, parent)) return true;
             }
         }
         return false;
@@ -1637,10 +1624,9 @@ public class IWManager : MonoBehaviour
     public BetterList<IWPathData> GetAdjacentCells(IWCell c, TrafficWaypoint w)
     {
         var pt = _routeTarget;
-        var wp = GetCellEntryFromWaypoint(w, c);
         // A temporary route target at the cell itself lets PreparePathPool compute distances. The
         // previous target is restored right after.
-        _routeTarget = new IWRouteData(c.X, c.Y, wp);
+        _routeTarget = new IWRouteData(c.X, c.Y, GetCellEntryFromWaypoint(w, c));
         _pathVisited.Clear();
         _pathPool.Clear();
         PreparePathPool(w, c);
