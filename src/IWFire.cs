@@ -439,21 +439,21 @@ public class IWFire : IWAsset
         if (FireBasket == null)
         {
             Vector3 carPos = _vim.transform.position;
-            // TransformDirection of Vector3.left gives the vehicle's left, despite the name. The
-            // player stands 2 units to whichever side is nearer the fire.
-            Vector3 right = _vim.transform.TransformDirection(Vector3.left);
+            // TransformDirection of Vector3.left gives the vehicle's left. The player stands 2 units
+            // to whichever side is nearer the fire.
+            Vector3 left = _vim.transform.TransformDirection(Vector3.left);
 
-            Vector3 rightPos = right * 2f + carPos;
-            Vector3 leftPos = right * -2f + carPos;
+            Vector3 leftPos = left * 2f + carPos;
+            Vector3 rightPos = left * -2f + carPos;
             Vector3 firePos = this.Transf.position;
 
-            if ((this.Transf.position - rightPos).sqrMagnitude < (this.Transf.position - leftPos).sqrMagnitude)
+            if ((this.Transf.position - leftPos).sqrMagnitude < (this.Transf.position - rightPos).sqrMagnitude)
             {
-                fps.transform.position = rightPos;
+                fps.transform.position = leftPos;
             }
             else
             {
-                fps.transform.position = leftPos;
+                fps.transform.position = rightPos;
             }
 
             // Flattening the target keeps the player looking level instead of tilting.
