@@ -97,42 +97,42 @@ public class RewardUI : MonoBehaviour
         Reward.PlayProgress(OnRewardCompleted);
         Unlocks.PlayProgress(null);
 
-        var _emergencytag = Emergency.GetComponent<Tag>();
+        var emergencyTag = Emergency.GetComponent<Tag>();
         if (fod != null)
         {
-            _emergencytag.ObjectValue = fod;
-            var _set = Emergency.GetComponent<WidgetHelper>();
+            emergencyTag.ObjectValue = fod;
+            var helper = Emergency.GetComponent<WidgetHelper>();
             // Widgets[0] is expected to be the label and Widgets[1] the sprite.
-            var _label = _set.Widgets[0] as UILabel;
-            var _sprite = _set.Widgets[1] as UISprite;
-            _label.text = SimpleGPSUI.GetLocaliziedName(fod.Name) + ", " + fod.LastGPSDistance +
+            var label = helper.Widgets[0] as UILabel;
+            var sprite = helper.Widgets[1] as UISprite;
+            label.text = SimpleGPSUI.GetLocaliziedName(fod.Name) + ", " + fod.LastGPSDistance +
                           LocalizationManager.instance.localizationMap[" km"];
             // Fire categories 1, 2 and 4 pick the colour and icon. Any other category keeps the
             // previous label colour and sprite.
             if (fod.Category == 1)
             {
-                _label.color = SSTools.darkgreen;
-                _sprite.spriteName = "Fire_1_ico";
+                label.color = SSTools.darkgreen;
+                sprite.spriteName = "Fire_1_ico";
             }
             else if (fod.Category == 2)
             {
-                _label.color = SSTools.orange;
-                _sprite.spriteName = "Fire_2_ico";
+                label.color = SSTools.orange;
+                sprite.spriteName = "Fire_2_ico";
             }
             else if (fod.Category == 4)
             {
-                _label.color = Color.red;
-                _sprite.spriteName = "Fire_3_ico";
+                label.color = Color.red;
+                sprite.spriteName = "Fire_3_ico";
             }
         }
         else
         {
-            _emergencytag.ObjectValue = null;
-            var _set = Emergency.GetComponent<WidgetHelper>();
-            var _label = _set.Widgets[0] as UILabel;
-            var _sprite = _set.Widgets[1] as UISprite;
-            _label.text = string.Empty;
-            _sprite.spriteName = "Empty";
+            emergencyTag.ObjectValue = null;
+            var helper = Emergency.GetComponent<WidgetHelper>();
+            var label = helper.Widgets[0] as UILabel;
+            var sprite = helper.Widgets[1] as UISprite;
+            label.text = string.Empty;
+            sprite.spriteName = "Empty";
         }
 
         Emergency.isEnabled = fod != null;
@@ -143,8 +143,7 @@ public class RewardUI : MonoBehaviour
             ? "Free credits not available!"
             : LocalizationManager.instance.localizationMap["View ad to receive $"] + adValue.ToString();
 
-        var adbtn = AdLbl.GetComponentInParent<UIButton>();
-        adbtn.isEnabled = ads;
+        AdLbl.GetComponentInParent<UIButton>().isEnabled = ads;
 
 
         var alpha = GetComponent<TweenAlpha>();
@@ -163,8 +162,7 @@ public class RewardUI : MonoBehaviour
             ? "Free credits not available!"
             : LocalizationManager.instance.localizationMap["View ad to receive $"] + adValue.ToString();
 
-        var adbtn = AdLbl.GetComponentInParent<UIButton>();
-        adbtn.isEnabled = ads;
+        AdLbl.GetComponentInParent<UIButton>().isEnabled = ads;
 
         if (reward == true)
         {
