@@ -15,7 +15,7 @@ public class PerformanceStats : MonoBehaviour{
 	int _lastFrameCount;
 	float _lastSecond;
 
-	UILabel _help;
+	UILabel _label;
 
 	public float FPS{
 		get{
@@ -54,7 +54,7 @@ public class PerformanceStats : MonoBehaviour{
 		_startTime = Time.realtimeSinceStartup;
 		_startFrames = Time.frameCount;
 
-		_help = StatsLabel;
+		_label = StatsLabel;
 	}
 
 	void OnEnable (){
@@ -92,9 +92,9 @@ public class PerformanceStats : MonoBehaviour{
 			}
 
 			if (ShowStats) {
-				_help.text = "FES " + Globals.VERSION + "\nFPS " + _fps.ToString () + " | " + _lowfps.ToString () + " | " + _highfps.ToString ();
+				_label.text = "FES " + Globals.VERSION + "\nFPS " + _fps.ToString () + " | " + _lowfps.ToString () + " | " + _highfps.ToString ();
 			} else {
-				_help.text = "FES " + Globals.VERSION;
+				_label.text = "FES " + Globals.VERSION;
 			}
 		}
 	}
