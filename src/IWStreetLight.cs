@@ -11,8 +11,7 @@ public class IWStreetLight : IWAsset
     {
         if (IWClimate.Instance)
         {
-            List<Light> lights = new List<Light>(GetComponentsInChildren<Light>());
-            foreach (Light l in lights)
+            foreach (Light l in GetComponentsInChildren<Light>())
             {
                 l.enabled = IWClimate.Instance.Night;
             }
