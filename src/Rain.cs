@@ -390,8 +390,7 @@ public class Rain : MonoBehaviour
             return;
 
         // Set 0 maps to _Drops1 and set 1 maps to _Drops2.
-        var propname = "_Drops" + (set + 1);
-        Mat.SetFloat(propname, alpha);
+        Mat.SetFloat("_Drops" + (set + 1), alpha);
 
         if (_wipersstate == 2)
         {
