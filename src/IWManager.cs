@@ -138,8 +138,7 @@ public class IWManager : MonoBehaviour
             {
                 _assetPrefabs.Add(asset.Type, new List<GameObject>());
             }
-            var list = _assetPrefabs[asset.Type];
-            list.Add(go);
+            _assetPrefabs[asset.Type].Add(go);
             // Each asset prefab needs a unique PrefabId; a duplicate throws on Add. The same
             // prefab can be listed under only one asset type.
             _asset2Prefab.Add(asset.PrefabId, go);
@@ -179,8 +178,7 @@ public class IWManager : MonoBehaviour
                         d.Add(IWDirection.IWEast, new List<int>());
                         _line2entry.Add(lines, d);
                     }
-                    var d2 = _line2entry[lines];
-                    d2[IWDirection.IWNorth].Add(cell.PrefabId);
+                    _line2entry[lines][IWDirection.IWNorth].Add(cell.PrefabId);
                 }
                 if (cell.IsExit(IWDirection.IWSouth))
                 {
@@ -194,8 +192,7 @@ public class IWManager : MonoBehaviour
                         d.Add(IWDirection.IWEast, new List<int>());
                         _line2entry.Add(lines, d);
                     }
-                    var d2 = _line2entry[lines];
-                    d2[IWDirection.IWSouth].Add(cell.PrefabId);
+                    _line2entry[lines][IWDirection.IWSouth].Add(cell.PrefabId);
                 }
                 if (cell.IsExit(IWDirection.IWWest))
                 {
@@ -209,8 +206,7 @@ public class IWManager : MonoBehaviour
                         d.Add(IWDirection.IWEast, new List<int>());
                         _line2entry.Add(lines, d);
                     }
-                    var d2 = _line2entry[lines];
-                    d2[IWDirection.IWWest].Add(cell.PrefabId);
+                    _line2entry[lines][IWDirection.IWWest].Add(cell.PrefabId);
                 }
                 if (cell.IsExit(IWDirection.IWEast))
                 {
@@ -224,8 +220,7 @@ public class IWManager : MonoBehaviour
                         d.Add(IWDirection.IWEast, new List<int>());
                         _line2entry.Add(lines, d);
                     }
-                    var d2 = _line2entry[lines];
-                    d2[IWDirection.IWEast].Add(cell.PrefabId);
+                    _line2entry[lines][IWDirection.IWEast].Add(cell.PrefabId);
                 }
             }
         }
@@ -261,8 +256,7 @@ public class IWManager : MonoBehaviour
         _spawnPoint = null;
         _spawnWaypoint = null;
         var mainlvl = MiniJSONSS.Json.Deserialize(save) as IDictionary<string, object>;
-        var mln = mainlvl["Cells"] as IDictionary;
-        LoadCells(mln);
+        LoadCells(mainlvl["Cells"] as IDictionary);
 
         if(mainlvl.ContainsKey("version"))
         {
@@ -583,14 +577,14 @@ public class IWManager : MonoBehaviour
         return c;
     }
 
-    private int GetEntryCell(int lines, IWDirection entry, uint i)
+    private int GetEntryCell(int lines, IWDirection entry, uint seed)
     {
         var d = _line2entry[lines];
         List<int> le = d[entry];
         // A new cell's prefab is the seed modulo the number of prefabs that have a matching exit
         // side and lane count. For example, seed 17 with 3 candidates picks the second one. An
         // unknown lane count throws a key error, and an empty list throws on the modulo.
-        return le[(int)(i % le.Count)];
+        return le[(int)(seed % le.Count)];
     }
 
     public void SpawnCellAssets(IWCell cell, IWCellData iwcd)
@@ -616,8 +610,7 @@ public class IWManager : MonoBehaviour
                     int idx = iwcd.destassets[i];
                     // A negative index means that destination has no asset.
                     if (idx < 0) continue;
-                    var asset = cell.GetAsset(idx);
-                    cell.Destinations[i].Asset = asset;
+                    cell.Destinations[i].Asset = cell.GetAsset(idx);
                 }
                 else
                     break;
@@ -717,8 +710,7 @@ public class IWManager : MonoBehaviour
                 Vector3 pos = npct.Transf.localPosition;
                 // Pedestrians are placed a quarter unit above their target.
                 pos.y += 0.25f;
-                var tp = new IWNPCTargetPos(pos, npct);
-                cell.NPCTPs.Add(tp);
+                cell.NPCTPs.Add(new IWNPCTargetPos(pos, npct));
             }
         }
     }
@@ -783,8 +775,7 @@ public class IWManager : MonoBehaviour
         {
             var l = _assetPrefabs[type];
             // The seed picks a prefab of the given type by modulo. An unknown type returns null.
-            int idx = (int)(seed % l.Count);
-            var go = l[idx];
+            var go = l[(int)(seed % l.Count)];
             var asset = go.GetComponent<IWAsset>();
             if(_assetCache.ContainsKey(asset.PrefabId) == false)
             {
@@ -793,8 +784,7 @@ public class IWManager : MonoBehaviour
             BetterList<IWAsset> al = _assetCache[asset.PrefabId];
             if(al.Count == 0)
             {
-                IWAsset aa = Instantiate(go).GetComponent<IWAsset>();
-                al.Add(aa);
+                al.Add(Instantiate(go).GetComponent<IWAsset>());
             }
             IWAsset a = al.Pop();
             a.gameObject.SetActive(true);
@@ -823,8 +813,7 @@ public class IWManager : MonoBehaviour
                 return null;
             }
             GameObject go = _asset2Prefab[prefabId];
-            IWAsset aa = Instantiate(go).GetComponent<IWAsset>();
-            al.Add(aa);
+            al.Add(Instantiate(go).GetComponent<IWAsset>());
         }
         IWAsset a = al.Pop();
         a.gameObject.SetActive(true);
@@ -1427,8 +1416,7 @@ public class IWManager : MonoBehaviour
 
     private bool IsPathVisited(string key, IWDirection entry)
     {
-        string k = key + "_" + entry.ToString();
-        return _pathVisited.ContainsKey(k);
+        return _pathVisited.ContainsKey(key + "_" + entry.ToString());
     }
 
     private bool _IsExitAvailable(TrafficWaypoint wp, TrafficWaypoint exit, Transform parent)
@@ -1449,8 +1437,7 @@ public class IWManager : MonoBehaviour
                 // Leaving the cell's transform ends the scan with no match, so exits are only
                 // found through waypoints inside the cell.
                 if (!SSTools.IsParentTransform(ww.Transf, parent)) return false;
-                bool e = _IsExitAvailable(ww, exit, parent);
-                if (e) return e;
+                if (_IsExitAvailable(ww, exit, parent)) return true;
             }
         }
         return false;
@@ -1637,10 +1624,9 @@ public class IWManager : MonoBehaviour
     public BetterList<IWPathData> GetAdjacentCells(IWCell c, TrafficWaypoint w)
     {
         var pt = _routeTarget;
-        var wp = GetCellEntryFromWaypoint(w, c);
         // A temporary route target at the cell itself lets PreparePathPool compute distances. The
         // previous target is restored right after.
-        _routeTarget = new IWRouteData(c.X, c.Y, wp);
+        _routeTarget = new IWRouteData(c.X, c.Y, GetCellEntryFromWaypoint(w, c));
         _pathVisited.Clear();
         _pathPool.Clear();
         PreparePathPool(w, c);
@@ -1900,19 +1886,19 @@ public class IWManager : MonoBehaviour
 
             var curcell = pd.cd;
 
-            bool destifiypathvisited = false;
+            bool routeEndsInCell = false;
             foreach (var lp in lr)
             {
                 // Only one route is kept per cell. Once any route ends in a cell, that cell is
                 // neither rechecked nor expanded again.
                 if (lp.celldata == curcell)
                 {
-                    destifiypathvisited = true;
+                    routeEndsInCell = true;
                     break;
                 }
             }
 
-            if (!destifiypathvisited)
+            if (!routeEndsInCell)
             {
                 if (curcell.destinations)
                 {
@@ -1925,8 +1911,8 @@ public class IWManager : MonoBehaviour
                             // If destassets lists more entries than the prefab has Destinations,
                             // the rest are ignored.
                             if (cell.Destinations.Length <= i) break;
-                            var id = cell.Destinations[i];
-                            if ((id.AccessFrom & pd.entry) > 0 && id.Type == desttype)
+                            var dest = cell.Destinations[i];
+                            if ((dest.AccessFrom & pd.entry) > 0 && dest.Type == desttype)
                             {
                                 if (customCheck != null)
                                 {
@@ -2068,10 +2054,10 @@ public class IWManager : MonoBehaviour
                         // Unlike FindDestinationRoute, this loop does not check the Destinations
                         // length. Each non-negative destassets index must have a Destinations
                         // entry on the prefab.
-                        var id = cell.Destinations[i];
-                        if ((id.AccessFrom & origin.entry) > 0 && id.Type == type)
+                        var dest = cell.Destinations[i];
+                        if ((dest.AccessFrom & origin.entry) > 0 && dest.Type == type)
                         {
-                            origin.type = id.Type;
+                            origin.type = dest.Type;
                             dc--;
                             origin.path = _path;
                             // The new path segment starts at the cell where the last destination
