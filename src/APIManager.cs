@@ -18,7 +18,7 @@ public class APIManager
 	/// </summary>
 	private delegate string _Handler(Dictionary<string, object> data, Dictionary<string, object> reply);
 
-	// Values no caller implies.
+	// The server's own values: starting funds, rewards, the refund share and the default profile name.
 	public const int StartFunds = 5000;
 	public const int AdValue = 250;
 	/// <summary>
