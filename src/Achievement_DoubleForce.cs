@@ -13,8 +13,7 @@ public class Achievement_DoubleForce : Achievement {
 			return;
 		
 		if (key == Keys[0]) {
-			int	n = Convert.ToInt32(args);
-			if (n >= 2) {
+			if (Convert.ToInt32(args) >= 2) {
 				_completed = true;
 				UnlockAchievement();
 			}

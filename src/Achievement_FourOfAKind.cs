@@ -16,8 +16,7 @@ public class Achievement_FourOfAKind : Achievement
 			return;
 		}
 		if (key == Keys [0]) {
-			var v = Convert.ToInt32 (args);
-			if (v >= 4) {
+			if (Convert.ToInt32 (args) >= 4) {
 				_completed = true;
 				UnlockAchievement ();
 			}

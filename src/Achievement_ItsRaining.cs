@@ -16,8 +16,7 @@ public class Achievement_ItsRaining : Achievement
 			return;
 		}
 		if (key == Keys [0]) {
-			var v = Convert.ToInt32 (args);
-			if (v >= 10000) {
+			if (Convert.ToInt32 (args) >= 10000) {
 				_completed = true;
 				UnlockAchievement ();
 			}

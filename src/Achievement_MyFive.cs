@@ -16,8 +16,7 @@ public class Achievement_MyFive : Achievement
 			return;
 		}
 		if (key == Keys [0]) {
-			var v = Convert.ToInt32 (args);
-			if (v >= 5) {
+			if (Convert.ToInt32 (args) >= 5) {
 				_completed = true;
 				UnlockAchievement ();
 			}

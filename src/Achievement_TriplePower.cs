@@ -16,8 +16,7 @@ public class Achievement_TriplePower : Achievement
 			return;
 		}
 		if (key == Keys [0]) {
-			var v = Convert.ToInt32 (args);
-			if (v >= 3) {
+			if (Convert.ToInt32 (args) >= 3) {
 				_completed = true;
 				UnlockAchievement ();
 			}

@@ -16,8 +16,7 @@ public class Achievement_WallOfWater : Achievement
 			return;
 		}
 		if (key == Keys [0]) {
-			var v = Convert.ToInt32 (args);
-			if (v >= 100000) {
+			if (Convert.ToInt32 (args) >= 100000) {
 				_completed = true;
 				UnlockAchievement ();
 			}

@@ -16,8 +16,7 @@ public class Achievement_WaterDroplets : Achievement
 			return;
 		}
 		if (key == Keys [0]) {
-			var v = Convert.ToInt32 (args);
-			if (v >= 1000) {
+			if (Convert.ToInt32 (args) >= 1000) {
 				_completed = true;
 				UnlockAchievement ();
 			}
