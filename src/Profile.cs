@@ -62,15 +62,13 @@ public class Profile
 	
 	public Stats AddStats() {
 		var stats = new Dictionary<string, object>();
-		var list = Stats;
-		list.Add( stats );
+		Stats.Add( stats );
 		return new Stats( stats );
 	}
 	
 	public void RemoveStats(Stats s) {
 		if (_dict.Contains("stats")) {
-			var itr = _dict[ "stats" ] as IList;
-			itr.Remove( s.Dict );
+			(_dict[ "stats" ] as IList).Remove( s.Dict );
 		}
 	}
 	
