@@ -374,11 +374,9 @@ public class LocalPlayer {
         if( loadedSave.ContainsKey( "Spawn" ) )
             Spawn = SSTools.GetDictString( "Spawn", loadedSave );
 
-        int rtd = SSTools.GetDictInt( "Rated", loadedSave );
-        Rated = rtd == 1 ? true : false;
+        Rated = SSTools.GetDictInt( "Rated", loadedSave ) == 1 ? true : false;
         if( loadedSave.ContainsKey( "Traffic" ) ) {
-            rtd = SSTools.GetDictInt( "Traffic", loadedSave );
-            Traffic = rtd == 1 ? true : false;
+            Traffic = SSTools.GetDictInt( "Traffic", loadedSave ) == 1 ? true : false;
         }
         DriveCam = SSTools.GetDictInt( "DriveCam", loadedSave );
         if( loadedSave.ContainsKey( "Steering" ) )
@@ -423,8 +421,7 @@ public class LocalPlayer {
         if( data.ContainsKey( "DeviceID" ) ) {
             data.Remove( "DeviceID" );
         }
-        var jssave = MiniJSONSS.Json.Serialize( data );
-        return jssave;
+        return MiniJSONSS.Json.Serialize( data );
     }
 
     public static string GetSaveSerial( string s, string key, string offset ) {
