@@ -141,8 +141,7 @@ public class WelcomeSheet : SSMenuSheet
 
             if(!string.IsNullOrEmpty(s))
             {
-                string[] info = s.Split('\n');
-                foreach(string t in info)
+                foreach(string t in s.Split('\n'))
                 {
                     _manager.Notification.Add(t, true);
                 }
@@ -318,10 +317,9 @@ public class WelcomeSheet : SSMenuSheet
             // Play time is counted from here against TimeOfDay and DayLength.
             _local.TimeStart = Time.realtimeSinceStartup;
 
-            string sk = SSTools.GetDictString("savekey", r.Dict);
             // A save key differing from the local one means the server holds a newer save, so it
             // is fetched before anything else is trusted.
-            if(sk != _local.ActiveProfile.SaveKey)
+            if(SSTools.GetDictString("savekey", r.Dict) != _local.ActiveProfile.SaveKey)
             {
                 CheckServerSaveGame();
             }
@@ -338,8 +336,7 @@ public class WelcomeSheet : SSMenuSheet
                 {
                     // Numbers from the reply arrive boxed as long, so they are unboxed as long
                     // before narrowing to int.
-                    int i = (int)((long)o);
-                    _local.AddItem(i);
+                    _local.AddItem((int)((long)o));
                 }
                 update = _data.UpdateActiveItems();
             }
@@ -417,8 +414,7 @@ public class WelcomeSheet : SSMenuSheet
                 string s = SSTools.GetDictString("info", r.Dict);
                 if(!string.IsNullOrEmpty(s))
                 {
-                    string[] info = s.Split('\n');
-                    foreach(string t in info)
+                    foreach(string t in s.Split('\n'))
                     {
                         _manager.Notification.Add(t, true);
                     }
