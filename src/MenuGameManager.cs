@@ -157,8 +157,7 @@ public class MenuGameManager : MonoBehaviour {
       }
 
       if (Input.GetKeyDown(KeyCode.L)){
-	      AlarmBeacons ABS = GarageSheet.VIM.GetComponent<AlarmBeacons>();
-		ABS.Activate(true);
+	      GarageSheet.VIM.GetComponent<AlarmBeacons>().Activate(true);
 	      
       }
 
