@@ -27,8 +27,7 @@ public class MessageUI : MonoBehaviour{
 
    private void OnFinished()
    {
-      TweenAlpha tween = GetComponent<TweenAlpha>();
-      tween.RemoveOnFinished(_onFinishedDelegate);
+      GetComponent<TweenAlpha>().RemoveOnFinished(_onFinishedDelegate);
       gameObject.SetActive(false);
       if (_closedCallback != null)
          _closedCallback();

@@ -24,8 +24,7 @@ public class OfferUI : MonoBehaviour
 
   void OnFinished()
   {
-    TweenAlpha twa = GetComponent<TweenAlpha>();
-    twa.RemoveOnFinished(_onFinishedDelegate);
+    GetComponent<TweenAlpha>().RemoveOnFinished(_onFinishedDelegate);
     gameObject.SetActive(false);
   }
 

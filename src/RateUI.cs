@@ -25,8 +25,7 @@ public class RateUI : MonoBehaviour
 
     private void OnFinished()
     {
-        var alpha = GetComponent<TweenAlpha>();
-        alpha.RemoveOnFinished(_onFinishedDelegate);
+        GetComponent<TweenAlpha>().RemoveOnFinished(_onFinishedDelegate);
         gameObject.SetActive(false);
     }
 
