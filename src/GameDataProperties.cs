@@ -119,8 +119,7 @@ public class GameDataProperties : MonoBehaviour {
 			List<object> vehlist = new List<object>();
 			foreach( VehicleProperties v in Vehicles ) {
 				object vdata = v.Data;
-				IDictionary vd = vdata as IDictionary;
-				if( vd.Keys.Count>1 ) {
+				if( (vdata as IDictionary).Keys.Count>1 ) {
 					vehlist.Add(vdata); //Don't save default vehicles!!
 				}
 			}
