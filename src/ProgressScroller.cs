@@ -51,12 +51,12 @@ public class ProgressScroller : MonoBehaviour
 		
 		var diff = ValueEnd - ValueBegin;
 		
-		int num = Mathf.RoundToInt(Duration / StepDuration);
+		int plannedTicks = Mathf.RoundToInt(Duration / StepDuration);
 		_tws.duration = StepDuration;
 		
 		// Per-tick amount, at least 1, signed as diff. With diff 100 (or -100), Duration 5 and
 		// StepDuration 0.25 there are 20 ticks and a step of 5 (or -5).
-		_step = Mathf.Clamp(Mathf.CeilToInt( (float)Mathf.Abs(diff) / (float)num ), 1, int.MaxValue);
+		_step = Mathf.Clamp(Mathf.CeilToInt( (float)Mathf.Abs(diff) / (float)plannedTicks ), 1, int.MaxValue);
 		if (diff < 0) {
 			_step = -_step;
 		}
@@ -65,9 +65,9 @@ public class ProgressScroller : MonoBehaviour
 		
 		// Tick count, 20 in the example above. A zero diff skips the timer, shows the start
 		// value and completes at once.
-		var num2 = Mathf.CeilToInt( (float)diff / (float)_step );
-		num4 = num2;
-		if (num2 == 0) {
+		var ticks = Mathf.CeilToInt( (float)diff / (float)_step );
+		num4 = ticks;
+		if (ticks == 0) {
 			ActiveValue.text = (ShowSign && _current >= 0 ? "+" : string.Empty) + _current.ToString();
 			if (completed != null) {
 				_onCompleted = null;
