@@ -90,7 +90,7 @@ public class PumpSheet : SSMenuSheet
 	private void UpdateBuySellInfo (PumpProperties p) {
 		// True when the pump can't be bought with funds now: too few fires, too little money, or a
 		// negative price, which shows the IAP product text.
-		var owned = p.UnlockValue > _vehicle.Fires || p.Price > _local.Funds || p.Price < 0;
+		var locked = p.UnlockValue > _vehicle.Fires || p.Price > _local.Funds || p.Price < 0;
 		var lbl = BuySellBtn.GetComponentInChildren<UILabel>();
 		if (p.Owned) {
 			// Viewing an owned pump also makes it the vehicle's active pump.
@@ -132,10 +132,10 @@ public class PumpSheet : SSMenuSheet
 		}
 		
 		BuyIAP.SetActive( !string.IsNullOrEmpty( p.IAPId ) && !p.Owned );
-		Locked.SetActive( owned && !p.Owned );
+		Locked.SetActive( locked && !p.Owned );
 		
-		// Buy is enabled only for an unowned pump that passes every check in owned.
-		BuySellBtn.isEnabled = !p.Owned && !owned;
+		// Buy is enabled only for an unowned pump that is not locked.
+		BuySellBtn.isEnabled = !p.Owned && !locked;
 		BuySellBtn.UpdateColor( true );
 		
 		Pump.SetPump( p );
