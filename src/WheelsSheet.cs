@@ -150,18 +150,18 @@ public class WheelsSheet : SSMenuSheet {
         // coloured.
         for (int i = 0; i < Grid.transform.childCount; ++i) {
             Transform child = Grid.transform.GetChild(i);
-            UILabel label1 = child.GetComponentInChildren<UILabel>();
-            label1.color = DefaultColor;
+            UILabel label = child.GetComponentInChildren<UILabel>();
+            label.color = DefaultColor;
         }
 
-        UILabel label2 = target.GetComponentInChildren<UILabel>();
-        label2.color = CenteredColor;
+        UILabel centeredLabel = target.GetComponentInChildren<UILabel>();
+        centeredLabel.color = CenteredColor;
 
-        WheelProperties _selected = tag.ObjectValue as WheelProperties;
+        WheelProperties selected = tag.ObjectValue as WheelProperties;
         
-        UpdateBuySellInfo(_selected);
+        UpdateBuySellInfo(selected);
 
-        _current = _selected;
+        _current = selected;
     }
 
     private void UpdateBuySellInfo(WheelProperties p) {
