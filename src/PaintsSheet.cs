@@ -138,8 +138,8 @@ public class PaintsSheet : SSMenuSheet{
 			tr.GetComponentInChildren<UILabel> ().color = DefaultColor;
 		}
 
-		UILabel ctrlab = centeredObject.GetComponentInChildren<UILabel> ();
-		ctrlab.color = CenteredColor;
+		UILabel centeredLabel = centeredObject.GetComponentInChildren<UILabel> ();
+		centeredLabel.color = CenteredColor;
 
 
 		PaintProperties rec = t.ObjectValue as PaintProperties;
