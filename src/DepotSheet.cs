@@ -98,10 +98,10 @@ public class DepotSheet : SSMenuSheet {
 	
 	private void UpdateBuySellInfo(DepotProperties p)
 	{
-		bool parent = (p.DependsOn != null) && (!p.DependsOn.Owned);
+		bool requiredPartMissing = (p.DependsOn != null) && (!p.DependsOn.Owned);
 		// Locked when fires or funds fall short, when the price is negative (bought through IAP),
 		// or when the required part is not owned.
-		bool locked = (p.UnlockValue > _local.Fires) || (p.Price > _local.Funds) || (p.Price < 0) || parent;
+		bool locked = (p.UnlockValue > _local.Fires) || (p.Price > _local.Funds) || (p.Price < 0) || requiredPartMissing;
 		
 		UILabel label = BuySellBtn.GetComponentInChildren<UILabel>();
 		if(p.Owned)
