@@ -24,9 +24,9 @@ public class AerodynamicResistance : MonoBehaviour {
 		}else{
 			
 			// Holds squared speed, as the drag equation needs v squared.
-			float velocity = body.velocity.sqrMagnitude;
+			float sqrSpeed = body.velocity.sqrMagnitude;
 			// Drag = 0.5 * Cx * A * rho * v^2; e.g. 0.3, 1.858, 1.2 and 30 m/s gives about 301 N.
-			dragForce = 0.5f * Cx * Area * cardynamics.airDensity * velocity;
+			dragForce = 0.5f * Cx * Area * cardynamics.airDensity * sqrSpeed;
 			
 			
 		}
