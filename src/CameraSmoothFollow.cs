@@ -195,9 +195,9 @@ public class CameraSmoothFollow : MonoBehaviour
             {
                 Debug.DrawLine(Target.position, hit.point, Color.red);
                 _wantedHeight = hit.point.y;
-                float newHeight2 = hit.point.y - Target.position.y;
+                float heightAboveTarget = hit.point.y - Target.position.y;
                 // Horizontal distance by Pythagoras: a hit 5 away and 3 higher gives 4.
-                _wantedDistance = Mathf.Sqrt(hit.distance * hit.distance - newHeight2 * newHeight2);
+                _wantedDistance = Mathf.Sqrt(hit.distance * hit.distance - heightAboveTarget * heightAboveTarget);
             }
         }
         else
