@@ -206,24 +206,24 @@ public abstract class PlayerInput : MonoBehaviour {
 			}
 
 			// If we are going from a negative uigear to positive
-			int z = gear - _drivetrain.first; 
-			int y = z - _uigearstart;
-			if (z < 0) {
+			int gearidx = gear - _drivetrain.first; 
+			int newuigear = gearidx - _uigearstart;
+			if (gearidx < 0) {
 				return;
 			}
 
-			if (y < 0) {
+			if (newuigear < 0) {
 				// reset to first gear.
 				_uigearstart = 0;
 				UpdateGears (gear);
 			}
 
-			// The window moves two gears at a time; t and q are pair indices of the new gear and
-			// of the window start.
-			int t = z / 2;
-			int q = _uigearstart / 2;
+			// The window moves two gears at a time, so the new gear and the window start are compared
+			// by pair.
+			int gearpair = gearidx / 2;
+			int startpair = _uigearstart / 2;
 
-			int w = q + 2;
+			int thirdpair = startpair + 2;
 
 			if (_gear >= 0) {
 				if (_gear == _drivetrain.firstReverse) {
@@ -236,23 +236,23 @@ public abstract class PlayerInput : MonoBehaviour {
 
 			// Reaching the third pair moves the window up by two, as long as more gears exist
 			// beyond it.
-			if (t == w) {
+			if (gearpair == thirdpair) {
 				// shift down
-				if (z < _maxgears && (_uigearstart + 5) < _maxgears) {
+				if (gearidx < _maxgears && (_uigearstart + 5) < _maxgears) {
 					_uigearstart += 2;
 					UpdateGears (_gear);
 				}
-			} else if (t == q) {
+			} else if (gearpair == startpair) {
 				// shift up
-				if (z > 0 && _uigearstart > 0) {
+				if (gearidx > 0 && _uigearstart > 0) {
 					_uigearstart -= 2;
 					UpdateGears (_gear);
 				}
 			}
 
 			// Recomputed because the window may have moved.
-			y = z - _uigearstart;
-			EnableGearObject (Gears [y], true);
+			newuigear = gearidx - _uigearstart;
+			EnableGearObject (Gears [newuigear], true);
 		} else {
 			_gear = gear;
 		}
