@@ -142,7 +142,7 @@ public class SceneRecorder : MonoBehaviour
 		float realTime = _startTime + (_endTime - _startTime) * time;
 		List<RecordSample> samples = Samples[transform];
 		// All tracks are assumed to have the same length, because the same index is used for each.
-		int index = (int)((float)samples.Count * time);
+		int index = (int)(samples.Count * time);
 		
 		index--;
 		if(index < 0)
