@@ -21,7 +21,7 @@ public class WheelPlayerInput : PlayerInput {
 
     protected bool _wheelActive = false;
 
-    protected float _prevWheelAngle = 0.0f;
+    protected float _prevTouchAngle = 0.0f;
 
     protected float _wheelAngle = .0f;
 
@@ -128,10 +128,10 @@ public class WheelPlayerInput : PlayerInput {
             // direction, so they are ignored. The previous angle is then unknown (-1), and the
             // first drag away from the centre takes its angle without turning the wheel.
             if ((hit.point - widget.worldCenter).sqrMagnitude > 0.01f) {
-                _prevWheelAngle = Vector3.Angle(Vector3.up, hit.point - widget.worldCenter);
+                _prevTouchAngle = Vector3.Angle(Vector3.up, hit.point - widget.worldCenter);
             }
             else {
-                _prevWheelAngle = -1;
+                _prevTouchAngle = -1;
             }
         }
     }
@@ -144,19 +144,19 @@ public class WheelPlayerInput : PlayerInput {
             // Vector3.Angle is unsigned (0..180), so the side of the centre the touch lies on sets
             // the sign. On the right half, a growing angle from up is a clockwise drag and lowers
             // the Z angle.
-            float dirFull = Vector3.Angle(Vector3.up, hit.point - widget.worldCenter);
-            if (_prevWheelAngle < 0) {
-                _prevWheelAngle = dirFull;
+            float touchAngle = Vector3.Angle(Vector3.up, hit.point - widget.worldCenter);
+            if (_prevTouchAngle < 0) {
+                _prevTouchAngle = touchAngle;
             }
             
             if (hit.point.x > widget.worldCenter.x) {
-                _wheelAngle -= (dirFull - _prevWheelAngle) * _local.SSensitivity;
+                _wheelAngle -= (touchAngle - _prevTouchAngle) * _local.SSensitivity;
             }
             else {
-                _wheelAngle += (dirFull - _prevWheelAngle) * _local.SSensitivity;
+                _wheelAngle += (touchAngle - _prevTouchAngle) * _local.SSensitivity;
             }
 
-            _prevWheelAngle = dirFull;
+            _prevTouchAngle = touchAngle;
 
             if (_wheelAngle > MaxSteerAngle) {
                 _wheelAngle = MaxSteerAngle;
@@ -178,7 +178,7 @@ public class WheelPlayerInput : PlayerInput {
             // Clears the wheel angle and both pedals so input from before the controls were hidden
             // does not carry over.
             _wheelAngle = 0.0f;
-            _prevWheelAngle = 0.0f;
+            _prevTouchAngle = 0.0f;
 
             _brakeActive = false;
             _brakeValue = 0.0f;
