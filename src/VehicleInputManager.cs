@@ -46,7 +46,7 @@ public class VehicleInputManager : CarController
     protected int _cam;
     private Flare _flare;
     protected int _beam;
-    protected int _gear = -1;
+    protected int _pendingGear = -1;
     private float _cruiseVelo;
     private SSTools.CallbackArg _cruiseStatusCallback;
     private float _cruiseThrottle;
@@ -404,34 +404,34 @@ public class VehicleInputManager : CarController
         // A pending request from PerformGearboxAction is applied once and then reset to -1. Moving
         // between reverse and a forward gear above 1 m/s is refused: the gear is kept and
         // grindGears is set instead.
-        if (_gear >= 0)
+        if (_pendingGear >= 0)
         {
             if (drivetrain.gear == drivetrain.firstReverse)
             {
-                if (_gear >= drivetrain.first && drivetrain.velo > 1)
+                if (_pendingGear >= drivetrain.first && drivetrain.velo > 1)
                 {
                     drivetrain.grindGears = true;
                     targetGear = drivetrain.gear;   // want to shift into gear at >1mps
                 }
                 else
-                    targetGear = _gear;
+                    targetGear = _pendingGear;
             }
             else
             {
                 if (drivetrain.gear >= drivetrain.first)
                 {
-                    if (_gear == drivetrain.firstReverse && drivetrain.velo > 1)
+                    if (_pendingGear == drivetrain.firstReverse && drivetrain.velo > 1)
                     {
                         drivetrain.grindGears = true;
                         targetGear = drivetrain.gear; // want to shift into gear at >1mps
                     }
                     else
-                        targetGear = _gear;
+                        targetGear = _pendingGear;
                 }
                 else
-                    targetGear = _gear;
+                    targetGear = _pendingGear;
             }
-            _gear = -1;
+            _pendingGear = -1;
         }
         else
         {
@@ -642,7 +642,7 @@ public class VehicleInputManager : CarController
 
         if ((bool)arg[0])
         {
-            _gear = (int)arg[1];
+            _pendingGear = (int)arg[1];
         }
         else
         {
@@ -653,14 +653,14 @@ public class VehicleInputManager : CarController
             {
                 if (drivetrain.gear == drivetrain.firstReverse || drivetrain.gear == drivetrain.neutral)
                 {
-                    _gear = drivetrain.first;
+                    _pendingGear = drivetrain.first;
                 }
             }
             else
             {
                 if (drivetrain.gear >= drivetrain.first || drivetrain.gear == drivetrain.neutral)
                 {
-                    _gear = drivetrain.firstReverse;
+                    _pendingGear = drivetrain.firstReverse;
                 }
             }
         }
