@@ -636,18 +636,18 @@ public class VehicleInputManager : CarController
         SetAccessories(vp.Accessories, cleanup);
     }
 
-    protected void PerformGearboxAction(object args)
+    protected void PerformGearboxAction(object arg)
     {
-        object[] arg = args as object[];
+        object[] args = arg as object[];
 
-        if ((bool)arg[0])
+        if ((bool)args[0])
         {
-            _pendingGear = (int)arg[1];
+            _pendingGear = (int)args[1];
         }
         else
         {
             // auto-blip
-            int delta = (int)arg[1];
+            int delta = (int)args[1];
 
             if (delta > 0)
             {
@@ -694,8 +694,8 @@ public class VehicleInputManager : CarController
     }
     private void OnTurnSignals(object arg)
     {
-        object[] l = arg as object[];
-        _input.SetDirLights((bool)l[0], (bool)l[1], (bool)l[2]);
+        object[] args = arg as object[];
+        _input.SetDirLights((bool)args[0], (bool)args[1], (bool)args[2]);
     }
 
     private void PerformHornAction(object args)
@@ -943,9 +943,9 @@ public class VehicleInputManager : CarController
 
     public void OnMapShift(Vector3 shift)
     {
-        CameraSmoothFollow cfv = _MainCameraScript as CameraSmoothFollow;
-        if (cfv)
-            cfv.Reset();
+        CameraSmoothFollow smoothFollow = _MainCameraScript as CameraSmoothFollow;
+        if (smoothFollow)
+            smoothFollow.Reset();
     }
 
     public bool ChangeHeadlights()
@@ -1168,10 +1168,10 @@ public class VehicleInputManager : CarController
             // The accessories array is indexed by accessory type and holds the chosen ID per type.
             // Only the matching accessory is shown. With cleanup, non-chosen ones are destroyed
             // and so vanish from the cached list's objects.
-            bool enabled = accessories[(int)ap.Type] == ap.ID;
-            ap.Show(enabled);
+            bool chosen = accessories[(int)ap.Type] == ap.ID;
+            ap.Show(chosen);
 
-            if (enabled)
+            if (chosen)
             {
                 if (ap.Type == AccessoryType.eExhaust)
                 {
