@@ -577,7 +577,7 @@ public class VehicleInputManager : CarController
         // Spreads the static weight evenly over all wheels and divides it by the rear axle's
         // travel, so every axle uses the rear travel. Example: mass 1200 on 4 wheels gives 2940 N
         // each; with travel 0.2 that is 14700, then 18375 after the 1.25 factor.
-        float force = mass * 9.8f / (float)wheels.Length;
+        float force = mass * 9.8f / wheels.Length;
         float newrate = force / _axles.rearAxle.suspensionTravel;
         newrate *= 1.25f; // account for wheel and suspension weight
         _axles.frontAxle.suspensionRate = newrate * frontCoef;
@@ -906,8 +906,7 @@ public class VehicleInputManager : CarController
         // caster itself is hidden in first person.
         foreach (Renderer r in ShadowCasters)
         {
-            Renderer rr = r.transform.parent.GetComponent<Renderer>();
-            rr.receiveShadows = !active;
+            r.transform.parent.GetComponent<Renderer>().receiveShadows = !active;
             r.enabled = !active;
         }
     }
@@ -1162,8 +1161,7 @@ public class VehicleInputManager : CarController
 
     public void SetAccessories(int[] accessories, bool cleanup=false)
     {
-        AccessoryProperties[] aps = Accessories;
-        foreach (AccessoryProperties ap in aps)
+        foreach (AccessoryProperties ap in Accessories)
         {
             // The accessories array is indexed by accessory type and holds the chosen ID per type.
             // Only the matching accessory is shown. With cleanup, non-chosen ones are destroyed
