@@ -46,7 +46,7 @@ public class VehicleInputManager : CarController
     protected int _cam;
     private Flare _flare;
     protected int _beam;
-    protected int _gear = -1;
+    protected int _pendingGear = -1;
     private float _cruiseVelo;
     private SSTools.CallbackArg _cruiseStatusCallback;
     private float _cruiseThrottle;
@@ -404,34 +404,34 @@ public class VehicleInputManager : CarController
         // A pending request from PerformGearboxAction is applied once and then reset to -1. Moving
         // between reverse and a forward gear above 1 m/s is refused: the gear is kept and
         // grindGears is set instead.
-        if (_gear >= 0)
+        if (_pendingGear >= 0)
         {
             if (drivetrain.gear == drivetrain.firstReverse)
             {
-                if (_gear >= drivetrain.first && drivetrain.velo > 1)
+                if (_pendingGear >= drivetrain.first && drivetrain.velo > 1)
                 {
                     drivetrain.grindGears = true;
                     targetGear = drivetrain.gear;   // want to shift into gear at >1mps
                 }
                 else
-                    targetGear = _gear;
+                    targetGear = _pendingGear;
             }
             else
             {
                 if (drivetrain.gear >= drivetrain.first)
                 {
-                    if (_gear == drivetrain.firstReverse && drivetrain.velo > 1)
+                    if (_pendingGear == drivetrain.firstReverse && drivetrain.velo > 1)
                     {
                         drivetrain.grindGears = true;
                         targetGear = drivetrain.gear; // want to shift into gear at >1mps
                     }
                     else
-                        targetGear = _gear;
+                        targetGear = _pendingGear;
                 }
                 else
-                    targetGear = _gear;
+                    targetGear = _pendingGear;
             }
-            _gear = -1;
+            _pendingGear = -1;
         }
         else
         {
@@ -577,7 +577,7 @@ public class VehicleInputManager : CarController
         // Spreads the static weight evenly over all wheels and divides it by the rear axle's
         // travel, so every axle uses the rear travel. Example: mass 1200 on 4 wheels gives 2940 N
         // each; with travel 0.2 that is 14700, then 18375 after the 1.25 factor.
-        float force = mass * 9.8f / (float)wheels.Length;
+        float force = mass * 9.8f / wheels.Length;
         float newrate = force / _axles.rearAxle.suspensionTravel;
         newrate *= 1.25f; // account for wheel and suspension weight
         _axles.frontAxle.suspensionRate = newrate * frontCoef;
@@ -636,31 +636,31 @@ public class VehicleInputManager : CarController
         SetAccessories(vp.Accessories, cleanup);
     }
 
-    protected void PerformGearboxAction(object args)
+    protected void PerformGearboxAction(object arg)
     {
-        object[] arg = args as object[];
+        object[] args = arg as object[];
 
-        if ((bool)arg[0])
+        if ((bool)args[0])
         {
-            _gear = (int)arg[1];
+            _pendingGear = (int)args[1];
         }
         else
         {
             // auto-blip
-            int delta = (int)arg[1];
+            int delta = (int)args[1];
 
             if (delta > 0)
             {
                 if (drivetrain.gear == drivetrain.firstReverse || drivetrain.gear == drivetrain.neutral)
                 {
-                    _gear = drivetrain.first;
+                    _pendingGear = drivetrain.first;
                 }
             }
             else
             {
                 if (drivetrain.gear >= drivetrain.first || drivetrain.gear == drivetrain.neutral)
                 {
-                    _gear = drivetrain.firstReverse;
+                    _pendingGear = drivetrain.firstReverse;
                 }
             }
         }
@@ -694,8 +694,8 @@ public class VehicleInputManager : CarController
     }
     private void OnTurnSignals(object arg)
     {
-        object[] l = arg as object[];
-        _input.SetDirLights((bool)l[0], (bool)l[1], (bool)l[2]);
+        object[] args = arg as object[];
+        _input.SetDirLights((bool)args[0], (bool)args[1], (bool)args[2]);
     }
 
     private void PerformHornAction(object args)
@@ -906,8 +906,7 @@ public class VehicleInputManager : CarController
         // caster itself is hidden in first person.
         foreach (Renderer r in ShadowCasters)
         {
-            Renderer rr = r.transform.parent.GetComponent<Renderer>();
-            rr.receiveShadows = !active;
+            r.transform.parent.GetComponent<Renderer>().receiveShadows = !active;
             r.enabled = !active;
         }
     }
@@ -943,9 +942,9 @@ public class VehicleInputManager : CarController
 
     public void OnMapShift(Vector3 shift)
     {
-        CameraSmoothFollow cfv = _MainCameraScript as CameraSmoothFollow;
-        if (cfv)
-            cfv.Reset();
+        CameraSmoothFollow smoothFollow = _MainCameraScript as CameraSmoothFollow;
+        if (smoothFollow)
+            smoothFollow.Reset();
     }
 
     public bool ChangeHeadlights()
@@ -1162,16 +1161,15 @@ public class VehicleInputManager : CarController
 
     public void SetAccessories(int[] accessories, bool cleanup=false)
     {
-        AccessoryProperties[] aps = Accessories;
-        foreach (AccessoryProperties ap in aps)
+        foreach (AccessoryProperties ap in Accessories)
         {
             // The accessories array is indexed by accessory type and holds the chosen ID per type.
             // Only the matching accessory is shown. With cleanup, non-chosen ones are destroyed
             // and so vanish from the cached list's objects.
-            bool enabled = accessories[(int)ap.Type] == ap.ID;
-            ap.Show(enabled);
+            bool chosen = accessories[(int)ap.Type] == ap.ID;
+            ap.Show(chosen);
 
-            if (enabled)
+            if (chosen)
             {
                 if (ap.Type == AccessoryType.eExhaust)
                 {
