@@ -163,7 +163,6 @@ public class TrafficLogic : VehicleController {
 		}
 
 		// _desiredSpeed is in m/s and _speed is in km/h; e.g. 10 m/s gives 36 km/h.
-		float val = _desiredSpeed;
         _speedms = _body.velocity.magnitude;
 		_speed = _desiredSpeed * 3.6f;
 		
@@ -171,7 +170,7 @@ public class TrafficLogic : VehicleController {
 		// ahead.
 		_trafficCheckDistance = Mathf.Clamp(_speed / 2, 5, 50);
 
-		Vector3 tmp = _transf.forward;
+		Vector3 fwd = _transf.forward;
 		Vector3 nwdir;
 		if (_malfunction) {
             _doRaycast = false;
@@ -194,7 +193,7 @@ public class TrafficLogic : VehicleController {
 		if (_doRaycast && _nextRay < Time.time) {
 			// The sphere cast is repeated every 0.04 s while something is ahead and every 0.08 s
 			// while the road is clear.
-			if (Physics.SphereCast(RaycastOrigin.position, 1.1f, tmp, out _lastHit, _trafficCheckDistance, Traffic.value, QueryTriggerInteraction.Ignore)) {
+			if (Physics.SphereCast(RaycastOrigin.position, 1.1f, fwd, out _lastHit, _trafficCheckDistance, Traffic.value, QueryTriggerInteraction.Ignore)) {
 				_nextRay = Time.time + 0.04f;
 				_hit = true;
 			} else {
@@ -264,7 +263,7 @@ public class TrafficLogic : VehicleController {
 							// Detect possible deadlock situation
 							if (tc.Depends(this)) {
 								_forced_drive = true;
-							} else if (Vector3.Angle(tmp, tc._transf.forward) > 90 && Priority > tc.Priority) {
+							} else if (Vector3.Angle(fwd, tc._transf.forward) > 90 && Priority > tc.Priority) {
 								_forced_drive = true;
 							}
 						}
@@ -300,8 +299,8 @@ public class TrafficLogic : VehicleController {
 		}
 
         
-		float angle1 = SidedAngle(tmp, nwdir);
-		float angle2 = SidedAngle(tmp, _next.Transf.forward);
+		float angle1 = SidedAngle(fwd, nwdir);
+		float angle2 = SidedAngle(fwd, _next.Transf.forward);
 		// Steering blends 70% toward the waypoint position with 30% of its heading, so the car
 		// lines up with the lane.
 		angle1 = 0.7f * angle1 + 0.3f * angle2;
@@ -372,11 +371,11 @@ public class TrafficLogic : VehicleController {
 			}
 		}
 
-		float c;
-        bool d;
-        int i;
+		float clutchInput;
+        bool startEngineInput;
+        int targetGear;
 		
-		GetInput(out throttleInput, out brakeInput, out steerInput, out handbrakeInput, out c, out d, out i);
+		GetInput(out throttleInput, out brakeInput, out steerInput, out handbrakeInput, out clutchInput, out startEngineInput, out targetGear);
 		
 		base.FixedUpdate();
 	
@@ -524,8 +523,8 @@ public class TrafficLogic : VehicleController {
 		Vector3 left = Vector3.Cross(Vector3.up, vec1);
 		vec2.y = 0;
 		float angle = Vector3.Angle(vec2, vec1);
-		float vel = Vector3.Dot(vec2, left) <= 0 ? -1 : 1;
-		return vel * angle;
+		float sign = Vector3.Dot(vec2, left) <= 0 ? -1 : 1;
+		return sign * angle;
 	}
 	
 	void OnTriggerEnter(Collider col) {
