@@ -336,18 +336,18 @@ public class SimpleTraffic : MonoBehaviour
 	private TrafficWaypoint GetNextWaypoint(TrafficWaypoint wp)
 	{
 		int i = 0;
-		TrafficWaypoint back;
+		TrafficWaypoint next;
 		do
 		{
-			back = wp.GetNextWaypoint();
+			next = wp.GetNextWaypoint();
 			i++;
 
 			if(i > 100)
 				break;
 
-		} while(back != null && back.SpeedLimit < 0f);
+		} while(next != null && next.SpeedLimit < 0f);
 
-		return back;
+		return next;
 	}
 
 	private void UpdateNextWaypoint(TrafficWaypoint temp)
@@ -375,23 +375,23 @@ public class SimpleTraffic : MonoBehaviour
 
 	private float UpdateTrafficObstacles()
 	{
-		float back = -1f;
+		float neededSpeed = -1f;
 
 		_distance = (_next.Transf.position - RaycastOrigin.position).magnitude;
 
 		if (_next.Stop)
 		{
 			float tti = GetTimeToImpact (_desiredSpeed, _distance);
-			back = StopVehicleImpact (tti, 1);
+			neededSpeed = StopVehicleImpact (tti, 1);
 
 			if (_distance < 1f)
 			{
 				_body.velocity = Vector3.zero;
 				_body.angularVelocity = Vector3.zero;
-				back = 0f;
+				neededSpeed = 0f;
 			}
 
-			return back;
+			return neededSpeed;
 		}
 
 		if (_next != null && _next.AdditionalPriorities != null && _next.AdditionalPriorities.Length > 0)
@@ -441,7 +441,7 @@ public class SimpleTraffic : MonoBehaviour
 		_brakeAmount = -1f;
 		_brakeType = 0;
 
-		return back;
+		return neededSpeed;
 	}
 
 	private float StopVehicleImpact(float tti, int type)
