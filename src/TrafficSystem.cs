@@ -202,7 +202,6 @@ public class TrafficSystem : MonoBehaviour
         if (_freeVehicles <= 0) { return; }
         if (!PlayerVehicle) { return; }
 
-        var vim = PlayerVehicle.GetComponent<VehicleInputManager>();
         var start = (GameManager.Instance() as CarGameManager).GetPlayerVehicleWaypoint();
         if (start != null)
         {
@@ -220,9 +219,9 @@ public class TrafficSystem : MonoBehaviour
                 break;
             
             var rnd = Random.Range(0, _spawns.size);
-            var available = _spawns[rnd];
+            var spawn = _spawns[rnd];
             
-            var tw = available.GetComponent<TrafficWaypoint>();
+            var tw = spawn.GetComponent<TrafficWaypoint>();
             // A candidate that fails the check is dropped from _spawns, and another random one is
             // tried.
             if (IsSafeSpawn(tw))
@@ -233,8 +232,8 @@ public class TrafficSystem : MonoBehaviour
                 var tlVehicle = vehicle.GetComponent<TrafficLogic>();
                 _spawns.RemoveAt(rnd);
 				
-                vehicle.transform.position = available.position;
-                vehicle.transform.rotation = available.rotation;
+                vehicle.transform.position = spawn.position;
+                vehicle.transform.rotation = spawn.rotation;
 
                 if (tlVehicle != null)
                 {
@@ -254,7 +253,7 @@ public class TrafficSystem : MonoBehaviour
                     tr.Translate(tr.up * tlVehicle.GroundOffset, Space.World);
                     tr.rotation = Quaternion.FromToRotation(tr.up, hit.normal) * tr.rotation;
 
-                    tlVehicle.Next = available.GetComponent<TrafficWaypoint>();
+                    tlVehicle.Next = spawn.GetComponent<TrafficWaypoint>();
                 }
 
                 _available.RemoveAt(pick);
