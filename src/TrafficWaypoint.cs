@@ -72,31 +72,29 @@ public class TrafficWaypoint : MonoBehaviour
             return null;
 
         // Entries may be null, so callers must check the result.
-        var idx = Random.Range(0, Destinations.Length); // can be null!
-
-        return Destinations[idx];
+        return Destinations[Random.Range(0, Destinations.Length)];
     }
 
-	public void AddPriorityVehicle(TrafficLogic go)
+	public void AddPriorityVehicle(TrafficLogic vehicle)
 	{
-		Vehicles.Add(go);
+		Vehicles.Add(vehicle);
 	}
-	public void RemovePriorityVehicle(TrafficLogic go)
+	public void RemovePriorityVehicle(TrafficLogic vehicle)
 	{
-		Vehicles.Remove(go);
+		Vehicles.Remove(vehicle);
 	}
     public int GetPriorityVehicleCount()
     {
         return Vehicles.Count;
     }
 
-	public void AddSimpleVehicle(SimpleTraffic go)
+	public void AddSimpleVehicle(SimpleTraffic vehicle)
 	{
-		SimpleVehicles.Add(go);
+		SimpleVehicles.Add(vehicle);
 	}
-	public void RemoveSimpleVehicle(SimpleTraffic go)
+	public void RemoveSimpleVehicle(SimpleTraffic vehicle)
 	{
-		SimpleVehicles.Remove(go);
+		SimpleVehicles.Remove(vehicle);
 	}
 	public int GetSimpleVehicleCount()
 	{
