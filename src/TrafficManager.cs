@@ -31,11 +31,11 @@ public class TrafficManager : MonoBehaviour {
 				// Only the active set's waypoints are passable; all others are Stop.
 				tw.Stop = i != _activeIdx;
 			}
-			foreach (TrafficLight tw in _set.Lights) {
+			foreach (TrafficLight light in _set.Lights) {
 				if (i == _activeIdx) {
-					tw.SetGreen();
+					light.SetGreen();
 				} else {
-					tw.SetRed();
+					light.SetRed();
 				}
 			}
 		}
@@ -72,16 +72,16 @@ public class TrafficManager : MonoBehaviour {
 
 	void BlinkGreen(bool off) {
 		TrafficSet _set = Sets[_activeIdx];
-		foreach (TrafficLight tw in _set.Lights) {
-			tw.SetLights (false, false, !off);
+		foreach (TrafficLight light in _set.Lights) {
+			light.SetLights (false, false, !off);
 		}
 		
 	}
 
 	void SetLights(bool red, bool yellow, bool green) {
 		TrafficSet _set = Sets[_activeIdx];
-		foreach (TrafficLight tw in _set.Lights) {
-			tw.SetLights (red, yellow, green);
+		foreach (TrafficLight light in _set.Lights) {
+			light.SetLights (red, yellow, green);
 		}
 	}
 
