@@ -227,9 +227,9 @@ public class NPCMovement : MonoBehaviour
           }
           // The final rotation only counts as done once a snapping NPC is within about 0.32 units,
           // since 0.1 is a squared distance.
-          bool pc = (!_target.SnapFinalTarget || (_transf.position - _target.transform.position).sqrMagnitude < 0.1f);
+          bool inPlace = (!_target.SnapFinalTarget || (_transf.position - _target.transform.position).sqrMagnitude < 0.1f);
           _transf.rotation = Quaternion.RotateTowards(_transf.rotation, _target.transform.rotation, Time.deltaTime * TurnSpeed);
-          if (Quaternion.Angle(_transf.rotation, _target.transform.rotation) < 2.0f && pc) {
+          if (Quaternion.Angle(_transf.rotation, _target.transform.rotation) < 2.0f && inPlace) {
             _target.Finish(this);
             _target = null;
             if (_finishCallback != null) {
