@@ -6,32 +6,32 @@ using System.Collections.Generic;
 /// </summary>
 public class NPCAgentTarget : MonoBehaviour
 {
-  HashSet<NPCAgent> _agent = new HashSet<NPCAgent>();
+  HashSet<NPCAgent> _agents = new HashSet<NPCAgent>();
   public int AgentLimit = 1;
 
   public bool IsAvailable()
   {
-    return _agent.Count < AgentLimit;
+    return _agents.Count < AgentLimit;
   }
 
   public bool IsAgentTarget(NPCAgent agent)
   {
-    return _agent.Contains(agent);
+    return _agents.Contains(agent);
   }
 
   public bool AddAgent(NPCAgent agent)
   {
     // Returns false when the agent is already counted, so a repeat add does not raise the count.
-    return _agent.Add(agent);
+    return _agents.Add(agent);
   }
 
   public bool RemoveAgent(NPCAgent agent)
   {
-    return _agent.Remove(agent);
+    return _agents.Remove(agent);
   }
 
   public int GetAgentCount()
   {
-    return _agent.Count;
+    return _agents.Count;
   }
 }
