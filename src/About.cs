@@ -30,20 +30,20 @@ public class About : MonoBehaviour
     }
     public void Load(string path, string companyName)
     {
-        string path1 = path + companyName;
-        StartCoroutine(GetPhotos(path1, "yhxy"));
-        StartCoroutine(GetPhotos(path1, "yszc"));
+        string folder = path + companyName;
+        StartCoroutine(DownloadText(folder, "yhxy"));
+        StartCoroutine(DownloadText(folder, "yszc"));
     }
     /// <summary>
     /// Each call fetches one text file and puts it into the label that matches fileName; any other
     /// name is downloaded but shown nowhere.
     /// </summary>
-    public IEnumerator GetPhotos(string path, string fileName)
+    public IEnumerator DownloadText(string path, string fileName)
     {
    
-        string info = path + "/" + fileName + ".txt";
-        Debug.Log("info==" + info);
-        WWW w = new WWW(info);
+        string url = path + "/" + fileName + ".txt";
+        Debug.Log("info==" + url);
+        WWW w = new WWW(url);
         // Waits until the download ends; on failure w.text is what gets shown.
         yield return w;
         Debug.Log("w==" + w.text);
