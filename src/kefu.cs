@@ -10,11 +10,10 @@ public class kefu : MonoBehaviour {
         _text = this.GetComponent<Text>();
     }
 	void Start () {
-        string adsID = ADsID.kefu;
-        string re = UnityCallSDK.U3dCallSDKReturnString(adsID)[0];
-        Debug.Log("state:" + re);
+        string state = UnityCallSDK.U3dCallSDKReturnString(ADsID.kefu)[0];
+        Debug.Log("state:" + state);
         // Only results "2" and "3" show the line. Anything else leaves a single space.
-        if (re == "2" || re == "3")
+        if (state == "2" || state == "3")
         {
             _text.text = "客服电话：4000000000";
         }
