@@ -89,10 +89,10 @@ public class AddFundsUI : MonoBehaviour
 		}
 		var btn= AdsLbl.GetComponentInParent<UIButton> ();
 		btn.isEnabled = ads && adValue > 0;
-        foreach (var i in BuyFundsBtn)
+        foreach (var buyBtn in BuyFundsBtn)
         {
-            var lbl = i.GetComponentInChildren<UILabel>();
-            var product = IAPManager.Instance.GetProduct(i.name);
+            var lbl = buyBtn.GetComponentInChildren<UILabel>();
+            var product = IAPManager.Instance.GetProduct(buyBtn.name);
             // Buttons without a matching product keep their existing label.
             if (product != null)
             {
