@@ -62,7 +62,6 @@ public static class GYManager
     }
     public static string LoadInfo(string companyName, string fileName)
     {
-        string info = "raw/" + companyName + "/" + fileName;
-        return Resources.Load<TextAsset>(info).text;
+        return Resources.Load<TextAsset>("raw/" + companyName + "/" + fileName).text;
     }
 }
