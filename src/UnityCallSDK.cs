@@ -115,7 +115,7 @@ public class UnityCallSDK : MonoBehaviour
     /// <param name="funcName">方法名</param>
     public static void U3dCallSDK (string funcName, params object[] obj)
     {
-        if(funcName == "113")
+        if(funcName == ADsID.Loading)
         { 
             Instance.loadingDoing = true;
         }
