@@ -355,8 +355,8 @@ public class IWFire : IWAsset
         _activelod.LodObject.SetActive(true);
         _activelod.Initialize(fod);
         // A FireTime of 0 leaves the fire inactive: no trigger and no per-frame update.
-        _firetrigger.gameObject.SetActive(fod.FireTime == 0 ? false : true);
-        this.enabled = fod.FireTime == 0 ? false : true;
+        _firetrigger.gameObject.SetActive(fod.FireTime != 0);
+        this.enabled = fod.FireTime != 0;
     }
 
     public void Reset()

@@ -36,7 +36,7 @@ public class Job
 			_cargoid = (int)(long)data [1];
 			_name = data [2] as string;
 			_weight = (int)(long)data [3];
-			_lightTruck = (int)(long)data [4] == 0 ? false : true;
+			_lightTruck = (int)(long)data [4] != 0;
 			_trailer = (int)(long)data [5];
 			_cargotype = (int)(long)data [6];
 		}
