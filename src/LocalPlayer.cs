@@ -374,9 +374,9 @@ public class LocalPlayer {
         if( loadedSave.ContainsKey( "Spawn" ) )
             Spawn = SSTools.GetDictString( "Spawn", loadedSave );
 
-        Rated = SSTools.GetDictInt( "Rated", loadedSave ) == 1 ? true : false;
+        Rated = SSTools.GetDictInt( "Rated", loadedSave ) == 1;
         if( loadedSave.ContainsKey( "Traffic" ) ) {
-            Traffic = SSTools.GetDictInt( "Traffic", loadedSave ) == 1 ? true : false;
+            Traffic = SSTools.GetDictInt( "Traffic", loadedSave ) == 1;
         }
         DriveCam = SSTools.GetDictInt( "DriveCam", loadedSave );
         if( loadedSave.ContainsKey( "Steering" ) )
