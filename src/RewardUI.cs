@@ -109,17 +109,17 @@ public class RewardUI : MonoBehaviour
                           LocalizationManager.instance.localizationMap[" km"];
             // Fire categories 1, 2 and 4 pick the colour and icon. Any other category keeps the
             // previous label colour and sprite.
-            if (fod.Category == 1)
+            if (fod.Category == (int)FireCategory.eSimple)
             {
                 label.color = SSTools.darkgreen;
                 sprite.spriteName = "Fire_1_ico";
             }
-            else if (fod.Category == 2)
+            else if (fod.Category == (int)FireCategory.eNormal)
             {
                 label.color = SSTools.orange;
                 sprite.spriteName = "Fire_2_ico";
             }
-            else if (fod.Category == 4)
+            else if (fod.Category == (int)FireCategory.eDifficult)
             {
                 label.color = Color.red;
                 sprite.spriteName = "Fire_3_ico";

@@ -104,19 +104,19 @@ public class SimpleGPSUI : MonoBehaviour
 
 				label.text = GetLocaliziedName(f.Name) + ", " + f.LastGPSDistance + LocalizationManager.instance.localizationMap[" km"];
 
-				if(f.Category == 1)
+				if(f.Category == (int)FireCategory.eSimple)
 				{
 					sprite.spriteName = "Fire_1_ico";
 					label.color = SSTools.darkgreen;
 
 				}
-				else if(f.Category == 2)
+				else if(f.Category == (int)FireCategory.eNormal)
 				{
 					sprite.spriteName = "Fire_2_ico";
 					label.color = SSTools.orange;
 
 				}
-				else if(f.Category == 4)
+				else if(f.Category == (int)FireCategory.eDifficult)
 				{
 					sprite.spriteName = "Fire_3_ico";
 					label.color = Color.red;
