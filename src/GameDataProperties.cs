@@ -44,11 +44,11 @@ public class GameDataProperties : MonoBehaviour {
 			int n = int.Parse(num);
 			FireObjectData fod = new FireObjectData(n,l);
 			_fodmap.Add(n,fod);
-			if( fod.Category==1 ) _cat1fod.Add(fod);
-			if( fod.Category==2 ) _cat2fod.Add(fod);
+			if( fod.Category==(int)FireCategory.eSimple ) _cat1fod.Add(fod);
+			if( fod.Category==(int)FireCategory.eNormal ) _cat2fod.Add(fod);
 			// Category 4 fills the third list; any other category is reachable only through
 			// _fodmap.
-			if( fod.Category==4 ) _cat3fod.Add(fod);
+			if( fod.Category==(int)FireCategory.eDifficult ) _cat3fod.Add(fod);
 		}
 	}
 
