@@ -151,11 +151,12 @@ namespace Game.Tests
 			Watch(400f, () => (car = PhysicsCars.FirstOrDefault(c => (red = c.Next).Stop && red.AdditionalPriorities.Length > 0 && Speed(c) < 0.1f && Vector3.Distance(c.RaycastOrigin.position, red.transform.position) < 1f && !(bool)hit.GetValue(c))) != null);
 			Assert.True(car, "no car stood at a side road's red light");
 			// No other car comes on or into its way (with none near, it stops casting and keeps what it last saw).
-			TrafficSystem.Instance().SetCustomSafeCheck(waypoint => false);
+			TrafficSystem ts = TrafficSystem.Instance();
+			ts.SetCustomSafeCheck(waypoint => false);
 			foreach (GameObject other in Cars.Where(c => c != car.gameObject).ToList())
-				TrafficSystem.Instance().RemoveRunning(other);
+				ts.RemoveRunning(other);
 			Assert.Equal(new[] { car.gameObject }, Cars);
-			TrafficLogic crossing = TrafficSystem.Instance().Vehicles.Select(c => c.GetComponent<TrafficLogic>()).First(c => c && c != car);
+			TrafficLogic crossing = ts.Vehicles.Select(c => c.GetComponent<TrafficLogic>()).First(c => c && c != car);
 			red.AdditionalPriorities[0].AddPriorityVehicle(crossing);
 			Watch(30f, () => !red.Stop);
 			Assert.False(red.Stop);
